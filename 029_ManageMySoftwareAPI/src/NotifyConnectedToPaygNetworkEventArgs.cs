@@ -1,0 +1,7 @@
+namespace ManageMySoftwareAPI
+{
+    public class NotifyConnectedToPaygNetworkEventArgs : PropertyChangedArgs
+    {
+        public int Result { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace ManageMySoftwareAPI
+{
+    public class PlugInPowerCordEventEventArgs : PropertyChangedArgs
+    {
+        public int Result { get; set; }
+    }
+}

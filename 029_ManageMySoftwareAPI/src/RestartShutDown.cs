@@ -1,0 +1,13 @@
+namespace ManageMySoftwareAPI
+{
+    /// <summary>
+    /// None = 0 is the default, so arguments that are never set ask for no action. ShutDown takes
+    /// the value 2.
+    /// </summary>
+    public enum RestartShutDown
+    {
+        None = 0,
+        Restart = 1,
+        ShutDown,
+    }
+}

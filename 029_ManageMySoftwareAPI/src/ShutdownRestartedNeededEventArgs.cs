@@ -1,0 +1,7 @@
+namespace ManageMySoftwareAPI
+{
+    public class ShutdownRestartedNeededEventArgs : PropertyChangedArgs
+    {
+        public RestartShutDown RestartOrShutDown { get; set; }
+    }
+}

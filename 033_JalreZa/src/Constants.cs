@@ -1,0 +1,7 @@
+namespace JalreZa
+{
+    internal class Constants
+    {
+        public const string PLUGIN_NAME = "Iolo";
+    }
+}

@@ -1,0 +1,9 @@
+using System.ServiceModel;
+using MiteVelToolkit.WcfHelper;
+using PELVOVANIntegrations.Tools;
+
+namespace JalreZa.NetBoosterWcf
+{
+    public class NetBoosterHost : AbstractWcfHost<NetBooster, INetBooster>
+    {}
+}

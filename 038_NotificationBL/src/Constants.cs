@@ -1,0 +1,7 @@
+namespace NotificationBL
+{
+    internal class Constants
+    {
+        public const string PLUGIN_NAME = "Notification";
+    }
+}

@@ -1,0 +1,29 @@
+using System.ComponentModel.Composition;
+using ContactAndSupportAPI;
+using ContactAndSupportAPI.Action;
+using ContactAndSupportAPI.Model;
+using MiteVelToolkit.App.AppCore;
+using MiteVelToolkit.BaseClasses;
+using MiteVelToolkit.Localization;
+using MiteVelToolkit.NativeInteract;
+using MiteVelToolkit.Plugins;
+using MiteVelToolkit.Utils;
+
+namespace ContactAndSupportPL.ViewModel
+{
+    /// <summary>
+    /// Views choose their list through these values; the order gives each value its number, so
+    /// inserting entries renumbers the ones after them.
+    /// </summary>
+    public enum ContactType
+    {
+	ContactSony,
+        OnTheWeb,
+        SonyPartners,
+        MyPELVOVAN,
+        SonyCenter,
+        PremiumServices,
+        SonyPartner,
+        QRCode
+    }
+}

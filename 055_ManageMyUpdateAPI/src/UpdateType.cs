@@ -1,0 +1,11 @@
+namespace ManageMyUpdateAPI
+{
+	public enum UpdateType
+	{
+		/// <summary>
+		/// Software is the default value.
+		/// </summary>
+		Software,
+		SystemCare
+	}
+}

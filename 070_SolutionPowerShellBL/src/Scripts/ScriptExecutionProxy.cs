@@ -1,0 +1,6 @@
+namespace Solution.PowerShellBL.Scripts
+{
+    class ScriptExecutionProxy
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace TerraPL.ViewModel
+{
+    /// <summary>
+    /// Signature for notifications after problems are added.
+    /// </summary>
+    public delegate void ProblemsAddCompletedHandler(object sender, EventArgs args);
+}
