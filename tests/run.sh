@@ -1,0 +1,18 @@
+#!/usr/bin/env bash
+# Builds the whole suite, then runs every test assembly under Mono with xunit's console runner.
+# Prints one closing line "N passed, N failed" and exits non-zero on a build error or a failed test.
+set -uo pipefail
+cd "$(dirname "$0")/.."
+dotnet build Suite.slnx -nologo -v q -clp:ErrorsOnly || exit 1
+runner="$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
+export MONO_IOMAP=all MONO_REGISTRY_PATH="$(mktemp -d)"
+passed=0 failed=0 status=0
+for dll in tests/*/bin/Debug/*.Tests.dll; do
+  xml="$(mktemp)"
+  mono "$runner" "$dll" -noshadow -xml "$xml" || status=1
+  p=$(grep -o '<assembly [^>]* passed="[0-9]*"' "$xml" | sed 's/.*passed="\([0-9]*\)"/\1/')
+  f=$(grep -o '<assembly [^>]* failed="[0-9]*"' "$xml" | sed 's/.*failed="\([0-9]*\)"/\1/')
+  passed=$((passed + ${p:-0})) failed=$((failed + ${f:-1}))
+done
+echo "$passed passed, $failed failed"
+[ "$failed" -eq 0 ] && exit $status || exit 1
