@@ -5,7 +5,7 @@ using System.Diagnostics;
 
 namespace Analyzer
   {
-  using Interval;
+  using static Analyzer.Interval;
 
   /// **** BuildDtreeReport **** ///
   /// This class constructs tables which can be viewed for "Decision Tree Analysis".

@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using Interval;
+using static Analyzer.Interval;
 
 namespace Analyzer
 {

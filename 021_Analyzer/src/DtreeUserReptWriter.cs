@@ -2,7 +2,7 @@ using System.Xml;
 using System.IO;
 using System;
 using System.Collections.Generic;   // for List
-using Interval;
+using static Analyzer.Interval;
 
 namespace Analyzer
 {

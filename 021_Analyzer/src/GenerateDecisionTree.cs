@@ -1,4 +1,4 @@
-using Interval;
+using static Analyzer.Interval;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

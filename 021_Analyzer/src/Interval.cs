@@ -76,48 +76,53 @@ namespace Analyzer {
                 if (bParsed) this.systemFirstBootDate = DtParsed;
                 else this.systemFirstBootDate = DateTime.MinValue;
 
-                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher()) {
-                    //-If CPU speed and CPU are not set, set them
-                    if (String.IsNullOrEmpty(this.Cpu) || String.IsNullOrEmpty(this.MaxClockSpeed)
-                        || this.Cpu != "unknown" || this.MaxClockSpeed != "unknown") {
-                        searcher.Query.QueryString = "select * from Win32_Processor";
-                        foreach (ManagementObject queryObj in searcher.Get()) {
-                            this.Cpu = (string)queryObj["Name"];
-                            this.MaxClockSpeed = Convert.ToString((UInt32)queryObj["MaxClockSpeed"]);
+                try {
+                    using (ManagementObjectSearcher searcher = new ManagementObjectSearcher()) {
+                        //-If CPU speed and CPU are not set, set them
+                        if (String.IsNullOrEmpty(this.Cpu) || String.IsNullOrEmpty(this.MaxClockSpeed)
+                            || this.Cpu != "unknown" || this.MaxClockSpeed != "unknown") {
+                            searcher.Query.QueryString = "select * from Win32_Processor";
+                            foreach (ManagementObject queryObj in searcher.Get()) {
+                                this.Cpu = (string)queryObj["Name"];
+                                this.MaxClockSpeed = Convert.ToString((UInt32)queryObj["MaxClockSpeed"]);
+                            }
+                            this.Cpu = this.Cpu.Trim();
+                            this.MaxClockSpeed = this.MaxClockSpeed.Trim();
                         }
-                        this.Cpu = this.Cpu.Trim();
-                        this.MaxClockSpeed = this.MaxClockSpeed.Trim();
-                    }
-                    //-If Model is not set, create Model from Vendor, Name and Version
-                    if (String.IsNullOrEmpty(Model) || Model != "unknown") {
-                        searcher.Query.QueryString = "select * from Win32_ComputerSystemProduct";
-                        foreach (ManagementObject queryObj in searcher.Get()) {
-                            ModelVendor = (string)queryObj["Vendor"];
-                            ModelName = (string)queryObj["Name"];
-                            ModelVersion = (string)queryObj["Version"];
+                        //-If Model is not set, create Model from Vendor, Name and Version
+                        if (String.IsNullOrEmpty(Model) || Model != "unknown") {
+                            searcher.Query.QueryString = "select * from Win32_ComputerSystemProduct";
+                            foreach (ManagementObject queryObj in searcher.Get()) {
+                                ModelVendor = (string)queryObj["Vendor"];
+                                ModelName = (string)queryObj["Name"];
+                                ModelVersion = (string)queryObj["Version"];
+                            }
+                            ModelVendor = ModelVendor.Trim();
+                            ModelName = ModelName.Trim();
+                            //remove the property values for version for now, since version wql enumeration is unreliable...
+                            ModelVersion.Trim();
+                            // The version is cleared, so Model ends with a trailing separator. For
+                            // example, "Vendor |Name |".
+                            ModelVersion = "";
+                            this.Model = ModelVendor + " |" + ModelName + " |" + ModelVersion;
                         }
-                        ModelVendor = ModelVendor.Trim();
-                        ModelName = ModelName.Trim();
-                        //remove the property values for version for now, since version wql enumeration is unreliable...
-                        ModelVersion.Trim();
-                        // The version is cleared, so Model ends with a trailing separator. For
-                        // example, "Vendor |Name |".
-                        ModelVersion = "";
-                        this.Model = ModelVendor + " |" + ModelName + " |" + ModelVersion;
-                    }
 
-                    //-Set the OS installation Date
-                    //-If not already set, we set the System First Bootup Date from OS installation date
-                    if (this.systemFirstBootDate == DateTime.MinValue) {
-                        //-Get the OS Installation Date
-                        searcher.Query.QueryString = "select * from Win32_OperatingSystem";
-                        foreach (ManagementObject __queryObj in searcher.Get()) {
-                            // WMI returns InstallDate in DMTF form, and
-                            // ManagementDateTimeConverter turns it into a local DateTime.
-                            string strDtConv = __queryObj.GetPropertyValue("InstallDate").ToString();
-                            this.systemFirstBootDate = ManagementDateTimeConverter.ToDateTime(strDtConv);
+                        //-Set the OS installation Date
+                        //-If not already set, we set the System First Bootup Date from OS installation date
+                        if (this.systemFirstBootDate == DateTime.MinValue) {
+                            //-Get the OS Installation Date
+                            searcher.Query.QueryString = "select * from Win32_OperatingSystem";
+                            foreach (ManagementObject __queryObj in searcher.Get()) {
+                                // WMI returns InstallDate in DMTF form, and
+                                // ManagementDateTimeConverter turns it into a local DateTime.
+                                string strDtConv = __queryObj.GetPropertyValue("InstallDate").ToString();
+                                this.systemFirstBootDate = ManagementDateTimeConverter.ToDateTime(strDtConv);
+                            }
                         }
                     }
+                } catch (NotImplementedException) {
+                    // A runtime without WMI leaves the given or empty values.
+                    globalData.addmsg("Warning: WMI is not available; system info taken from the options only.");
                 }
             }
             internal void CopySysInfo(dtSysInfo FromSysInfo) {
@@ -179,9 +184,9 @@ namespace Analyzer {
             static string SaveV5TdtForUploadToken = pre + "/savev5tdtforupload=";
             static string SaveDatForUploadToken = pre + "/savedatforupload=";
             static string FileBaseNameToken = pre + "/filebasename=";
-            public enum SaveDtreeFlag { Yes, No };
-            public enum SaveForUploadFlag { Yes, No };
-            public enum SaveAsPreviousFlag { Yes, No };
+            public enum SaveDtreeFlag { Yes, No, NoDtree = No };
+            public enum SaveForUploadFlag { Yes, No, NotForUpload = No };
+            public enum SaveAsPreviousFlag { Yes, No, MakePrevious = Yes };
             public enum SaveDatForUploadFlag { NoGrant = -1, Request = 0, Grant = 1 };
             public enum RequestPeerReptFlag { NoGrant = -1, Request = 0, Grant = 1 };
 

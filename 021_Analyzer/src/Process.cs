@@ -102,7 +102,7 @@ namespace Analyzer
 
             if (dname != null)
             {
-                int i = dname.LastIndexOf('\\');
+                int i = dname.LastIndexOf(System.IO.Path.DirectorySeparatorChar);
                 dname = dname.Substring(0, i);
             }
             else
@@ -110,7 +110,15 @@ namespace Analyzer
 
             readProcTable(dname + "\\apptable.csv");
 
-            sid = wi.User;
+            try
+            {
+                sid = wi.User;
+            }
+            catch (NotImplementedException)
+            {
+                // Runtimes without Windows accounts have no user SID; the null SID stands for it.
+                sid = new System.Security.Principal.SecurityIdentifier(System.Security.Principal.WellKnownSidType.NullSid, null);
+            }
             username = wi.Name;
 
             key = Microsoft.Win32.Registry.LocalMachine;

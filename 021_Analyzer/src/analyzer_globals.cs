@@ -460,12 +460,12 @@ namespace Analyzer
         {
             // Kernel and user times arrive in 100-nanosecond ticks; dividing by 10,000,000 gives
             // seconds, so 25,000,000 ticks adds 2.5 s.
-            _KernelTime += p.stats[(int)procstat.KernelTime] / 10000000.0;
-            _UserTime += p.stats[(int)procstat.UserTime] / 10000000.0;
-            _PageFaults += p.stats[(int)procstat.PageFaults];
-            _IORead += p.stats[(int)procstat.IORead];
-            _IOWrite += p.stats[(int)procstat.IOWrite];
-            _IOOther += p.stats[(int)procstat.IOOther];
+            _KernelTime += p.stats[(int)procStats.statProcKernel] / 10000000.0;
+            _UserTime += p.stats[(int)procStats.statProcUser] / 10000000.0;
+            _PageFaults += p.stats[(int)procStats.statProcPF];
+            _IORead += p.stats[(int)procStats.statIORead];
+            _IOWrite += p.stats[(int)procStats.statIOWrite];
+            _IOOther += p.stats[(int)procStats.statIOOther];
             // Keeps only the sid of the most recent sample; the flags are ORed so a bit set in any
             // sample stays set.
             _Sid = p.sid;

@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Data;
 using System.IO;
-using EventLogUtilsLibrary;
 
 namespace Analyzer
 {
