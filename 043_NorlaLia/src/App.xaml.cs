@@ -4,15 +4,11 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Input;
 using MiteVelToolkit.Localization;
-using MiteVelToolkit.View.Behaviors;
-using MiteVelToolkit.Utilities;
 using System.Windows.Media;
 using MiteVelToolkit.WcfHelper;
 using NorlaLia.Wcf;
 using MiteVelToolkit.Styles;
 using System.Runtime.InteropServices;
-using MiteVelToolkit.ViewSupport;
-using MiteVelToolkit.Utilities.Crypt;
 
 namespace NorlaLia
 {

@@ -15,9 +15,6 @@ using System.Windows.Threading;
 using MiteVelToolkit.APIs;
 using MiteVelToolkit.App.AppCore;
 using MiteVelToolkit.Localization;
-using MiteVelToolkit.Log;
-using MiteVelToolkit.ToolTips.Controls;
-using MiteVelToolkit.Tracing;
 using NorlaLia.ViewModel;
 
 namespace NorlaLia.View

@@ -17,7 +17,7 @@ namespace NorlaLia.View
         public SystemInfoControl()
         {
             InitializeComponent();
-            DataContext = ApplicationService.GetInstanceOf<SystemInfoViewModel>();
+            DataContext = ApplicationService.GetInstanceOf<SystemInfoPaneViewModel>();
         }
 
     }

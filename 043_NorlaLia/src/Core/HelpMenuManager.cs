@@ -42,9 +42,9 @@ namespace NorlaLia.Core
 
         private void AddLocalizedHelpMenuItems(object sender, LocalizationCompositionEvent e)
         {
-            // Without a UI dispatcher no menu item can be created, so the call is a no-op and the
-            // items stay uninitialized for a later pass.
-            if (AppCore.UIDispatcher == null)
+            // Without a UI dispatcher or the menu header no menu item can be created, so the call
+            // is a no-op and the items stay uninitialized for a later pass (Initialize runs one).
+            if (AppCore.UIDispatcher == null || _header == null)
             {
                 return;
             }
@@ -118,6 +118,7 @@ namespace NorlaLia.Core
         public void Initialize(MenuItem header)
         {
             _header = header;
+            AddLocalizedHelpMenuItems(this, new LocalizationCompositionEvent(""));
         }
 
         private object CreateMenuItem(Lazy<IHelpMenuItem, IHelpMenuItemMetadata> lazyItem)

@@ -1,9 +1,6 @@
 using MiteVelToolkit;
-using MiteVelToolkit.Common;
 using MiteVelToolkit.Localization;
-using MiteVelToolkit.InterProcessCommunication;
 using MiteVelToolkit.Plugins;
-using MiteVelToolkit.Plugins.Settings.Client;
 using System.Collections.ObjectModel;
 using System.Collections.Generic;
 using NorlaLia.Model;
@@ -65,7 +62,7 @@ namespace NorlaLia.Core
         {
             // Without a UI dispatcher the menu cannot be changed, so the build is skipped rather
             // than failing.
-            if (MiteVelToolkit.App.AppCore.UIDispatcher == null)
+            if (MiteVelToolkit.App.AppCore.AppCore.UIDispatcher == null)
                 return;
 
             // Arrange the menu entries in the normal way by Plugin.Metadata.UIPriority
@@ -122,7 +119,7 @@ namespace NorlaLia.Core
 
                 // Invoke runs each insert in turn on the UI thread, because the bound collection
                 // must change on that thread.
-                MiteVelToolkit.App.AppCore.UIDispatcher.Invoke(act, DispatcherPriority.DataBind, new object[0]);
+                MiteVelToolkit.App.AppCore.AppCore.UIDispatcher.Invoke(act, DispatcherPriority.DataBind, new object[0]);
             }
         }
 

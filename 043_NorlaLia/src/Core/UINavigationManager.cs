@@ -158,7 +158,7 @@ namespace NorlaLia.Core
             // changed.
             _navigationFrame.Navigated += (obj, args) =>
             {
-                OnContentPanelResized(this, null);
+                OnContentPanelResized?.Invoke(this, null);
             } ;
            
         }
@@ -218,7 +218,7 @@ namespace NorlaLia.Core
         public void SetContentPanelSize(ShellState panelSize)
         {
             AnimateToContentWidth(panelSize);
-            OnContentPanelResized(this, null);
+            OnContentPanelResized?.Invoke(this, null);
         }
 
         /// <summary>
@@ -526,7 +526,7 @@ namespace NorlaLia.Core
             }
 
             // Event trigger
-            OnContentPanelResized(this, null);
+            OnContentPanelResized?.Invoke(this, null);
         }
 
         public IPlugin GetCurrentPlugin()
@@ -575,7 +575,7 @@ namespace NorlaLia.Core
                 AnimateToContentWidth(_shellstate);
 
                 // Event trigger
-                OnContentPanelResized(this, null);
+                OnContentPanelResized?.Invoke(this, null);
             }
 
             // Reset the saved variables

@@ -9,8 +9,7 @@ namespace NorlaLia.View
     using MiteVelToolkit.Logger;
     using MiteVelToolkit.Configuration;
     using MiteVelToolkit.Metrics;
-    using AppCore = MiteVelToolkit.App.AppCore;
-    using FileSystem = MiteVelToolkit.FileSystem;
+    using AppCore = MiteVelToolkit.App.AppCore.AppCore;
     using MiteVelToolkit.Localization;
     using NorlaLia.ViewModel;
 

@@ -9,10 +9,7 @@ using WinForms = System.Windows.Forms;
 using System.Windows.Input;
 using MiteVelToolkit;
 using NorlaLia.Core;
-using NorlaLia.Constants;
-using MiteVelToolkit.Common;
 using System.Runtime.InteropServices;
-using MiteVelToolkit.ViewSupport;
 using System.Windows.Threading;
 using NorlaLia.Model;
 

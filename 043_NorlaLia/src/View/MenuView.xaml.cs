@@ -1,7 +1,6 @@
 using System.ComponentModel.Composition;
 using System.Windows.Controls;
 using NorlaLia.ViewModel;
-using MiteVelToolkit.Utilities;
 
 namespace NorlaLia.View
 {

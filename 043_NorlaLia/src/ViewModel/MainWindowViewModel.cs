@@ -10,7 +10,7 @@ namespace NorlaLia.ViewModel
     using System.Windows.Controls;
     using System.Windows.Documents;
     using System.Windows.Input;
-    using AppCore = MiteVelToolkit.App.AppCore;
+    using AppCore = MiteVelToolkit.App.AppCore.AppCore;
     using BaseClasses = MiteVelToolkit.BaseClasses;
     using ShellState = MiteVelToolkit.BaseClasses.ShellState;
     using MiteVelToolkit;

@@ -15,7 +15,6 @@ using MiteVelToolkit.Logger;
 using MiteVelToolkit.Plugins;
 using MiteVelToolkit.PubSub;
 using MiteVelToolkit.StateManager;
-using MiteVelToolkit.Worker;
 
 namespace Solution.Updater.Utility.Harness
 {

@@ -7,7 +7,6 @@ using MiteVelToolkit.HelpMenu;
 using MiteVelToolkit.StateManager;
 using MiteVelToolkit.APIs;
 using MiteVelToolkit.BaseClasses;
-using MiteVelToolkit.Common;
 using MiteVelToolkit.Eula;
 
 namespace NorlaLia.ViewModel.HelpMenu

@@ -1,0 +1,11 @@
+namespace MiteVelToolkit.App
+{
+    /// <summary>
+    /// One answer to a question asked with CrossModuleCommunication.Ask.
+    /// </summary>
+    public class CrossModuleCallbackData
+    {
+        /// <summary>The value the answering handler returned.</summary>
+        public object PluginReply { get; set; }
+    }
+}

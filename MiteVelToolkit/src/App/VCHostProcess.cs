@@ -1,0 +1,75 @@
+namespace MiteVelToolkit.App
+{
+    /// <summary>
+    /// The process a part runs in. Each program's bootstrapper sets AppCore.HostProcess; plug-ins
+    /// compare it to decide what to open or start. The parts name the same process in several ways,
+    /// so those names are aliases of one value.
+    /// </summary>
+    public enum VCHostProcess
+    {
+        None = 0,
+
+        /// <summary>The shell, NorlaLia.exe, where the plug-ins' screens run.</summary>
+        NorlaLia,
+        MiteVel = NorlaLia,
+        Main = NorlaLia,
+        VCUI = NorlaLia,
+        Ui = NorlaLia,
+        ApplicationShell = NorlaLia,
+        VCApp = NorlaLia,
+
+        /// <summary>The notification-area program, VCSystemTray.exe.</summary>
+        TRAY,
+
+        /// <summary>The local HTTP responder, VCWebServer.exe.</summary>
+        VCWebServer,
+
+        /// <summary>The patch installer, SelfHealUpdate.exe.</summary>
+        VCSelfHeal,
+
+        /// <summary>The reinstall wizard, VCREAD.exe.</summary>
+        VCREAD,
+
+        /// <summary>A plug-in harness run by a user program (072).</summary>
+        User,
+
+        /// <summary>The high-privilege agent service.</summary>
+        VCAgent,
+        Agent = VCAgent,
+        agent = VCAgent,
+
+        /// <summary>The administrative service.</summary>
+        VCAdmin,
+
+        /// <summary>Console hosts that run the services' classes in process.</summary>
+        VCGUIConsole,
+        VCCoreServiceConsole,
+
+        EmergencyLaunch,
+        Service,
+        VCOut_Process,
+        iolo,
+        Console,
+        TerraMain,
+        PELVOVANUpdate,
+        MiteVelBackground,
+        LoginProcess,
+        HostProcess,
+        VCDesktop,
+        VCBootstrapService,
+        UCUnRestricted,
+        UCRestricted,
+        TaskHostEx,
+        TALNENIA,
+        SystemProcess,
+        StandardUser,
+        PrivilegeNotRequired,
+        ManageMyUpdate,
+        ITSupportApp,
+        HostProcess64Bit,
+        HostProcess32Bit,
+        HPC,
+        CommonSerive,
+        Client
+    }
+}

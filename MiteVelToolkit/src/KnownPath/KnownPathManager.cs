@@ -1,0 +1,58 @@
+using System;
+using System.ComponentModel.Composition;
+using System.IO;
+
+namespace MiteVelToolkit.KnownPath
+{
+    /// <summary>
+    /// The machine's well-known folders, without a trailing separator.
+    /// </summary>
+    [Export]
+    public class KnownPathManager
+    {
+        public enum PathEnum
+        {
+            ProgramData,
+            ProgramDataPath = ProgramData,
+            CommonApplicationData = ProgramData,
+            ProgramFiles,
+            ProgramFilesX86,
+
+            /// <summary>Where 32-bit programs are installed: Program Files (x86) on a 64-bit system.</summary>
+            ProgramFilesForOS32Bit,
+            Windows,
+            WinSystem32Path,
+
+            /// <summary>The root of the local web server's sites.</summary>
+            IISRoot
+        }
+
+        public string GetKnownPath(PathEnum path)
+        {
+            switch (path)
+            {
+                case PathEnum.ProgramData:
+                    return Trim(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData));
+                case PathEnum.ProgramFiles:
+                    return Trim(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles));
+                case PathEnum.ProgramFilesX86:
+                case PathEnum.ProgramFilesForOS32Bit:
+                    return Trim(Environment.GetFolderPath(Environment.Is64BitOperatingSystem
+                        ? Environment.SpecialFolder.ProgramFilesX86
+                        : Environment.SpecialFolder.ProgramFiles));
+                case PathEnum.Windows:
+                    return Trim(Environment.GetFolderPath(Environment.SpecialFolder.Windows));
+                case PathEnum.WinSystem32Path:
+                    return Trim(Environment.GetFolderPath(Environment.SpecialFolder.System));
+                case PathEnum.IISRoot:
+                    return Trim(Path.Combine(Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.Windows)) ?? string.Empty, "inetpub", "wwwroot"));
+            }
+            return string.Empty;
+        }
+
+        private static string Trim(string folder)
+        {
+            return folder.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
+        }
+    }
+}

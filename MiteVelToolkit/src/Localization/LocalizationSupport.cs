@@ -1,0 +1,47 @@
+using System;
+using System.ComponentModel.Composition;
+using System.Globalization;
+using System.IO;
+
+namespace MiteVelToolkit.Localization
+{
+    /// <summary>
+    /// The language the suite runs in, and the folder of its language files beside the program.
+    /// </summary>
+    public interface ILocalizationSupport
+    {
+        /// <summary>The UI culture's name, such as "en-US".</summary>
+        string GetCurrentCultureName();
+
+        /// <summary>The full path of the folder that holds the current language's files.</summary>
+        string GetLangPath();
+    }
+
+    /// <summary>
+    /// Needs no container, so the program's start can use it before any part is composed.
+    /// </summary>
+    [Export(typeof(ILocalizationSupport))]
+    public class LocalizationSupport : ILocalizationSupport
+    {
+        public string GetCurrentCultureName()
+        {
+            return CultureInfo.CurrentUICulture.Name;
+        }
+
+        public string GetLangPath()
+        {
+            return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, GetCurrentCultureName());
+        }
+    }
+
+    /// <summary>Raised when the localized parts of the shell are to be filled again.</summary>
+    public class LocalizationCompositionEvent : EventArgs
+    {
+        public LocalizationCompositionEvent(string pluginName)
+        {
+            PluginName = pluginName;
+        }
+
+        public string PluginName { get; private set; }
+    }
+}
