@@ -13,7 +13,6 @@ using Solution.ServiceCore.Contracts;
 using Solution.ServiceCore.Synchronization;
 using Solution.Types.Logger;
 using Solution.Types.InferenceEngine.KnowledgeClasses;
-using Solution.Types.Interfaces;
 using Solution.Types.CommandXME;
 using Solution.ServiceCore.Actions;
 

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
+using Solution.ServiceCore.Actions;
 using Solution.ServiceCore.Contracts;
 using Solution.ServiceCore.Synchronization;
 using Solution.Types.Logger;

@@ -38,45 +38,6 @@ namespace Solution.InferenceEngineBL.Watchers
             {
 
                 Engine.UpdateInferences(string.Empty);
-
-                InferenceGram results = Engine.GetInferenceGram();
-                string inferencesFile = Path.Combine(ConfigHelper.InferencesFolder, "Inferences.xml");
-                string oldInferencesFile = Path.Combine(ConfigHelper.InferencesFolder, "Inferences-old.xml");
-
-                if (File.Exists(inferencesFile))
-                {
-                    Logger.Trace("Deleting old inference file.");
-                    if (File.Exists(oldInferencesFile)) File.Delete(oldInferencesFile);
-
-                    // An IOException, such as the file being held open by a reader, is retried up
-                    // to 10 times at 150 ms intervals, about 1.5 s in all. After that the loop
-                    // ends without the move and serialization is still attempted.
-                    int attempt = 0;
-                    do
-                    {
-                        try
-                        {
-                            File.Move(inferencesFile, oldInferencesFile);
-                            break;
-                        }
-                        catch (IOException)
-                        {
-                            Logger.Debug("Failed to backup existing inferences file. Attempt #{0}", attempt);
-                            attempt++;
-                            Thread.Sleep(150);
-                        }
-                        catch (Exception ex)
-                        {
-                            Logger.ErrorException("Failed to backup inferences file", ex, LoggerEx.LoggingFilter.None);
-                            throw;
-                        }
-                    }
-                    while (attempt < 10);
-                }
-
-                SerializationHelper.SerializeToXml(results, inferencesFile);
-
-                Logger.Trace("Serializing results to file {0}", inferencesFile);
             }
             catch (Exception ex)
             {
@@ -86,7 +47,7 @@ namespace Solution.InferenceEngineBL.Watchers
             Logger.Trace("<< SymptomsWatcher.UpdateInferencesXml()");
         }
 
-        protected void InitializeInferenceEngine()
+        public void InitializeInferenceEngine()
         {
             // The knowledge store is picked by the current user language, mirroring what the
             // context watcher does on a language change.

@@ -120,9 +120,9 @@ namespace Solution.InferenceEngineCore.Graphs
          * */
         public static string SaveGraphAsTurtleString( Graph g ) {
 
-            TurtleWriter writer = new TurtleWriter();
+            CompressingTurtleWriter writer = new CompressingTurtleWriter();
 
-            StringWriter writer01 = new StringWriter();
+            System.IO.StringWriter writer01 = new System.IO.StringWriter();
             writer.Save(g, writer01);
             return (writer01.GetStringBuilder().ToString());
         }

@@ -18,10 +18,10 @@ namespace Solution.InferenceEngineCore.Helpers
            
             CompressingTurtleWriter writer = new CompressingTurtleWriter();
             // CompressionLevel None keeps the output free of prefix shortening;
-            // TerraGraph.SaveGraphAsTurtleString uses the plain TurtleWriter instead.
+            // TerraGraph.SaveGraphAsTurtleString keeps the default compression instead.
             writer.CompressionLevel = WriterCompressionLevel.None;
 
-            StringWriter writer01 = new StringWriter();
+            System.IO.StringWriter writer01 = new System.IO.StringWriter();
             writer.Save(g, writer01);
             return(writer01.GetStringBuilder().ToString());
         }

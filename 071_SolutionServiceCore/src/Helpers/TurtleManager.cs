@@ -32,7 +32,12 @@ namespace Solution.ServiceCore.Helpers
         ExceptionTarget,
         ExceptionId,
         ExceptionCategory,
-        RunOn
+        RunOn,
+        BusinessClass = Result,
+        DataPoints = Solution,
+        Action = Problem,
+        RunOn_TimeStampPerdicate = Diagnostic,
+        AnObject = RunOn
     }
 
     public enum TurtleEntry
@@ -46,7 +51,9 @@ namespace Solution.ServiceCore.Helpers
         InferredFeedback,
         Schedule,
         Exception,
-        ClearDismissalKnowledge
+        ClearDismissalKnowledge,
+        DismissKnowledge,
+        Situation = Symptom
     }
 
     public enum TurtleSubclassComponent { UserFeedback = 0, InferredFeedback }
@@ -54,12 +61,18 @@ namespace Solution.ServiceCore.Helpers
     /// <summary>
     /// Unknown is 0, which is the default value; this is unlike FeedbackType, whose 0 is
     /// NotAnswered.
+    /// NotHelpful is the feedback inferred for a fix until the user answers; Close is a prompt
+    /// closed without an answer.
     /// </summary>
     public enum Feedback
     {
         Unknown,
         Yes,
         No,
-        IDontKnow
+        IDontKnow,
+        NotHelpful,
+        Close,
+        Unknow = Unknown,
+        UnKnow = Unknown
     }
 }

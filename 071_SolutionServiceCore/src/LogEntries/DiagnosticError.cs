@@ -14,7 +14,7 @@ namespace Solution.ServiceCore.LogEntries
         }
 
         /// <summary>
-        /// Not gated on IsValid. Area is "1", Function is the ID, Action is the version, and Result
+        /// Not gated on IsValid. Area is "6", Function is the ID, Action is the version, and Result
         /// becomes "-".
         /// </summary>
         public static implicit operator TerraIMetricEntry(DiagnosticError logEntry)

@@ -15,7 +15,7 @@ namespace Solution.ServiceCore.LogEntries
         }
 
         /// <summary>
-        /// Not gated on IsValid. For example, ID "D1" with version 7 becomes Area "0", Function
+        /// Not gated on IsValid. For example, ID "D1" with version 7 becomes Area "5", Function
         /// "D1", Action "7", and Result the numeric DetectedResult.
         /// </summary>
         public static implicit operator TerraIMetricEntry(DiagnosticExecuted logEntry)

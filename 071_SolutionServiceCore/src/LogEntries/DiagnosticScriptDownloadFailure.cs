@@ -1,5 +1,4 @@
 using System;
-using MiteVelToolkit.DriverDiagnosticToolkit;
 
 namespace Solution.ServiceCore.LogEntries
 {

@@ -15,7 +15,7 @@ namespace Solution.ServiceCore.LogEntries
         }
 
         /// <summary>
-        /// Not gated on IsValid. No Result is set, so Setup fills it with "-"; Area is "2".
+        /// Not gated on IsValid. No Result is set, so Setup fills it with "-"; Area is "4".
         /// </summary>
         public static implicit operator TerraIMetricEntry(DiagnosticScriptDownloaded logEntry)
         {

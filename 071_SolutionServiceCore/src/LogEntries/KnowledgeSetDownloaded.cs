@@ -14,7 +14,7 @@ namespace Solution.ServiceCore.LogEntries
         }
 
         /// <summary>
-        /// Only Action is set, so Function and Result become "-"; Area is "4".
+        /// Only Action is set, so Function and Result become "-"; Area is "1".
         /// </summary>
         public static implicit operator TerraIMetricEntry(KnowledgeSetDownloaded logEntry)
         {

@@ -16,7 +16,7 @@ namespace Solution.ServiceCore.LogEntries
 
         /// <summary>
         /// Not gated on IsValid. Function is the solution ID, Action is the version and Result is
-        /// the numeric Feedback; Area is "3".
+        /// the numeric Feedback; Area is "10".
         /// </summary>
         public static implicit operator TerraIMetricEntry(SolutionFeedback logEntry)
         {

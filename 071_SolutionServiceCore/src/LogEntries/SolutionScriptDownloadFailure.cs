@@ -1,6 +1,4 @@
 using System;
-using MiteVelToolkit.DriverDiagnosticToolkit;
-using MiteVelToolkit.MiteVelToolkit;
 
 namespace Solution.ServiceCore.LogEntries
 {

@@ -2,22 +2,6 @@ using System;
 
 namespace Solution.ServiceCore.LogEntries
 {
-    /// <summary>
-    /// Enumerates the numeric values assigned to each EventType.
-    /// </summary>
-    public enum EventTypeID
-    {
-        /// <summary>
-        /// Values are the implicit 0 to 4 in declaration order and are sent as the metric Area, so
-        /// reordering or inserting members changes logged data.
-        /// </summary>
-        DiagnosticExecuted,
-        DiagnosticError,
-        DiagnosticScriptDownloaded,
-        SolutionFeedback,
-        KnowledgeSetDownloaded
-    }
-
     public abstract class TerraBaseMetricEntry
     {
         public abstract EventTypeID EventID { get; }
@@ -34,7 +18,7 @@ namespace Solution.ServiceCore.LogEntries
 
         public static TerraIMetricEntry CreateTerraMetricEntry(TerraBaseMetricEntry logEntry)
         {
-            // Area carries the numeric event ID; for example, SolutionFeedback becomes "3".
+            // Area carries the numeric event ID; for example, SolutionFeedback becomes "10".
             var newEntry = new TerraIMetricEntry
                 {
                     Area = GetString((int)logEntry.EventID),

@@ -9,7 +9,6 @@ using Solution.Types.InferenceEngine;
 using Solution.ServiceCore.Helpers;
 using Solution.Types.InferenceEngine.KnowledgeClasses;
 using MiteVelToolkit.App.AppCore;
-using Solution.ServiceCore.Cache;
 
 namespace TerraBL.Providers
 {

@@ -1,0 +1,10 @@
+namespace Solution.Types.InferenceEngine.Enums
+{
+    public enum TimeUnit
+    {
+        Seconds,
+        Minutes,
+        Hours,
+        Days
+    }
+}
