@@ -51,6 +51,7 @@ namespace Solution.Tests
             _harness.GetInstanceOf<SymptomsWatcher>().Shutdown();
             _harness.GetInstanceOf<UserContextComponentWatcher>().Shutdown();
             _harness.Shutdown();
+            Directory.Delete(_root, true);
         }
 
         private void Drop(string name, string turtle)

@@ -186,10 +186,12 @@ sc:CleanDisk a sc:Solution ; sc:Title ""Clean up"" ; sc:FixProbability 40 .
             Func<string, InferenceGram> gram = id => new InferenceGram { Problems = new List<ProblemKnowledge> { new ProblemKnowledge { Id = id } } };
             Action<int> waitFor = count => { for (int i = 0; i < 50 && told.Count < count; i++) Thread.Sleep(100); };
 
+            // The provider does not watch while it reads (750 ms a read): the writes keep clear of that.
             SerializationHelper.SerializeToXml(gram("sc:A"), file);
             waitFor(1);
+            Thread.Sleep(1500);
             SerializationHelper.SerializeToXml(gram("sc:A"), file);
-            Thread.Sleep(2000);
+            Thread.Sleep(1500);
             SerializationHelper.SerializeToXml(gram("sc:B"), file);
             waitFor(2);
 

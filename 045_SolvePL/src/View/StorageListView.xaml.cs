@@ -3,17 +3,12 @@ using System.ComponentModel.Composition;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using SolveAPI.Interfaces;
 using MiteVelToolkit;
 using MiteVelToolkit.BaseClasses;
 using MiteVelToolkit.Configuration;
-using MiteVelToolkit.Diagnostics;
-using MiteVelToolkit.Events;
 using MiteVelToolkit.Localization;
 using MiteVelToolkit.Plugins;
 using SolvePL.ViewModel;
-using MiteVel.Common.Security.Encryption;
-using MiteVel.Common.Security;
 
 namespace SolvePL.View
 {

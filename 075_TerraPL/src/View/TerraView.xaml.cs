@@ -7,7 +7,6 @@ using MiteVelToolkit;
 using MiteVelToolkit.Plugins;
 using System.ComponentModel.Composition;
 using MiteVelToolkit.BaseClasses;
-using MiteVelToolkit.Help;
 using MiteVelToolkit.Localization;
 using MiteVelToolkit.PubSub;
 using MiteVelToolkit.App;

@@ -16,7 +16,6 @@ namespace TerraPL.ViewModel {
 	using Solution.Types.CommandXME;
 	using Solution.Types.InferenceEngine;
 	using Solution.Types.InferenceEngine.KnowledgeClasses;
-	using Solution.Types.InferenceEngine.Phases;
 	
 	using TerraAPI.Factory;
 	using TerraAPI.Providers;

@@ -9,6 +9,12 @@ namespace MiteVelToolkit.BaseClasses
     {
         public event PropertyChangedEventHandler PropertyChanged;
 
+        /// <summary>The dispatcher of the program's UI thread, for work that must run on it.</summary>
+        protected System.Windows.Threading.Dispatcher UIDispatcher
+        {
+            get { return App.AppCore.AppCore.UIDispatcher; }
+        }
+
         protected virtual void OnPropertyChanged(string propertyName)
         {
             PropertyChangedEventHandler handler = PropertyChanged;

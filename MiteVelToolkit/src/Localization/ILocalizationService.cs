@@ -20,7 +20,7 @@ namespace MiteVelToolkit.Localization
         /// The resource under key: the plug-in's, else the host's. A text that is found nowhere
         /// comes back as the key itself, never null.
         /// </summary>
-        object GetLocalizedResource(string pluginName, string key);
+        string GetLocalizedResource(string pluginName, string key);
 
         T GetLocalizedResource<T>(string pluginName, string key);
     }

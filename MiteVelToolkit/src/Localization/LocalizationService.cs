@@ -34,9 +34,10 @@ namespace MiteVelToolkit.Localization
             }
         }
 
-        public object GetLocalizedResource(string pluginName, string key)
+        public string GetLocalizedResource(string pluginName, string key)
         {
-            return Find(pluginName, key) ?? key;
+            object value = Find(pluginName, key);
+            return value != null ? value.ToString() : key;
         }
 
         public T GetLocalizedResource<T>(string pluginName, string key)

@@ -29,5 +29,11 @@ namespace MiteVelToolkit.Plugins
 
         /// <summary>Data handed over by the one who navigates here.</summary>
         void SetData(object data);
+
+        /// <summary>The screen this one is reached from, set before navigating here.</summary>
+        void SetParent(System.Lazy<IPlugin, IPluginMetadata> plugin);
+
+        /// <summary>Shows this screen in the shell.</summary>
+        void NavigateToView();
     }
 }
