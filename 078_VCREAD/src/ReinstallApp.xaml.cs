@@ -211,7 +211,7 @@ namespace VCREAD
         // Yes/No dialog. The returned bool tells the recovery side whether to go on with the
         // mismatched media.
         TaskDialogResult dialogResult = TaskDialogWrapper.Show(this, CAPTION, message, String.Empty, TaskDialogCommonButtons.YesNo, TaskDialogStandardIcon.Information);
-        return (dialogResult == TaskDialogResult.Ok);
+        return (dialogResult == TaskDialogResult.Yes);
       }
 
       return true;
@@ -241,7 +241,7 @@ namespace VCREAD
 
       Mouse.OverrideCursor = Cursors.Wait;
 
-      return (dialogResult == TaskDialogResult.Ok);
+      return (dialogResult == TaskDialogResult.Yes);
     }
 
     private bool OnRecoveryMediaRequired(int discIndex)
