@@ -10,6 +10,11 @@ namespace HistoryAPI {
         /// Gets or sets the id.
         /// </summary>
         public string Id { get; set; }
+
+        /// <summary>
+        /// Gets or sets the kind of entries that changed.
+        /// </summary>
+        public MiteVelToolkit.APIs.HistoryCategory Type { get; set; }
     }
 
     public interface IExportReport

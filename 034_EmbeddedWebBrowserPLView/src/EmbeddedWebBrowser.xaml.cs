@@ -19,7 +19,6 @@ namespace EmbeddedWebBrowserPL.View
     using MiteVelToolkit.APIs;
     using MiteVelToolkit.App;
     using MiteVelToolkit.KnownPath;
-    using MiteVelToolkit.LogManager;
     using MiteVelToolkit.Metrics;
     using MiteVelToolkit.PubSub;
     using MiteVelToolkit.ShowHelp;

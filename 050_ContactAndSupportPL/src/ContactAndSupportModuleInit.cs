@@ -6,13 +6,8 @@ using MiteVelToolkit.Plugins;
 using ContactAndSupportPL.View;
 using MiteVelToolkit;
 using ContactAndSupportPL.ViewModel;
-using ContactAndSupportPL.View.HelpMenu;
 using MiteVelToolkit.PubSub;
-using MiteVelToolkit.SystemInterface;
-using MiteVelToolkit.SystemInterface.WMI;
-using MiteVelToolkit.PubSub.Message;
 using ContactAndSupportAPI;
-using ContactAndSupportPL.View.AboutPELVOVANHubView;
 
 namespace ContactAndSupportPL
 {

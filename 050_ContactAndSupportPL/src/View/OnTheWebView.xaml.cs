@@ -9,9 +9,7 @@ using ContactAndSupportAPI;
 using ContactAndSupportPL.ViewModel;
 using System.Windows.Controls.Primitives;
 using MiteVelToolkit.BaseClasses;
-using MiteVelToolkit.Logging;
 using MiteVelToolkit.Localization;
-using MiteVelToolkit.Helpers;
 
 namespace ContactAndSupportPL.View
 {

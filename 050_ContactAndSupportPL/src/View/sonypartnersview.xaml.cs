@@ -5,16 +5,13 @@ using System.Diagnostics.CodeAnalysis;
 using System.Windows;
 using System.Windows.Controls;
 using ContactAndSupportAPI;
-using ContactAndSupportAPI.Model;
 using ContactAndSupportPL.ViewModel;
 
 using MiteVelToolkit;
 using MiteVelToolkit.APIs;
 using MiteVelToolkit.BaseClasses;
 using MiteVelToolkit.Localization;
-using MiteVelToolkit.NativeInteract;
 using MiteVelToolkit.Plugins;
-using MiteVelToolkit.Utils;
 
 namespace ContactAndSupportPL.View
 {

@@ -1,13 +1,9 @@
 using System.ComponentModel.Composition;
 using ContactAndSupportAPI;
-using ContactAndSupportAPI.Action;
-using ContactAndSupportAPI.Model;
 using MiteVelToolkit.App.AppCore;
 using MiteVelToolkit.BaseClasses;
 using MiteVelToolkit.Localization;
-using MiteVelToolkit.NativeInteract;
 using MiteVelToolkit.Plugins;
-using MiteVelToolkit.Utils;
 
 namespace ContactAndSupportPL.ViewModel
 {

@@ -72,7 +72,9 @@ namespace MiteVelToolkit.App
             Application.Current.Exit += (sender, e) => _exiting = true;
 
             _catalog.Catalogs.Add(new AssemblyCatalog(typeof(BaseBootstrapper).Assembly));
-            Container = new CompositionContainer(_catalog, true);
+            var screensByName = new Plugins.PluginViewExportProvider();
+            Container = new CompositionContainer(_catalog, true, screensByName);
+            screensByName.SourceProvider = Container;
             AppCore.AppCore.ApplicationService = new ContainerApplicationService(Container);
             AppCore.AppCore.PropertyBag[PLUGINS_LOADING] = new EventWaitHandle(false, EventResetMode.ManualReset);
             AppCore.AppCore.StateManager = new StateManager.StateManager();

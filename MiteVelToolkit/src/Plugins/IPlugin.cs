@@ -1,3 +1,4 @@
+using System;
 using System.Windows;
 using MiteVelToolkit.BaseClasses;
 
@@ -29,5 +30,11 @@ namespace MiteVelToolkit.Plugins
 
         /// <summary>Data handed over by the one who navigates here.</summary>
         void SetData(object data);
+
+        /// <summary>The screen above this one, as the one who opens it hands it over.</summary>
+        void SetParent(Lazy<IPlugin, IPluginMetadata> plugin);
+
+        /// <summary>Shows this screen in the shell.</summary>
+        void NavigateToView();
     }
 }

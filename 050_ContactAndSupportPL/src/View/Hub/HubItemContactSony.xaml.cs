@@ -8,7 +8,6 @@ namespace ContactAndSupportPL.View.Hub
     using MiteVelToolkit.BaseClasses;
     using MiteVelToolkit.Metrics;
     using MiteVelToolkit.Plugins;
-    using MiteVelToolkit.SupportApplications;
 
     [PartCreationPolicy(CreationPolicy.Shared)]
     [HubItemExport("CONTACT_AND_SUPPORT", "06.H_HubAreaTitle_2a", "06.H_HubAreaText_2b", "ContactAndSupport_Contact", 10)]

@@ -8,7 +8,6 @@ namespace ContactAndSupportPL.View.Hub
     using MiteVelToolkit.BaseClasses;
     using MiteVelToolkit.Metrics;
     using MiteVelToolkit.Plugins;
-    using MiteVelToolkit.SupportApplications;
 
     [PartCreationPolicy(CreationPolicy.Shared)]    
     [HubItemExport("ABOUT_PELVOVAN", "09.H_HubAreaTitle_3a", "09.H_HubAreaText_3b", "ContactAndSupport_Manual", 30)]

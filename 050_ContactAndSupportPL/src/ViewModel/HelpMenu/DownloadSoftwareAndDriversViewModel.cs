@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel.Composition;
 using System.Windows;
-using MiteVelToolkit.ThreadingTasks;
 using System.Threading.Tasks;
 using System.Windows.Controls;
 using System.Threading;

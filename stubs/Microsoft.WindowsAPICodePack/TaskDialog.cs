@@ -1,0 +1,141 @@
+// Stand-in for the Windows API Code Pack's task dialog (Microsoft.WindowsAPICodePack.Dialogs),
+// which is not served here: a plain modal window with the caption, the text and the caller's
+// buttons. A button runs the caller's Click handler, which closes the dialog with a result.
+using System;
+using System.Collections.ObjectModel;
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace Microsoft.WindowsAPICodePack.Dialogs
+{
+    public enum TaskDialogResult
+    {
+        None,
+        Ok,
+        Yes,
+        No,
+        Cancel,
+        Close
+    }
+
+    public enum TaskDialogStandardIcon
+    {
+        None,
+        Warning,
+        Error,
+        Information,
+        Shield
+    }
+
+    public enum TaskDialogStartupLocation
+    {
+        CenterScreen,
+        CenterOwner
+    }
+
+    public class TaskDialogButton
+    {
+        public TaskDialogButton(string name, string text)
+        {
+            Name = name;
+            Text = text;
+        }
+
+        public string Name { get; set; }
+        public string Text { get; set; }
+        public bool Default { get; set; }
+
+        /// <summary>The shield of a step that asks for administrator rights; shown as a note in the text.</summary>
+        public bool ShowElevationIcon { get; set; }
+
+        public event EventHandler Click;
+
+        internal void RaiseClick()
+        {
+            EventHandler handler = Click;
+            if (handler != null)
+            {
+                handler(this, EventArgs.Empty);
+            }
+        }
+    }
+
+    public class TaskDialog
+    {
+        private Form _form;
+        private TaskDialogResult _result = TaskDialogResult.Cancel;
+
+        public TaskDialog()
+        {
+            Controls = new Collection<TaskDialogButton>();
+        }
+
+        public IntPtr OwnerWindowHandle { get; set; }
+        public bool Cancelable { get; set; }
+        public Collection<TaskDialogButton> Controls { get; private set; }
+        public string InstructionText { get; set; }
+        public string Caption { get; set; }
+        public TaskDialogStandardIcon Icon { get; set; }
+        public string Text { get; set; }
+        public TaskDialogStartupLocation StartupLocation { get; set; }
+
+        /// <summary>
+        /// Shows the dialog until a button's handler closes it, or the user closes it where it is
+        /// Cancelable; that gives Cancel.
+        /// </summary>
+        public TaskDialogResult Show()
+        {
+            _result = TaskDialogResult.Cancel;
+            using (_form = new Form { Text = Caption, FormBorderStyle = FormBorderStyle.FixedDialog, ControlBox = Cancelable,
+                MinimizeBox = false, MaximizeBox = false, AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink })
+            {
+                var layout = new FlowLayoutPanel { FlowDirection = FlowDirection.TopDown, AutoSize = true, Padding = new Padding(12) };
+                if (!string.IsNullOrEmpty(InstructionText))
+                {
+                    layout.Controls.Add(new Label { Text = InstructionText, AutoSize = true, Font = new Font(_form.Font, FontStyle.Bold) });
+                }
+                layout.Controls.Add(new Label { Text = Text, AutoSize = true, MaximumSize = new Size(400, 0) });
+                var buttons = new FlowLayoutPanel { AutoSize = true };
+                foreach (TaskDialogButton control in Controls)
+                {
+                    TaskDialogButton button = control;
+                    var formButton = new Button { Text = button.ShowElevationIcon ? button.Text + " (admin)" : button.Text, AutoSize = true };
+                    formButton.Click += (sender, e) => button.RaiseClick();
+                    buttons.Controls.Add(formButton);
+                    if (button.Default)
+                    {
+                        _form.AcceptButton = formButton;
+                    }
+                }
+                layout.Controls.Add(buttons);
+                _form.Controls.Add(layout);
+                _form.StartPosition = StartupLocation == TaskDialogStartupLocation.CenterOwner && OwnerWindowHandle != IntPtr.Zero
+                    ? FormStartPosition.CenterParent : FormStartPosition.CenterScreen;
+                _form.FormClosing += (sender, e) => e.Cancel = !Cancelable && e.CloseReason == CloseReason.UserClosing && _result == TaskDialogResult.Cancel;
+                IWin32Window owner = OwnerWindowHandle != IntPtr.Zero ? new Owner(OwnerWindowHandle) : null;
+                _form.ShowDialog(owner);
+            }
+            _form = null;
+            return _result;
+        }
+
+        public void Close(TaskDialogResult result)
+        {
+            _result = result;
+            if (_form != null)
+            {
+                _form.Close();
+            }
+        }
+
+        private class Owner : IWin32Window
+        {
+            public Owner(IntPtr handle)
+            {
+                Handle = handle;
+            }
+
+            public IntPtr Handle { get; private set; }
+        }
+    }
+}
