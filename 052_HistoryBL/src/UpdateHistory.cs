@@ -17,8 +17,6 @@ using MiteVelToolkit.App;
 using MiteVelToolkit.Localization;
 using MiteVelToolkit.Metrics;
 using MiteVelToolkit.PubSub;
-using MiteVelToolkit.Support;
-using MiteVel.Utilities.Logger;
 using MiteVel.Utilities.VCUtilities;
 using MiteVel.Utilities.KeyUtilities;
 using ZalsaLia;
@@ -590,7 +588,7 @@ namespace HistoryBL
                                 object[] customData = new object[3]{ 
                                      index.ToString(), 
                                      Path.Combine(htmlFolderPath, htmlReportFileName), 
-                                     Path.Combine(reportFolderPath, htmlReportFileName) };
+                                     Path.Combine(reportFolderPath, snapshotName) };
 
                                 SoftwareData data = new SoftwareData
                                 {
