@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using System.Runtime.InteropServices;
 using NetworkDiagnosticsBL.Entities;
+using NetworkDiagnosticsBL.Win32Apis;
 
 namespace NetworkDiagnosticsBL
 {

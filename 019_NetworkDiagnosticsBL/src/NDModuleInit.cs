@@ -1,6 +1,5 @@
 using System.ComponentModel.Composition;
 using MiteVelToolkit.Plugins;
-using MiteVelToolkit.Framework.UI.Helper;
 using MiteVel.Utilities.KeyUtilities;
 
 namespace NetworkDiagnosticsBL
@@ -20,13 +19,13 @@ namespace NetworkDiagnosticsBL
             // other sessions can wait on it.
             eventHandleNet = SimpleEventSync.GetEventHandle("Global\\VCAgent_ND_WCF_Ready");
             // for VCAgent host.
-            if (MiteVelToolkit.App.AppCore.HostProcess == MiteVelToolkit.App.VCHostProcess.VCAgent)
+            if (MiteVelToolkit.App.AppCore.AppCore.HostProcess == MiteVelToolkit.App.VCHostProcess.VCAgent)
             {
                 // Only the agent process opens this host, so the ready event is set nowhere else;
                 // in any other host the event handle is obtained but never signalled.
                 Wcf.NetworkDiagnosticsHost ndHost = new Wcf.NetworkDiagnosticsHost();
                 ndHost.Open();
-                MiteVelToolkit.App.AppCore.WcfHosts.RegisterHost("ND", ndHost);
+                MiteVelToolkit.App.AppCore.AppCore.WcfHosts.RegisterHost("ND", ndHost);
                 // set wcf ready event
                 if (eventHandleNet != null) eventHandleNet.Set();
             }

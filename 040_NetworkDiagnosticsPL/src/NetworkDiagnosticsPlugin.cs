@@ -3,7 +3,6 @@ using MiteVelToolkit.App.AppCore;
 using MiteVelToolkit.Localization;
 using MiteVelToolkit.Plugins;
 using MiteVelToolkit.PubSub;
-using MiteVelToolkit.UI.NavigationFramework;
 using System.ComponentModel.Composition;
 using NetworkDiagnosticsPL.View;
 

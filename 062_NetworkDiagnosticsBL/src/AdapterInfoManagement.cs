@@ -132,9 +132,9 @@ namespace NetworkDiagnosticsBL
                 {
                     foreach (UnicastIPAddressInformation unicastIPAddressInfo in unicastIPAddressInfoCollection)
                     { 
-                        // Any address that is not IPv6 link-local lands in IPv4Address, and the
-                        // last one seen wins, so a global IPv6 address can overwrite an IPv4 one.
-                        if (!unicastIPAddressInfo.Address.IsIPv6LinkLocal)
+                        // IPv4 addresses land in IPv4Address and IPv6 ones in IPv6Address; the last
+                        // one seen of each wins.
+                        if (unicastIPAddressInfo.Address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork)
                         {
                             baseInfo.IPv4Address = unicastIPAddressInfo.Address.ToString();
                         }

@@ -32,7 +32,7 @@ namespace NetworkDiagnosticsBL
             const string GOOGLE_ADDRESS = "www.google.com";
             const string YAHOO_ADDRESS  = "www.yahoo.com";
             const string BING_ADDRESS   = "www.bing.com";
-            string[] hostList = { GOOGLE_ADDRESS, YAHOO_ADDRESS, BING_ADDRESS };
+            string[] hostList = NDSettings.ProbeHosts(GOOGLE_ADDRESS, YAHOO_ADDRESS, BING_ADDRESS);
 
             HttpWebRequest httpReqwest = null;
             HttpWebResponse httpResponse = null;

@@ -81,8 +81,7 @@ namespace NetworkDiagnosticsBL.Entities
         }
 
         /// <summary>
-        /// Filled with the last unicast address that is not IPv6 link-local, so it may hold a
-        /// global IPv6 address rather than IPv4.
+        /// Filled with the last IPv4 unicast address of the adapter.
         /// </summary>
         public string IPv4Address
         {
@@ -97,7 +96,7 @@ namespace NetworkDiagnosticsBL.Entities
         }
               
         /// <summary>
-        /// Filled with the last IPv6 link-local address, if the adapter has one.
+        /// Filled with the last IPv6 unicast address, if the adapter has one.
         /// </summary>
         public string IPv6Address
         {

@@ -60,7 +60,7 @@ namespace NetworkDiagnosticsBL.Entities
         /// </summary>
         public string IPv4Address
         {
-            // Copied from AdapterBaseInfo.IPv4Address, so it may hold an IPv6 address or be null.
+            // Copied from AdapterBaseInfo.IPv4Address, so it is null for an adapter with no IPv4 address.
             get
             {
                 return m_strIPv4Address;

@@ -9,7 +9,6 @@ using MiteVelToolkit.Localization;
 using MiteVelToolkit.App;
 using MiteVelToolkit.App.AppCore;
 using MiteVelToolkit.Plugins;
-using MiteVelToolkit.UI.NavigationFramework;
 
 namespace NetworkDiagnosticsPL.Converter
 {

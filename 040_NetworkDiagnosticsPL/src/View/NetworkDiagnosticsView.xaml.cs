@@ -2,12 +2,9 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.ComponentModel.Composition;
-using MiteVel.ViewModel;
 using MiteVelToolkit;
 using MiteVelToolkit.Plugins;
 using MiteVelToolkit.Localization;
-using MiteVelResourceStrings;
-using MiteVelNetworkDiagnosticsAPI;
 using NetworkDiagnosticsPL.ViewModel;
 
 namespace NetworkDiagnosticsPL.View

@@ -2,12 +2,10 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 
-using MiteVel.ViewModel;
 using MiteVelToolkit;
 using MiteVelToolkit.Plugins;
 using System.ComponentModel.Composition;
 using MiteVelToolkit.Localization;
-using MiteVelResourceStrings;
 
 
 namespace NetworkDiagnosticsPL.View

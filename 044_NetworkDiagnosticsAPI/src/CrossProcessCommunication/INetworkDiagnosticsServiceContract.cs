@@ -6,9 +6,10 @@ namespace NetworkDiagnosticsAPI.CrossProcessCommunication
     /// <summary>
     /// Only part of INetworkDiagnosticsAPI is exposed to other processes. Events are left out
     /// because a WCF contract carries operations, not .NET events. Callers in another process only
-    /// see what is listed here.
+    /// see what is listed here. GetRouterInfoAsync's callback object can't be sent: the client's
+    /// callback is this contract's callback channel, and the service calls it there.
     /// </summary>
-    [ServiceContract]
+    [ServiceContract(CallbackContract = typeof(IGetRouterInfoCallBack))]
     public interface INetworkDiagnosticsServiceContract
     {
         [OperationContract]

@@ -6,6 +6,7 @@ namespace NetworkDiagnosticsAPI.Entities
         /// NONE is zero, the default when no cellular device is reported.
         /// </summary>
         NONE = 0,
+        Unknown = NONE,
         GSM,
         CDMA
     }

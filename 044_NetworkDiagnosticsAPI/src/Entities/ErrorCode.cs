@@ -9,6 +9,22 @@ namespace NetworkDiagnosticsAPI.Entities
     {
         public ErrorCode() { }
 
+        /// <summary>
+        /// An ErrorCode holds one of the codes below, so a code returned as a long can be kept as an
+        /// ErrorCode and compared with the constants.
+        /// </summary>
+        public long Code { get; private set; }
+
+        public static implicit operator ErrorCode(long code)
+        {
+            return new ErrorCode { Code = code };
+        }
+
+        public static implicit operator long(ErrorCode errorCode)
+        {
+            return errorCode.Code;
+        }
+
         //Internet Issue
         public static long ConnectToInternetSuccess = 10000L;
         public static long ConnectToInternetFailed = 10001L;

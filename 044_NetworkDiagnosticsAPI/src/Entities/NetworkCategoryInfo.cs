@@ -10,7 +10,15 @@ namespace NetworkDiagnosticsAPI.Entities
         Public = 1,
         Home = 2,
         Work = 3,
-        Private = 4
+        Private = 4,
+        /// <summary>
+        /// The names the network page uses: a connection without a known category, the categories
+        /// it tells apart, and no network at all.
+        /// </summary>
+        Invalid = Unknown,
+        PublicNetwork = Public,
+        PrivateNetwork = Private,
+        StandaloneNetwork = 5
     }
     /// <summary>
     /// Store the Network Category for different network adapters

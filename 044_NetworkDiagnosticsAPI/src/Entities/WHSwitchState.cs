@@ -9,6 +9,7 @@ namespace NetworkDiagnosticsAPI.Entities
         /// </summary>
         WHSwitchStateUnknown,
         WHSwitchStateOn,
+        On = WHSwitchStateOn,
         WHSwitchStateOff
     }
     public class WHSwitchStateArgs : EventArgs

@@ -2,6 +2,7 @@ using NetworkDiagnosticsAPI;
 using NetworkDiagnosticsAPI.Entities;
 using NetworkDiagnosticsAPI.CrossProcessCommunication;
 using MiteVelToolkit.App.AppCore;
+using System.ServiceModel;
 
 namespace NetworkDiagnosticsBL.Wcf
 {
@@ -27,12 +28,13 @@ namespace NetworkDiagnosticsBL.Wcf
 
         /// <summary>
         /// Returns first results now, with the callback getting later results, for example router
-        /// manufacturers found by UPnP.
+        /// manufacturers found by UPnP. A client in another process gets them on its callback
+        /// channel.
         /// </summary>
         public bool GetRouterInfoAsync(IGetRouterInfoCallBack callBack, out RouterInfo[] routerInfo)
         {
             var nwDiag = MiteVelToolkit.App.AppCore.ApplicationService.GetInstanceOf<INetworkDiagnosticsAPI>();
-            return nwDiag.GetRouterInfoAsync(callBack, out routerInfo);
+            return nwDiag.GetRouterInfoAsync(callBack ?? OperationContext.Current.GetCallbackChannel<IGetRouterInfoCallBack>(), out routerInfo);
         }
 
         public bool IsIPAddressValid()

@@ -13,18 +13,40 @@ namespace NetworkDiagnosticsBL.Wcf
 {
     /// <summary>
     /// Forwards each contract method to the named pipe service channel, with no logic of its own.
+    /// The router callback of GetRouterInfoAsync comes back on the duplex channel.
     /// </summary>
-    public class NetworkDiagnosticsProxy : ClientBase<INetworkDiagnosticsServiceContract>, INetworkDiagnosticsServiceContract
+    public class NetworkDiagnosticsProxy : DuplexClientBase<INetworkDiagnosticsServiceContract>, INetworkDiagnosticsServiceContract
     {
+        /// <summary>The proxy's end of the callback channel: hands FindComplete to the caller's callback.</summary>
+        [CallbackBehavior(UseSynchronizationContext = false)]
+        private class RouterInfoCallBack : IGetRouterInfoCallBack
+        {
+            public IGetRouterInfoCallBack Target;
+
+            public void FindComplete(RouterInfo[] routerInfo)
+            {
+                if (Target != null) Target.FindComplete(routerInfo);
+            }
+        }
+
+        private readonly RouterInfoCallBack _routerInfoCallBack;
+
         /// <summary>
         /// Both timeouts are set to TimeSpan.MaxValue, so a call or an idle channel never times out
         /// on the client side.
         /// </summary>
         public NetworkDiagnosticsProxy()
+            : this(new RouterInfoCallBack())
+        {
+        }
+
+        private NetworkDiagnosticsProxy(RouterInfoCallBack routerInfoCallBack)
             : base(
+                new InstanceContext(routerInfoCallBack),
                 new NetNamedPipeBinding() { ReceiveTimeout = TimeSpan.MaxValue, SendTimeout = TimeSpan.MaxValue },
                 AgentWcfHost<NetworkDiagnostics, INetworkDiagnosticsServiceContract>.EndpointAddress())
         {
+            _routerInfoCallBack = routerInfoCallBack;
         }
 
         /// <summary>
@@ -83,7 +105,8 @@ namespace NetworkDiagnosticsBL.Wcf
 
         public bool GetRouterInfoAsync(IGetRouterInfoCallBack callBack, out RouterInfo[] routerInfo)
         {
-            return Channel.GetRouterInfoAsync(callBack,out routerInfo);
+            _routerInfoCallBack.Target = callBack;
+            return Channel.GetRouterInfoAsync(null, out routerInfo);
         }
 
         public bool IsIPAddressValid()

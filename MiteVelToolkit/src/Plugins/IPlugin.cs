@@ -1,3 +1,4 @@
+using System;
 using System.Windows;
 using MiteVelToolkit.BaseClasses;
 
@@ -29,5 +30,11 @@ namespace MiteVelToolkit.Plugins
 
         /// <summary>Data handed over by the one who navigates here.</summary>
         void SetData(object data);
+
+        /// <summary>The screen this one was opened from, for its breadcrumbs.</summary>
+        void SetParent(Lazy<IPlugin, IPluginMetadata> plugin);
+
+        /// <summary>Shows this screen in the shell's content frame.</summary>
+        void NavigateToView();
     }
 }
