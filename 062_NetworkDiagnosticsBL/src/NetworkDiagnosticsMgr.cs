@@ -21,10 +21,11 @@ namespace NetworkDiagnosticsBL
     /// <summary>
     /// The network diagnostics, joining the helpers of this assembly: connectivity detectors,
     /// adapter information, devices, Wi-Fi, mobile broadband, services and UPnP.
-    /// The operations of INetworkDiagnosticsServiceContract need the agent's rights: they run here
-    /// in the agent (and in the consoles that run the services in process), and every other process
-    /// hands them to the agent over WCF (NetworkDiagnosticsProxy); false when the agent can't be
-    /// reached. The AutoFix methods are built on the other members and return an ErrorCode value.
+    /// The operations that change the machine (IP release and renew, the DHCP and DNS services,
+    /// enabling and disabling devices) need the agent's rights: they run here in the agent (and in
+    /// the consoles that run the services in process), and every other process hands them to the
+    /// agent's service over WCF (NetworkDiagnosticsProxy); false when the agent can't be reached.
+    /// The AutoFix methods are built on the other members and return an ErrorCode value.
     /// A Windows call that fails, or is missing, gives false like a failed check.
     /// </summary>
     [Export(typeof(INetworkDiagnosticsAPI))]
@@ -100,7 +101,7 @@ namespace NetworkDiagnosticsBL
             }
         }
 
-        /// <summary>True where the contract's operations run in process.</summary>
+        /// <summary>True where the operations that need the agent's rights run in process.</summary>
         private static bool InAgent
         {
             get
@@ -235,13 +236,6 @@ namespace NetworkDiagnosticsBL
         public virtual bool GetNetworkCategoryInfo(out NetworkCategoryInfo[] networkCategoryInfo)
         {
             networkCategoryInfo = null;
-            if (!InAgent)
-            {
-                NetworkCategoryInfo[] result = null;
-                bool done = Agent(proxy => proxy.GetNetworkCategoryInfo(out result));
-                networkCategoryInfo = result;
-                return done;
-            }
             try
             {
                 dynamic networkListManager = new NetworkListManager();
@@ -264,10 +258,6 @@ namespace NetworkDiagnosticsBL
 
         public virtual bool InitializeConnectivityNotifications()
         {
-            if (!InAgent)
-            {
-                return Agent(proxy => proxy.InitializeConnectivityNotifications());
-            }
             NetworkChange.NetworkAddressChanged -= OnNetworkAddressChanged;
             NetworkChange.NetworkAddressChanged += OnNetworkAddressChanged;
             return true;
@@ -275,10 +265,6 @@ namespace NetworkDiagnosticsBL
 
         public virtual bool FinalizeConnectivityNotifications()
         {
-            if (!InAgent)
-            {
-                return Agent(proxy => proxy.FinalizeConnectivityNotifications());
-            }
             NetworkChange.NetworkAddressChanged -= OnNetworkAddressChanged;
             return true;
         }
@@ -323,13 +309,6 @@ namespace NetworkDiagnosticsBL
         public virtual bool GetRouterInfoSync(out RouterInfo[] routerInfo)
         {
             routerInfo = null;
-            if (!InAgent)
-            {
-                RouterInfo[] result = null;
-                bool done = Agent(proxy => proxy.GetRouterInfoSync(out result));
-                routerInfo = result;
-                return done;
-            }
             try
             {
                 RouterInfoOperate routerInfoOperate = new RouterInfoOperate();
@@ -344,13 +323,6 @@ namespace NetworkDiagnosticsBL
         public virtual bool GetRouterInfoAsync(IGetRouterInfoCallBack callBack, out RouterInfo[] routerInfo)
         {
             routerInfo = null;
-            if (!InAgent)
-            {
-                RouterInfo[] result = null;
-                bool done = Agent(proxy => proxy.GetRouterInfoAsync(callBack, out result));
-                routerInfo = result;
-                return done;
-            }
             try
             {
                 RouterInfoOperate routerInfoOperate = new RouterInfoOperate();
@@ -403,10 +375,6 @@ namespace NetworkDiagnosticsBL
         /// <summary>True when a connected adapter has an IPv4 address of its own (not 0.0.0.0 or 169.254.x.x).</summary>
         public virtual bool IsIPAddressValid()
         {
-            if (!InAgent)
-            {
-                return Agent(proxy => proxy.IsIPAddressValid());
-            }
             AdapterConnectedInfo[] adapterConInfoList;
             return AdapterInfoManagement.GetAdapterConnectedInfo(out adapterConInfoList)
                 && adapterConInfoList.Any(a => IsValidIPv4(a.IPv4Address));
