@@ -6,7 +6,7 @@ namespace MiteVel.Utilities.VCUtilities
     /// A category with an empty or null MainCategoryID counts as a main category. Any other value
     /// marks it as a sub-category of the category with that ID.
     /// </summary>
-    public class SoftewareCategory
+    public class SoftwareCategory
     {
         #region Attributes region
         private string _smid = string.Empty;
@@ -46,7 +46,7 @@ namespace MiteVel.Utilities.VCUtilities
         /// Repeats the field initializers, so a new instance starts with every string empty rather
         /// than null.
         /// </summary>
-        public SoftewareCategory()
+        public SoftwareCategory()
         {
             _smid = string.Empty;
             _categoryName = string.Empty;

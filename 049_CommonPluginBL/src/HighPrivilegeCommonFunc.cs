@@ -466,7 +466,7 @@ namespace CommonPluginBL
             int exitCode = -1;
             if (AppCore.HostProcess == VCHostProcess.VCGUIConsole || AppCore.HostProcess == VCHostProcess.VCCoreServiceConsole)
             {
-                VCCommonFunc.Instance.ExecuteWinSchtasksExe(arguments, out exitCode);
+                VCCommonFunc.Instance.ExecuteWinSchtasksExe(arguments, ref exitCode);
             }
             else
             {
@@ -670,7 +670,7 @@ namespace CommonPluginBL
         }
 
         /// <summary>
-        /// bIsSSD is written through out on both paths. When the agent cannot be reached it keeps
+        /// bIsSSD is written through ref on both paths. When the agent cannot be reached it keeps
         /// its incoming value and the method returns false.
         /// </summary>
         public bool IsSSD(uint index, ref bool bIsSSD)
@@ -679,7 +679,7 @@ namespace CommonPluginBL
 
             if (AppCore.HostProcess == VCHostProcess.VCGUIConsole || AppCore.HostProcess == VCHostProcess.VCCoreServiceConsole)
             {
-                result = VCCommonFunc.Instance.IS_SSD(index, out bIsSSD);
+                result = VCCommonFunc.Instance.IS_SSD(index, ref bIsSSD);
             }
             else
             {
@@ -689,7 +689,7 @@ namespace CommonPluginBL
                     HighPrivilegeCommonFuncProxy client = new HighPrivilegeCommonFuncProxy();
                     if (HighPrivilegeCommonFuncProxy.WaitForWcf(out client))
                     {
-                        result = client.IsSSD(index, out bIsSSD);
+                        result = client.IsSSD(index, ref bIsSSD);
                         client.Close();
                     }
                 }

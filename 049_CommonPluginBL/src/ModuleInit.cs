@@ -15,10 +15,8 @@ using CommonPluginBL.TalneniaCommonWcf;
 using MiteVel.Utilities.VCUtilities;
 using MiteVelToolkit.AuditMode;
 using MiteVel.Utilities.KeyUtilities;
-using CommonPluginBL.Models;
 using MiteVelToolkit.HighPrivilegeCommonFunc;
 using MiteVelToolkit.APIs;
-using MiteVelToolkit.WMI;
 namespace CommonPluginBL
 {
     /// <summary>

@@ -5,7 +5,6 @@ using MiteVelToolkit;
 using MiteVelToolkit.App;
 using MiteVelToolkit.PubSub.ProcessBridge;
 using MiteVelToolkit.Plugins;
-using MiteVelToolkit.LogHelper.LogHelpers;
 
 namespace ProcessBridgeBL
 {

@@ -5,7 +5,7 @@ using System.IO;
 using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
 
-namespace ElroLio
+namespace MiteVel.Utilities.KeyUtilities
 {
     /// <summary>
     /// This class implements a simple wrapper for the XML classes. The methods in this
@@ -1244,42 +1244,35 @@ namespace ElroLio
             // IsRemainingSpaceEnough has run once.
             return xmlSize / 1024 + 1;
         }
-        [DllImport("kernel32.dll")]
-        static extern bool GetDiskFreeSpaceEx(string lpDirectoryName,
-            out ulong lpFreeBytesAvailable, out ulong lpTotalNumberOfBytes,
-            out ulong lpTotalNumberOfFreeBytes);
-
         /// <summary>
         /// Returns true only when the serialized document fits in the free bytes available to the
-        /// caller on the drive of the path. Any exception, or a null or empty path, yields false,
-        /// so SaveXml and SaveXmlForUpdate then write nothing and report failure.
+        /// caller on the drive (the mounted volume) of the path. Any exception, or a null or empty
+        /// path, yields false, so SaveXml and SaveXmlForUpdate then write nothing and report failure.
         /// </summary>
         public bool IsRemainingSpaceEnough(string path)
         {
             bool ret = false;
-            ulong freespace, totalDiskSpace, totalFreeSpace;
-            freespace = totalDiskSpace = totalFreeSpace = 0;
-            string tempPath = String.Empty;
+            long freespace = 0;
             MemoryStream xmlStream = new MemoryStream();
             try
             {
                 if (!string.IsNullOrEmpty(path))
                 {
-                    // This is a guess at the drive letter. It is kept only if the pattern below
-                    // matches the path.
-                    tempPath = path.Substring(0, 1);
-                    // The pattern needs a drive letter, a colon and a backslash, as in
-                    // "D:\logs\a.xml". For relative or UNC paths the drive letter is taken from
-                    // the current directory.
-                    string pattern = @"\b[a-z]:\\.*";
-                    MatchCollection mc = Regex.Matches(path, pattern,
-                                                       RegexOptions.IgnoreCase);
-                    if (mc.Count <= 0)
+                    // The drive is the one whose root is the longest start of the full path, as
+                    // "D:\" for "D:\logs\a.xml" or the mount point of a Unix path. A relative path
+                    // is taken from the current directory.
+                    string fullPath = Path.GetFullPath(path);
+                    DriveInfo drive = null;
+                    foreach (DriveInfo candidate in DriveInfo.GetDrives())
                     {
-                        tempPath = Environment.CurrentDirectory.Substring(0, 1);
+                        string root = candidate.RootDirectory.FullName;
+                        if (fullPath.StartsWith(root, StringComparison.OrdinalIgnoreCase)
+                            && (drive == null || root.Length > drive.RootDirectory.FullName.Length))
+                        {
+                            drive = candidate;
+                        }
                     }
-                    tempPath = tempPath + @":\";
-                    GetDiskFreeSpaceEx(tempPath, out freespace, out totalDiskSpace, out totalFreeSpace);
+                    freespace = drive.AvailableFreeSpace;
                     // The size is measured by serializing the whole document into memory. A large
                     // document is therefore built twice per save, once here and once by the real
                     // Save.
@@ -1287,9 +1280,7 @@ namespace ElroLio
                     // The byte count is kept in xmlSize so that getXmlSize can report it after the
                     // check.
                     xmlSize = Convert.ToUInt64(xmlStream.Length);
-                    // The return value of GetDiskFreeSpaceEx is ignored. If the call fails,
-                    // freespace stays 0 and any non-empty document counts as too large.
-                    if (xmlSize > freespace)
+                    if (xmlStream.Length > freespace)
                     {
                         ret = false;
                     }

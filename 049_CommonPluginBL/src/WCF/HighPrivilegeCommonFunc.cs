@@ -9,7 +9,6 @@ using MiteVelToolkit.HighPrivilegeCommonFunc;
 using MiteVelToolkit.App;
 using MiteVelToolkit.StateManager;
 using System.Management;
-using CommonPluginBL.Models;
 using System.IO;
 using System.Net.NetworkInformation;
 namespace CommonPluginBL.WCF
