@@ -32,8 +32,13 @@ namespace MiteVel.Utilities.VCUtilities
         /// <summary>The updater's program below Program Files (the 32-bit one on a 64-bit system).</summary>
         private const string VU5_START_PATH = @"Sony\PELVOVAN Update 5\PELVOVANUpdt.exe";
 
-        /// <summary>The tool that checks the recovery partition (P1); its exit code is the state.</summary>
-        private const string CHECK_P1_FILE = "CheckP1.exe";
+        /// <summary>
+        /// The recovery tools (VCR) below Program Files, among them the one that checks the
+        /// recovery partition (P1), whose exit code is the state; and their registry key.
+        /// </summary>
+        private const string VCR_PATH = @"Sony\PELVOVAN Care Recovery";
+        private const string CHECK_P1_FILE = "CheckRecoveryPartition.exe";
+        private const string REGISTRY_SUB_KEY_VCR = @"SOFTWARE\Sony Corporation\PELVOVAN Care Recovery";
         private const int RECOVERY_PARTITION_NOT_FOUND = 8;
 
         /// <summary>Countries by the code of their sales region, as GetRegionEnumValue gives it.</summary>
@@ -273,13 +278,10 @@ namespace MiteVel.Utilities.VCUtilities
             return ReadValue(REGISTRY_SUB_KEY_MITEVEL, strItem);
         }
 
-        /// <summary>
-        /// A value of the recovery tools. They keep their values under the product's key, where the
-        /// other parts read the same values (FullRDVDSet) with GetRegistryValue.
-        /// </summary>
+        /// <summary>A value of the recovery tools (VCR), such as InstallFlg.</summary>
         public static string GetVCRRegistryValue(string strItem)
         {
-            return ReadValue(REGISTRY_SUB_KEY_MITEVEL, strItem);
+            return ReadValue(REGISTRY_SUB_KEY_VCR, strItem);
         }
 
         public static bool IsRegistryValueExistent(string strItem)
@@ -755,7 +757,12 @@ namespace MiteVel.Utilities.VCUtilities
         /// <summary>True when the recovery partition's check tool is installed.</summary>
         public static bool IsCheckP1Exist()
         {
-            return File.Exists(Path.Combine(VCPathManager.VCProgramFilesPath, CHECK_P1_FILE));
+            return File.Exists(CheckP1Path());
+        }
+
+        private static string CheckP1Path()
+        {
+            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles), VCR_PATH, CHECK_P1_FILE);
         }
 
         /// <summary>
@@ -766,7 +773,7 @@ namespace MiteVel.Utilities.VCUtilities
         {
             try
             {
-                ProcessStartInfo startInfo = new ProcessStartInfo(Path.Combine(VCPathManager.VCProgramFilesPath, CHECK_P1_FILE))
+                ProcessStartInfo startInfo = new ProcessStartInfo(CheckP1Path())
                 {
                     UseShellExecute = false,
                     CreateNoWindow = true
