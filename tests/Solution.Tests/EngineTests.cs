@@ -222,6 +222,11 @@ sc:WifiOff a sc:Symptom ; sc:TimeStamp ""2024-05-01T10:00:00Z"" .");
             {
                 _toasts.Add(itemsState);
             }
+
+            public void NotifyUserAsync(bool pelvovanGatePriority, string notification, string action, NotificationType type, ToastDuration duration, string description) { }
+            public void SetSystemTrayIconAsync(MiteVelToolkit.SystemStateIcon iconState) { }
+            public void SetSystemTrayTooltipAsync(string tooltip) { }
+            public void SetSytemTrayIconAnimationAsync(MiteVelToolkit.SystemStateIcon iconState, object[] icons, int msStepTime, TrayIconAnimationBehavior behavior) { }
         }
     }
 }
