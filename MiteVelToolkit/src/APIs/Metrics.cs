@@ -75,3 +75,13 @@ namespace MiteVelToolkit.APIs
         public double? Value { get; set; }
     }
 }
+
+namespace MiteVelToolkit.APIs
+{
+    /// <summary>Uploads the stored usage metrics once an upload is due.</summary>
+    public interface IMetricsSaveUpload
+    {
+        bool TimeToUpload(DateTime currentDateTime);
+        void UploadMetrics(DateTime currentDateTime);
+    }
+}
