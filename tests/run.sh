@@ -9,7 +9,7 @@ export MONO_IOMAP=all MONO_REGISTRY_PATH="$(mktemp -d)"
 passed=0 failed=0 status=0
 for dll in tests/*/bin/Debug/*.Tests.dll; do
   xml="$(mktemp)"
-  mono "$runner" "$dll" -noshadow -xml "$xml" || status=1
+  timeout 900 mono "$runner" "$dll" -noshadow -xml "$xml" || status=1
   p=$(grep -o '<assembly [^>]* passed="[0-9]*"' "$xml" | sed 's/.*passed="\([0-9]*\)"/\1/')
   f=$(grep -o '<assembly [^>]* failed="[0-9]*"' "$xml" | sed 's/.*failed="\([0-9]*\)"/\1/')
   passed=$((passed + ${p:-0})) failed=$((failed + ${f:-1}))
