@@ -9,7 +9,6 @@ using System.Windows.Resources;
 using System.Runtime.InteropServices;
 using System.Windows.Threading;
 using System.Collections.Concurrent;
-using SelfHealServices;
 using System.ComponentModel.Composition;
 using MiteVel.Utilities.VCUtilities;
 using MiteVelToolkit.Styles;

@@ -6,7 +6,6 @@ using System.Windows.Interop;
 using System.Windows.Threading;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
-using SelfHealServices;
 using System.ComponentModel.Composition;
 using MiteVel.Utilities.VCUtilities;
 using MiteVelToolkit.Styles;
@@ -124,7 +123,7 @@ namespace SelfHealUpdate
         {
             // The owner HWND makes the task dialog modal to this window instead of floating free.
             TaskDialogResult tr = AccFunctions.ShowTaskDialog("PELVOVAN Care", VCComm.ReadResourceValue("PELVOVANResource", "VPBcancel"), "",
-            TaskDialogStandardButtons.Yes | TaskDialogStandardButtons.No,
+            (int)(TaskDialogStandardButtons.Yes | TaskDialogStandardButtons.No),
             TaskDialogStandardIcon.None,
             new WindowInteropHelper(this).Handle);
 

@@ -21,7 +21,6 @@ using System.Security.Cryptography.X509Certificates;
 
 using MiteVel.Utilities.VCUtilities;
 using MiteVel.Utilities.KeyUtilities;
-using MiteVel.Utilities.ProcSrv;
 
 using System.ComponentModel.Composition;
 using MiteVelToolkit.Metrics;
@@ -554,12 +553,12 @@ namespace SelfHealUpdate
                 foreach (Patch p in installedPatchArray)
                 {
                     MetricsController.LogItem("SelfHeal", "InstalledPatch", p.FileName);
-                    SoftwareDataGroup group = SoftwareDataGroup.Driver;
-                    // In the history, Critical patches are grouped as Software and all others as
-                    // Driver.
+                    SoftwareDataGroup group = SoftwareDataGroup.Other;
+                    // In the history, Critical patches are grouped as Critical and all others as
+                    // Other, the groups the history reads back.
                     if (p.PatchPriority.Equals("Critical"))
                     {
-                        group = SoftwareDataGroup.Software;
+                        group = SoftwareDataGroup.Critical;
                     }
                     patchList.Add(new SoftwareData()
                     {

@@ -11,7 +11,8 @@ namespace SelfHeal
         PELVOVANStatusReport,
         HDDiagnostics,
         DiskAndRegCleaner,
-        Other
+        Other,
+        None
     }
 
     /// <summary>

@@ -5,6 +5,10 @@ namespace SelfHeal
         None,
         Normal,
         Critical,
+
+        /// <summary>Every patch, whatever its priority, as the launchers and the installer ask.</summary>
+        All,
+        NonCritical = All,
     }
 
     /// <summary>
@@ -14,7 +18,9 @@ namespace SelfHeal
     {
         Undefined,
         InProgress,
+        StatusUpdating = InProgress,
         Completed,
+        StatusFinished = Completed,
         Canceled,
         Error,
         Timeout

@@ -82,7 +82,7 @@ namespace SelfHealBL
                 // is restored.
                 if (PELVOVANUpdateCheckMgr.PELVOVANUpdateIsEnbale())
                 {
-                    MiteVelToolkit.App.AppCore.UIDispatcher.Invoke((Action)(() =>
+                    MiteVelToolkit.App.AppCore.AppCore.UIDispatcher.Invoke((Action)(() =>
                     {
                         if (navigationManager != null)
                         {
@@ -92,7 +92,7 @@ namespace SelfHealBL
                 }
                 else if (MiteVel.Utilities.VCUtilities.AuditMode.InAudit())
                 {
-                    MiteVelToolkit.App.AppCore.UIDispatcher.Invoke((Action)(() =>
+                    MiteVelToolkit.App.AppCore.AppCore.UIDispatcher.Invoke((Action)(() =>
                     {
                         string message = GetStringResource("FeatureNotSupportedInAuditMessage");
                         string caption = GetStringResource("02.00_Logo_A");
@@ -106,7 +106,7 @@ namespace SelfHealBL
                 }
                 else if (_userAccessControl.Value.IsUACDisabled())
                 {
-                    MiteVelToolkit.App.AppCore.UIDispatcher.Invoke((Action)(() =>
+                    MiteVelToolkit.App.AppCore.AppCore.UIDispatcher.Invoke((Action)(() =>
                     {
                         string caption = GetStringResource("02.00_Logo_A");
                         string message = GetStringResource("NoticeForUACSetting");
@@ -137,7 +137,7 @@ namespace SelfHealBL
                         // is still restored before the early return.
                         if (!_launchBrower.IsConnectionAllowed(true, true))
                         {
-                            MiteVelToolkit.App.AppCore.UIDispatcher.Invoke((Action)(() =>
+                            MiteVelToolkit.App.AppCore.AppCore.UIDispatcher.Invoke((Action)(() =>
                             {
                                 if (navigationManager != null)
                                 {
@@ -204,7 +204,7 @@ namespace SelfHealBL
                             {
                                 string caption = GetStringResource("02.00_Logo_A");
                                 string text = GetStringResource("14.01_Notification_19");
-                                MiteVelToolkit.App.AppCore.UIDispatcher.Invoke((Action)(() =>
+                                MiteVelToolkit.App.AppCore.AppCore.UIDispatcher.Invoke((Action)(() =>
                                 {
                                     TaskDialogResult tResult = Utilities.ShowTaskDialog(caption, text, "", 1, TaskDialogStandardIcon.Information);
                                 }), System.Windows.Threading.DispatcherPriority.DataBind);
@@ -212,7 +212,7 @@ namespace SelfHealBL
                         }
 
                         //notify update finished.
-                        MiteVelToolkit.App.AppCore.UIDispatcher.Invoke((Action)(() =>
+                        MiteVelToolkit.App.AppCore.AppCore.UIDispatcher.Invoke((Action)(() =>
                         {
                             if (navigationManager != null)
                             {

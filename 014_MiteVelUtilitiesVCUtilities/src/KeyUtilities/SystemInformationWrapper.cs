@@ -7,6 +7,7 @@ using System.Linq;
 using System.Management;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
+using Microsoft.Win32;
 
 namespace MiteVel.Utilities.KeyUtilities
 {
@@ -24,10 +25,33 @@ namespace MiteVel.Utilities.KeyUtilities
             get { return _instance; }
         }
 
-        /// <summary>The model, as Win32_ComputerSystem gives it.</summary>
+        /// <summary>
+        /// The model, as Win32_ComputerSystem gives it; where WMI can't answer, the firmware's
+        /// product name that Windows keeps in HKLM\HARDWARE\DESCRIPTION\System\BIOS.
+        /// </summary>
         public bool GetModelName(ref string strModelName)
         {
-            return Read("SELECT Model FROM Win32_ComputerSystem", "Model", ref strModelName);
+            if (Read("SELECT Model FROM Win32_ComputerSystem", "Model", ref strModelName))
+            {
+                return true;
+            }
+            try
+            {
+                using (RegistryKey bios = Registry.LocalMachine.OpenSubKey(@"HARDWARE\DESCRIPTION\System\BIOS"))
+                {
+                    string model = bios != null ? bios.GetValue("SystemProductName") as string : null;
+                    if (string.IsNullOrEmpty(model))
+                    {
+                        return false;
+                    }
+                    strModelName = model.Trim();
+                    return true;
+                }
+            }
+            catch (Exception)
+            {
+                return false;
+            }
         }
 
         /// <summary>The serial number of the BIOS.</summary>

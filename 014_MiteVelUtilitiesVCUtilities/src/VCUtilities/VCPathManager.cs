@@ -91,10 +91,10 @@ namespace MiteVel.Utilities.VCUtilities
             get { return Path.Combine(SelfHealFolderPath, "AllSelfHealReport.xml"); }
         }
 
-        /// <summary>The name of the downloaded patch catalog inside SelfHealFolderPath.</summary>
+        /// <summary>The downloaded patch catalog, in SelfHealFolderPath.</summary>
         public static string VUUpdateFilePath
         {
-            get { return "SelfHealUpdate.xml"; }
+            get { return Path.Combine(SelfHealFolderPath, "SelfHealUpdate.xml"); }
         }
 
         public static string HotTopicFolderPath

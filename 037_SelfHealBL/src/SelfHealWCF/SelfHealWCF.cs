@@ -6,7 +6,6 @@ using System.Security.Principal;
 using MiteVelToolkit;
 using MiteVelToolkit.App;
 using MiteVelToolkit.PubSub;
-using MiteVelToolkit.Security;
 using MiteVelToolkit.WcfHelper;
 using MiteVelToolkit.Logger;
 
@@ -54,14 +53,14 @@ namespace SelfHealBL.SelfHealWCF
             }
             // When the lock is not granted nothing runs and 0 is returned, the same as "nothing
             // installed".
-            if (MiteVelToolkit.App.AppCore.StateManager.RequestLock(this, MiteVelToolkit.StateManager.LockType.SelfHeal))
+            if (MiteVelToolkit.App.AppCore.AppCore.StateManager.RequestLock(this, MiteVelToolkit.StateManager.LockType.SelfHeal))
             {
                 exitCode = Utilities.GetEixtCodeFromProgram(fileName, commandLine, workDirecotry, waitExist);
             }
             // Releases whenever the lock is held, which includes a lock taken by another holder.
-            if (MiteVelToolkit.App.AppCore.StateManager.IsLocked(MiteVelToolkit.StateManager.LockType.SelfHeal))
+            if (MiteVelToolkit.App.AppCore.AppCore.StateManager.IsLocked(MiteVelToolkit.StateManager.LockType.SelfHeal))
             {
-                MiteVelToolkit.App.AppCore.StateManager.ReleaseLock(MiteVelToolkit.StateManager.LockType.SelfHeal);
+                MiteVelToolkit.App.AppCore.AppCore.StateManager.ReleaseLock(MiteVelToolkit.StateManager.LockType.SelfHeal);
             }
             return exitCode;
         }

@@ -15,6 +15,9 @@ namespace MiteVelToolkit.Localization
 
         /// <summary>The full path of the folder that holds the current language's files.</summary>
         string GetLangPath();
+
+        /// <summary>The region and culture of the language, such as US\en-US, as the suite's programs take it.</summary>
+        string GetRegionFolder();
     }
 
     /// <summary>
@@ -31,6 +34,19 @@ namespace MiteVelToolkit.Localization
         public string GetLangPath()
         {
             return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, GetCurrentCultureName());
+        }
+
+        public string GetRegionFolder()
+        {
+            string culture = GetCurrentCultureName();
+            try
+            {
+                return new RegionInfo(culture).TwoLetterISORegionName + "\\" + culture;
+            }
+            catch (ArgumentException)
+            {
+                return "US\\en-US";
+            }
         }
     }
 

@@ -71,7 +71,7 @@ namespace SelfHealPL.View.Hub
         {
         }
 
-        public event EventHandler<MiteVelToolkit.BaseClasses.HubItemTextEventArgs> TextChange;
+        public event EventHandler<MiteVelToolkit.Plugins.HubItemTextEventArgs> TextChange;
 
         #endregion
 
