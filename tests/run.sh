@@ -6,10 +6,12 @@ cd "$(dirname "$0")/.."
 dotnet build Suite.slnx -nologo -v q -clp:ErrorsOnly || exit 1
 runner="$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 export MONO_IOMAP=all MONO_REGISTRY_PATH="$(mktemp -d)"
+# WinForms code (the task dialog, the tools' message pump) needs a display: the tests get a virtual one where there is one.
+run=(mono); command -v xvfb-run >/dev/null && run=(xvfb-run -a mono)
 passed=0 failed=0 status=0
 for dll in tests/*/bin/Debug/*.Tests.dll; do
   xml="$(mktemp)"
-  mono "$runner" "$dll" -noshadow -xml "$xml" || status=1
+  "${run[@]}" "$runner" "$dll" -noshadow -xml "$xml" || status=1
   p=$(grep -o '<assembly [^>]* passed="[0-9]*"' "$xml" | sed 's/.*passed="\([0-9]*\)"/\1/')
   f=$(grep -o '<assembly [^>]* failed="[0-9]*"' "$xml" | sed 's/.*failed="\([0-9]*\)"/\1/')
   passed=$((passed + ${p:-0})) failed=$((failed + ${f:-1}))

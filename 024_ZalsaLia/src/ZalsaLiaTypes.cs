@@ -1,8 +1,5 @@
 using System;
 using System.Windows.Forms;
-using Talnenia.talneniaTools;
-using JalreZa.F02_PCPerformanceEnhancer;
-using MiteVelToolkit.Utilities;
 
 namespace ZalsaLia
 {

@@ -1725,7 +1725,7 @@ namespace OneClickCarePL.ViewModel
             // "en".
             osLanguage = lang.Substring(0, lang.IndexOf("-"));
 
-            SystemInformationWrapper.GetSerialNumber(out serialNum);
+            SystemInformationWrapper.GetSerialNumber(ref serialNum);
 
             // The Category parameter encodes the battery result. Ok gives "Batt1", Recommended
             // gives "Batt2", and any other result leaves the category empty.

@@ -104,52 +104,61 @@ namespace JalreZa
 
             if (_toolManager != null)
             {
-                Marshal.ReleaseComObject(_toolManager);
+                ReleaseComObject(_toolManager);
             }
         }
 
+
+        /// <summary>Releases a tool of the library; only a COM object holds a reference count to release.</summary>
+        private static void ReleaseComObject(object tool)
+        {
+            if (Marshal.IsComObject(tool))
+            {
+                Marshal.ReleaseComObject(tool);
+            }
+        }
 
         public static void ReleaseTools()
         {
             if (_memCompact != null)
             {
-                Marshal.ReleaseComObject(_memCompact);
+                ReleaseComObject(_memCompact);
                 _memCompact = null;
             }
 
             if (_netBooster != null)
             {
-                Marshal.ReleaseComObject(_netBooster);
+                ReleaseComObject(_netBooster);
                 _netBooster = null;
             }
 
             if (_programAccelerator != null)
             {
-                Marshal.ReleaseComObject(_programAccelerator);
+                ReleaseComObject(_programAccelerator);
                 _programAccelerator = null;
             }
 
             if (_regCleaner != null)
             {
-                Marshal.ReleaseComObject(_regCleaner);
+                ReleaseComObject(_regCleaner);
                 _regCleaner = null;
             }
 
             if (_regCompactor != null)
             {
-                Marshal.ReleaseComObject(_regCompactor);
+                ReleaseComObject(_regCompactor);
                 _regCompactor = null;
             }
 
             if (_diskDefrag != null)
             {
-                Marshal.ReleaseComObject(_diskDefrag);
+                ReleaseComObject(_diskDefrag);
                 _diskDefrag = null;
             }
 
             if (_pcCleanup != null)
             {
-                Marshal.ReleaseComObject(_pcCleanup);
+                ReleaseComObject(_pcCleanup);
                 _pcCleanup = null;
             }
         }

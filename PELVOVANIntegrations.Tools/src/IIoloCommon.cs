@@ -29,35 +29,41 @@ namespace PELVOVANIntegrations.Tools
         void ShowLicenseWarnings();
     }
 
-    /// <summary>The licence's state, by the names the parts use.</summary>
+    /// <summary>
+    /// The licence's state, as the tools' library numbers it. The parts name the same states in
+    /// several ways (the activation page's texts show which: "will expire soon" is the trial's
+    /// text, "could not connect" the one for a date too far in the past), so those names are aliases.
+    /// </summary>
     public enum IoloLicenseStatus
     {
+        /// <summary>No licence: the upsell is offered.</summary>
         Unknown,
-        Uninitialized,
-        NotFound,
-        Trial,
-        Registered,
-        Subscribed,
-        Perpetual,
+        Uninitialized = Unknown,
+        NotFound = Unknown,
+        NotActivated = Unknown,
         LicensedNotActivated,
-        NotActivated,
+        Trial,
+        WillExpireSoon = Trial,
+        Registered,
+        Subscribed = Registered,
+        Perpetual = Registered,
         GracePeriod,
         Graceperiod = GracePeriod,
-        InGracePeriod,
-        WillExpireSoon,
+        InGracePeriod = GracePeriod,
         Expired,
-        Disabled,
+        LicensedTrialExpired = Expired,
         DateInTheFuture,
+        Disabled = DateInTheFuture,
         DateTooInPast,
-        CouldNotConnectToInternet
+        CouldNotConnectToInternet = DateTooInPast
     }
 
-    /// <summary>What a licence call gave, by the names the parts use.</summary>
+    /// <summary>What a licence call gave, as the tools' library numbers it; 0 is success.</summary>
     public enum IoloLicenseErrorCodes
     {
         None,
-        NoError,
-        LicSuccess,
+        NoError = None,
+        LicSuccess = None,
         UnLicensed,
         InvalidLicense,
         InvalidActivationRequest,
@@ -72,6 +78,7 @@ namespace PELVOVANIntegrations.Tools
         MiteVelMemory,
         MiteVelNetwork,
         MiteVelProgram,
+        OCC,
         DISPLAY,
         IXBI,
         VDLS,

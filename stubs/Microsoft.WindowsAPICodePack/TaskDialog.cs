@@ -1,7 +1,7 @@
 // Stand-in for the Windows API Code Pack's task dialog (Microsoft.WindowsAPICodePack.Dialogs),
 // which is not served here: a plain modal window with the caption, the text and the buttons. A
 // standard button closes the dialog with its result; a caller's button runs the caller's Click
-// handler, which closes the dialog with a result.
+// handler, which closes the dialog with a result; a Closing handler may keep it open.
 using System;
 using System.Collections.ObjectModel;
 using System.Drawing;
@@ -30,7 +30,8 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
         No,
         Cancel,
         Retry,
-        Close
+        Close,
+        CustomButtonClicked
     }
 
     public enum TaskDialogStandardIcon
@@ -73,6 +74,21 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
                 handler(this, EventArgs.Empty);
             }
         }
+    }
+
+    /// <summary>A caller's button shown as a link with a line of explanation under its text.</summary>
+    public class TaskDialogCommandLink : TaskDialogButton
+    {
+        public TaskDialogCommandLink(string name, string text, string instruction)
+            : base(name, string.IsNullOrEmpty(instruction) ? text : text + "\n" + instruction)
+        {
+        }
+    }
+
+    /// <summary>The result the dialog is closing with; a handler may cancel the closing.</summary>
+    public class TaskDialogClosingEventArgs : System.ComponentModel.CancelEventArgs
+    {
+        public TaskDialogResult TaskDialogResult { get; set; }
     }
 
     public class TaskDialog
@@ -145,8 +161,20 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
             return _result;
         }
 
+        /// <summary>Raised before the dialog closes with a result; Cancel keeps it open.</summary>
+        public event EventHandler<TaskDialogClosingEventArgs> Closing;
+
         public void Close(TaskDialogResult result)
         {
+            var closing = new TaskDialogClosingEventArgs { TaskDialogResult = result };
+            if (Closing != null)
+            {
+                Closing(this, closing);
+            }
+            if (closing.Cancel)
+            {
+                return;
+            }
             _result = result;
             if (_form != null)
             {

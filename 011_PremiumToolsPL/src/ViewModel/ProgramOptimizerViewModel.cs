@@ -73,7 +73,7 @@ namespace PremiumToolsPL.ViewModel
         private bool _deleteJunk = true;
         
         [Import]
-        private ITalneniaCommon _talneniaCommon;
+        private IIoloCommon _talneniaCommon;
         [Import]
         private ILaunchBrowser _launchBrowser;
 
@@ -375,7 +375,7 @@ namespace PremiumToolsPL.ViewModel
 
             if (_launchBrowser.IsConnectionAllowed(true, true))
             {
-                _talneniaCommon.DisplayUpsellOrLicenseMaintenancePage(_talneniaCommon.TalneniaStatus, TalneniaLicenseSource.OCC);
+                _talneniaCommon.DisplayUpsellOrLicenseMaintenancePage(_talneniaCommon.IoloStatus, IoloLicenseSource.OCC);
             }
         }
 
@@ -409,12 +409,12 @@ namespace PremiumToolsPL.ViewModel
                 {
                     CancelOptimize(null, null);
 
-                    TalneniaLicenseStatus licenseStatus = default(TalneniaLicenseStatus);
+                    IoloLicenseStatus licenseStatus = default(IoloLicenseStatus);
                     int trialExpirationDate = 0;
                     string productPartName = string.Empty;
                     string genericName = string.Empty;
-                    _talneniaCommon.RefreshLicenseStatus(ref licenseStatus, ref trialExpirationDate, ref productPartName, ref genericName, true);
-                    if (licenseStatus == TalneniaLicenseStatus.LicensedTrialExpired)
+                    _talneniaCommon.RefreshLicenseStatus(out licenseStatus, out trialExpirationDate, out productPartName, out genericName, true);
+                    if (licenseStatus == IoloLicenseStatus.LicensedTrialExpired)
                     {
                         IsPopupContactTalneniaDialog();
                     }
@@ -620,7 +620,7 @@ namespace PremiumToolsPL.ViewModel
             _progress.EnableCancelButton = true;
             _progress.Title = progressBarCaption;
             _progress.IsIndeterminateProgress = true;
-            _progress.ToolBranding = _programOptimizer.ToolBranding;
+            _progress.ToolBranding = ((ICommonTool)_programOptimizer).ToolBranding;
             _progress.IsVisible = true;
             _progress.Description = progressBarActionArea;
             _progress.InOCC = false;
@@ -732,7 +732,7 @@ namespace PremiumToolsPL.ViewModel
                             // objects are released before the machine is shut down.
                             if (Shutdown)
                             {
-                                _talneniaCommon.ReleaseTalneniaObjects();
+                                _talneniaCommon.ReleaseIoloObjects();
                                 SysUtils.ShutdownOrRestart(false);
                             }
                         }
@@ -805,7 +805,7 @@ namespace PremiumToolsPL.ViewModel
             _progress.EnableCancelButton = true;
             _progress.Title = progressBarCaption;
             _progress.IsIndeterminateProgress = true;
-            _progress.ToolBranding = _programOptimizer.ToolBranding;
+            _progress.ToolBranding = ((ICommonTool)_programOptimizer).ToolBranding;
             _progress.IsVisible = true;
             _progress.InOCC = false;
             _progress.Description = progressBarActionArea;

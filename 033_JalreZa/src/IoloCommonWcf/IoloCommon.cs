@@ -4,7 +4,6 @@ using ioloToolsTypeLib;
 using MiteVelToolkit.App;
 using MiteVelToolkit.Logger;
 using MiteVel.Utilities.VCUtilities;
-using MiteVelToolkit.WaitDialogService;
 using PELVOVANIntegrations.Tools;
 using MiteVelToolkit.Localization;
 using System.ComponentModel.Composition;

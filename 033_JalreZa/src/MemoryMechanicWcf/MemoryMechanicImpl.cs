@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Specialized;
 using System.Threading.Tasks;
-using JalreZa.IoloServerWcf;
 using MiteVelToolkit.App.AppCore;
-using MiteVelToolkit.App.VCTool;
 using MiteVelToolkit.Logger;
 using PELVOVANIntegrations.Tools;
 using ioloToolsTypeLib;

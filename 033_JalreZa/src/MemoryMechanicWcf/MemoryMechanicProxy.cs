@@ -20,7 +20,7 @@ namespace JalreZa.MemoryMechanicWcf
 		public MemoryMechanicProxy(InstanceContext callbackInstance)
 			: base(
 				callbackInstance, new NetNamedPipeBinding { ReceiveTimeout = TimeSpan.MaxValue, SendTimeout = TimeSpan.MaxValue },
-				new EndpointAddress(MemoryMechanicHost.EndpointAddress()))
+				new EndpointAddress(MemoryMechanicHost.EndpointAddress().Uri))
 		{
 		}
 

@@ -17,7 +17,7 @@ namespace JalreZa.NetBoosterWcf
         public NetBoosterProxy(InstanceContext callbackInstance)
             : base(
                 callbackInstance, new NetNamedPipeBinding { ReceiveTimeout = TimeSpan.MaxValue, SendTimeout = TimeSpan.MaxValue },
-                new EndpointAddress(NetBoosterHost.EndpointAddress()))
+                new EndpointAddress(NetBoosterHost.EndpointAddress().Uri))
         {
         }
 

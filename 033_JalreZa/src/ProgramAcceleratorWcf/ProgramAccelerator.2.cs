@@ -6,7 +6,6 @@ using System.ServiceModel;
 using System.Xml;
 using MiteVel.Utilities.VCUtilities;
 using MiteVelToolkit.App.AppCore;
-using MiteVelToolkit.App.VCTool;
 using MiteVelToolkit.Localization;
 using MiteVelToolkit.Logger;
 using MiteVelToolkit.WcfLocalization;

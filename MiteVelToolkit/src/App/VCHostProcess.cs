@@ -38,8 +38,9 @@ namespace MiteVelToolkit.App
         Agent = VCAgent,
         agent = VCAgent,
 
-        /// <summary>The administrative service.</summary>
+        /// <summary>The administrative service; the premium tools' services name it iolo.</summary>
         VCAdmin,
+        iolo = VCAdmin,
 
         /// <summary>Console hosts that run the services' classes in process.</summary>
         VCGUIConsole,
@@ -48,7 +49,6 @@ namespace MiteVelToolkit.App
         EmergencyLaunch,
         Service,
         VCOut_Process,
-        iolo,
         Console,
         TerraMain,
         PELVOVANUpdate,

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.ComponentModel;
 
 namespace MiteVelToolkit.BaseClasses
@@ -22,6 +23,22 @@ namespace MiteVelToolkit.BaseClasses
             {
                 handler(this, new PropertyChangedEventArgs(propertyName));
             }
+        }
+
+        /// <summary>Stores the value and, when it differs from the field's, tells the bindings.</summary>
+        protected void Set<T>(string propertyName, ref T field, T value)
+        {
+            if (!EqualityComparer<T>.Default.Equals(field, value))
+            {
+                field = value;
+                OnPropertyChanged(propertyName);
+            }
+        }
+
+        /// <summary>Has WPF ask the commands again whether they can run.</summary>
+        protected void OnRefreshCommandsRequested()
+        {
+            System.Windows.Input.CommandManager.InvalidateRequerySuggested();
         }
     }
 }

@@ -13,6 +13,9 @@ namespace MiteVelToolkit.Localization
 
         void SetUICulture(CultureInfo culture);
 
+        /// <summary>The name of the UI culture, such as "en-US".</summary>
+        string UICulture { get; }
+
         /// <summary>Registers the resources of a plug-in; null or "" for the host's own.</summary>
         void AssignResourcesForPlugin(string pluginName, ResourceManager resourceManager);
 

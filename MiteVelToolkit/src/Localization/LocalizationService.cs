@@ -26,6 +26,11 @@ namespace MiteVelToolkit.Localization
             Thread.CurrentThread.CurrentUICulture = culture;
         }
 
+        public string UICulture
+        {
+            get { return _culture.Name; }
+        }
+
         public void AssignResourcesForPlugin(string pluginName, ResourceManager resourceManager)
         {
             lock (_resources)

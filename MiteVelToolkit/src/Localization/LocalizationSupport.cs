@@ -32,6 +32,19 @@ namespace MiteVelToolkit.Localization
         {
             return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, GetCurrentCultureName());
         }
+
+        /// <summary>The two-letter region of the UI culture, such as "US"; empty for a culture of no region.</summary>
+        public string GetCurrentRegion()
+        {
+            try
+            {
+                return new RegionInfo(GetCurrentCultureName()).TwoLetterISORegionName;
+            }
+            catch (ArgumentException)
+            {
+                return string.Empty;
+            }
+        }
     }
 
     /// <summary>Raised when the localized parts of the shell are to be filled again.</summary>

@@ -5,10 +5,20 @@ namespace MiteVelToolkit.PubSub
     {
     }
 
-    /// <summary>Asks one-click care to tune the system up; EventPublisher names who asked.</summary>
+    /// <summary>
+    /// Asks one-click care to tune the system up; EventPublisher names who asked, Options the tools
+    /// to run (None: the ones the tune-up settings choose).
+    /// </summary>
     public class SystemTuneupXME : BaseXME
     {
         public string EventPublisher { get; set; }
+        public Tuneup Options { get; set; }
+    }
+
+    /// <summary>The tools a tune-up runs.</summary>
+    public enum Tuneup
+    {
+        None
     }
 
     /// <summary>Asks the self-heal plug-in to run (EventTarget "-launchSefHeal").</summary>

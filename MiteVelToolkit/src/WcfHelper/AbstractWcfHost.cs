@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel.Composition;
 using System.Diagnostics;
 using System.ServiceModel;
+using System.ServiceModel.Description;
 
 namespace MiteVelToolkit.WcfHelper
 {
@@ -15,6 +16,24 @@ namespace MiteVelToolkit.WcfHelper
     public abstract class AbstractWcfHost<TService, TContract>
     {
         private ServiceHost _host;
+        private ServiceEndpoint _endPoint;
+
+        /// <summary>
+        /// The endpoint Open() listens on; a host may tune its contract's operations before it opens.
+        /// </summary>
+        public ServiceEndpoint EndPoint
+        {
+            get
+            {
+                if (_endPoint == null)
+                {
+                    _endPoint = new ServiceEndpoint(ContractDescription.GetContract(typeof(TContract)),
+                        new NetNamedPipeBinding { ReceiveTimeout = TimeSpan.MaxValue, SendTimeout = TimeSpan.MaxValue },
+                        new EndpointAddress(ListenAddress()));
+                }
+                return _endPoint;
+            }
+        }
 
         /// <summary>The address the host listens at: this session's pipe for TContract.</summary>
         public static EndpointAddress EndpointAddress()
@@ -36,9 +55,7 @@ namespace MiteVelToolkit.WcfHelper
         public void Open()
         {
             _host = CreateServiceHost();
-            _host.AddServiceEndpoint(typeof(TContract),
-                new NetNamedPipeBinding { ReceiveTimeout = TimeSpan.MaxValue, SendTimeout = TimeSpan.MaxValue },
-                ListenAddress());
+            _host.AddServiceEndpoint(EndPoint);
             _host.Open();
         }
 
