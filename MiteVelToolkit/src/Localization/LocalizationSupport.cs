@@ -18,6 +18,9 @@ namespace MiteVelToolkit.Localization
 
         /// <summary>The region and culture of the language, such as US\en-US, as the suite's programs take it.</summary>
         string GetRegionFolder();
+
+        /// <summary>The two-letter region of the UI culture, such as "US".</summary>
+        string GetCurrentRegion();
     }
 
     /// <summary>
@@ -46,6 +49,19 @@ namespace MiteVelToolkit.Localization
             catch (ArgumentException)
             {
                 return "US\\en-US";
+            }
+        }
+
+        /// <summary>The two-letter region of the UI culture, such as "US"; empty for a culture of no region.</summary>
+        public string GetCurrentRegion()
+        {
+            try
+            {
+                return new RegionInfo(GetCurrentCultureName()).TwoLetterISORegionName;
+            }
+            catch (ArgumentException)
+            {
+                return string.Empty;
             }
         }
     }
