@@ -9,5 +9,9 @@ namespace ManageMySoftwareAPI
         None = 0,
         Restart = 1,
         ShutDown,
+        Shutdown = ShutDown,
+
+        /// <summary>A restart that an installation waits for to go on.</summary>
+        Restart_ContinueToInstall,
     }
 }

@@ -11,7 +11,7 @@ namespace ManageMySoftwareAPI
     /// SoftwareUpdateType below starts at 0 instead, so the two enums' numbers do not line up.
     /// </summary>
     public enum SoftwareType { Updates = 1, AtoNose, Unknown = 0 };
-    public enum SoftwareUpdateType { Updates, AtoNose };
+    public enum SoftwareUpdateType { Updates, AtoNose, AnyVersionUpdate };
 
     /// <summary>
     /// Grouping used to place an entry; its numeric order runs NewSoftware = 0 to AvailableSoftware
@@ -23,6 +23,13 @@ namespace ManageMySoftwareAPI
         PELVOVANSoftware,
         OtherPELVOVANSoftware,
         AvailableSoftware,
+
+        // The sections of the software page, after the four above.
+        NotInstalled,
+        NotApproved,
+        NeedUpdate,
+        CanBeUpdated,
+        SoftwareUpdate,
     }
 
     /// <summary>

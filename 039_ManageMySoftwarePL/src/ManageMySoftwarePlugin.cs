@@ -28,8 +28,9 @@ namespace ManageMySoftwarePL
         /// </summary>
         public void Initialize()
         {
-            // Only marks the module as ready for the host; no views or services are set up here.
             this.IsInitialized = true;
+            // The page opens on the switch "ViewManageMySoftware", on the UI thread.
+            MiteVelToolkit.App.CrossModuleCommunication<MiteVelToolkit.PubSub.CommandLineParametersXME>.Subscribe(ShowPage, MiteVelToolkit.App.DispatchThread.UI);
         }
 
         /// <summary>

@@ -5,13 +5,11 @@ using System.Windows;
 using MiteVelToolkit;
 using MiteVelToolkit.App;
 using MiteVelToolkit.Logger;
-using MiteVelToolkit.ModuleManager;
 using MiteVelToolkit.Plugins;
 using MiteVelToolkit.PubSub;
 using SoftwareHubPL.ViewModel;
 using MiteVelToolkit.ContextMenuLaunchApp;
 using MiteVelToolkit.Localization;
-using MiteVelToolkit.Options;
 
 namespace SoftwareHubPL
 {

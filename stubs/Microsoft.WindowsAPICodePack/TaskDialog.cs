@@ -30,7 +30,8 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
         No,
         Cancel,
         Retry,
-        Close
+        Close,
+        CustomButtonClicked
     }
 
     public enum TaskDialogStandardIcon
@@ -143,6 +144,12 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
             }
             _form = null;
             return _result;
+        }
+
+        /// <summary>Closes the dialog from a caller's button.</summary>
+        public void Close()
+        {
+            Close(TaskDialogResult.CustomButtonClicked);
         }
 
         public void Close(TaskDialogResult result)

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows.Controls;
 using LearnPL.ViewModel;
 using MiteVelToolkit;
+using App = MiteVelToolkit.App.AppCore; // App.AppCore is the framework's AppCore class
 using MiteVelToolkit.App;
 
 namespace LearnPL.View
@@ -11,7 +12,6 @@ namespace LearnPL.View
     using System.IO;
     using MiteVelToolkit.Plugins;
     using System.Windows;
-    using LearnPL.Model.DataProvider;
     using MiteVelToolkit.Localization;
     using MiteVelToolkit.BaseClasses;
     using System.Windows.Media;

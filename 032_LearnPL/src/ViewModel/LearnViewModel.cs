@@ -13,6 +13,7 @@ using LearnPL.View;
 using LearnAPI;
 using MiteVel.Utilities.VCUtilities;
 using MiteVelToolkit;
+using App = MiteVelToolkit.App.AppCore; // App.AppCore is the framework's AppCore class
 using MiteVelToolkit.BaseClasses;
 using MiteVelToolkit.Localization;
 using MiteVelToolkit.Plugins;

@@ -18,7 +18,6 @@ using System.Windows.Interop;
 using MiteVelToolkit.PubSub;
 using MiteVelToolkit.Plugins;
 using MiteVelToolkit.AuditMode;
-using MiteVelToolkit.Logging;
 using MiteVel.Utilities;
 using MiteVel.Common;
 

@@ -98,6 +98,19 @@ namespace Solution.InferenceEngineCore.Graphs
             return (int)node.AsValuedNode().AsInteger();
         }
 
+        /// <summary>
+        /// The version the knowledge set is updated in (its sc:Version), or null when it names
+        /// none.
+        /// </summary>
+        public int? GetProblemSetVersion()
+        {
+            if (!GetTriplesWithSubjectPredicate(SolutionKnowledgeNode, VersionNode).Any())
+            {
+                return null;
+            }
+            return GetVersion();
+        }
+
         /****
          * Given a Diagnostic Subject Node, find the appropriate ProblemSet  Version
          * Used by GetActionsService to diagnose which Actions should be part

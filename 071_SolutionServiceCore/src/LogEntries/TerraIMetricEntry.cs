@@ -39,6 +39,14 @@ namespace Solution.ServiceCore.LogEntries
             }
         }
 
+        /// <summary>
+        /// For the log entries (TerraBaseMetricEntry), which convert to a TerraIMetricEntry.
+        /// </summary>
+        public static void LogItem(TerraIMetricEntry metricEntry)
+        {
+            LogItem((IMetricEntry)metricEntry);
+        }
+
         private static void LogInBackground(Object metricEntry)
         {
             try

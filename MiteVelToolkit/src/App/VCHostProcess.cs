@@ -63,13 +63,18 @@ namespace MiteVelToolkit.App
         TALNENIA,
         SystemProcess,
         StandardUser,
-        PrivilegeNotRequired,
         ManageMyUpdate,
-        ITSupportApp,
         HostProcess64Bit,
         HostProcess32Bit,
         HPC,
         CommonSerive,
-        Client
+        Client,
+
+        /// <summary>
+        /// The tray by what it does for the plug-ins: it runs without elevation at every logon
+        /// (Learn's -updatelearninfo) and holds the tray menu (the software hub's links).
+        /// </summary>
+        PrivilegeNotRequired = TRAY,
+        ITSupportApp = TRAY
     }
 }

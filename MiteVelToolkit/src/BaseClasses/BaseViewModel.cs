@@ -23,5 +23,12 @@ namespace MiteVelToolkit.BaseClasses
                 handler(this, new PropertyChangedEventArgs(propertyName));
             }
         }
+
+        /// <summary>Stores value in field and tells the bindings of propertyName.</summary>
+        protected void Set<T>(string propertyName, ref T field, T value)
+        {
+            field = value;
+            OnPropertyChanged(propertyName);
+        }
     }
 }

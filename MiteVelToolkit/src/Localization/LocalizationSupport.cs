@@ -15,6 +15,9 @@ namespace MiteVelToolkit.Localization
 
         /// <summary>The full path of the folder that holds the current language's files.</summary>
         string GetLangPath();
+
+        /// <summary>The region of the UI culture, such as "US" for en-US.</summary>
+        string GetCurrentRegion();
     }
 
     /// <summary>
@@ -31,6 +34,19 @@ namespace MiteVelToolkit.Localization
         public string GetLangPath()
         {
             return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, GetCurrentCultureName());
+        }
+
+        /// <summary>"US" where the UI culture names no country.</summary>
+        public string GetCurrentRegion()
+        {
+            try
+            {
+                return new RegionInfo(GetCurrentCultureName()).TwoLetterISORegionName;
+            }
+            catch (ArgumentException)
+            {
+                return "US";
+            }
         }
     }
 

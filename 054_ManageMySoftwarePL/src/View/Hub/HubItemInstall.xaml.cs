@@ -10,8 +10,9 @@ using MiteVelToolkit.Metrics;
 using MiteVelToolkit.Plugins;
 using MiteVelToolkit.PubSub;
 using MiteVelToolkit.UserAccessControl;
-using MiteVelToolkit.VCPluginDataBaseStateMgr;
+using HighPrivilegeCommonFunc = MiteVelToolkit.HighPrivilegeCommonFunc;
 using MiteVel.Utilities;
+using VCUtilities = MiteVel.Utilities.VCUtilities;
 using Microsoft.WindowsAPICodePack.Dialogs;
 using System.Windows.Interop;
 using System.Threading;
@@ -415,7 +416,7 @@ namespace ManageMySoftwarePL.View.Hub
                     );
             // Invoke blocks until every setting is applied, so Show below sees a fully configured
             // dialog.
-            MiteVelToolkit.App.AppCore.UIDispatcher.Invoke(uiAction, System.Windows.Threading.DispatcherPriority.DataBind);
+            MiteVelToolkit.App.AppCore.AppCore.UIDispatcher.Invoke(uiAction, System.Windows.Threading.DispatcherPriority.DataBind);
             return dlg.Show();
         }
 
