@@ -13,6 +13,7 @@ namespace Solution.Updater.Model
     using System.Xml.Schema;
 
     using Solution.InferenceEngineCore.Graphs;
+    using Solution.InferenceEngineCore.Helpers;
     using Solution.ServiceCore.Helpers;
     using Solution.ServiceCore.LogEntries;
     using Solution.Updater.Model.ServiceReference;
@@ -204,12 +205,12 @@ namespace Solution.Updater.Model
 
             var scripts = scriptTriples
                               .SelectMany(scriptTriple => SolutionKnowledge.GetTriplesWithSubjectPredicate(scriptTriple.Subject, SolutionKnowledge.RdfTypeNode), (scriptTriple, subjectTriple) => new { scriptTriple, subjectTriple })
-                              .Where(t => t.subjectTriple.Object.ToString() == "sc:Triage" || t.subjectTriple.Object.ToString() == "sc:Solution")
+                              .Where(t => t.subjectTriple.Object.ForceTerseNamespace() == "sc:Triage" || t.subjectTriple.Object.ForceTerseNamespace() == "sc:Solution")
                               .Select(t => new ScriptDownloadData
                                                {
-                                                   ScriptUrl = t.scriptTriple.Object.ToString().Replace("sc:", string.Empty) + ".ps1",
-                                                   ScriptType = t.subjectTriple.Object.ToString() == "sc:Triage" ? ScriptType.Diagnostic : ScriptType.Solution,
-                                                   Id = t.scriptTriple.Subject.ToString().Replace("sc:", string.Empty),
+                                                   ScriptUrl = t.scriptTriple.Object.ForceTerseNamespace().Replace("sc:", string.Empty) + ".ps1",
+                                                   ScriptType = t.subjectTriple.Object.ForceTerseNamespace() == "sc:Triage" ? ScriptType.Diagnostic : ScriptType.Solution,
+                                                   Id = t.scriptTriple.Subject.ForceTerseNamespace().Replace("sc:", string.Empty),
                                                    Version = SolutionKnowledge.GetProblemSetVersion() ?? 0
                                                })
                               .Distinct(new ScriptDownloadDataComparer())

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using MiteVel.Utilities.KeyUtilities;
@@ -11,7 +12,15 @@ namespace LearnBL
 	public class ParseLearnInstallerLog
     {
         #region Const
-        private const string PATH_LEARNINSTALLERLOG = @"C:\ProgramData\Sony Corporation\PELVOVAN Care Learn\LearnInstallerLog.xml";
+        // Under the machine's ProgramData folder (C:\ProgramData), wherever that is.
+        private static string PATH_LEARNINSTALLERLOG
+        {
+            get
+            {
+                return Path.Combine(Environment.GetEnvironmentVariable("ProgramData") ?? Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
+                    @"Sony Corporation\PELVOVAN Care Learn\LearnInstallerLog.xml");
+            }
+        }
         #endregion
 
         /// <summary>
