@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.ComponentModel.Composition;
+using System.ComponentModel.Composition.Hosting;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -34,14 +36,26 @@ namespace Software.Tests
         /// <summary>The tray (the host that runs without elevation) with the given plug-ins.</summary>
         private class TrayHost : VCAppHarness
         {
-            public TrayHost(params string[] plugins)
+            private readonly Type[] _modules;
+
+            /// <summary>
+            /// modules: module classes of a plug-in whose screens MEF can't read here (WPF), taken
+            /// alone.
+            /// </summary>
+            public TrayHost(Type[] modules, params string[] plugins)
             {
+                _modules = modules;
                 var startInfo = new HarnessStartInfo { RootPluginFolder = AppDomain.CurrentDomain.BaseDirectory, InitializePlugins = true, LogName = "Software.log" };
                 foreach (string plugin in plugins)
                 {
                     startInfo.Plugins.Add(new SimplePluginDefinition(plugin, Aspect.BL));
                 }
                 Run(startInfo);
+            }
+
+            protected override void ConfigureHostCatalogs(AggregateCatalog catalog)
+            {
+                catalog.Catalogs.Add(new TypeCatalog(_modules));
             }
 
             protected override void ConfigureHost()
@@ -71,6 +85,43 @@ namespace Software.Tests
                 + "</Movie></Language></ChangeItem>";
         }
 
+        private class Launcher : MiteVelToolkit.ContextMenuLaunchApp.ILaunchApp
+        {
+            public readonly List<string> Launched = new List<string>();
+
+            public void LaunchApplication(string application, string arguments)
+            {
+                Launched.Add(application + " " + arguments);
+            }
+        }
+
+        [Fact]
+        public void TheTrayOffersTheSoftwareHubsLinksWhereTheSettingEnablesThem()
+        {
+            File.WriteAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Configuration.xml"),
+                "<Configuration><ManageMyUpdate><EnableGURU value=\"true\"/></ManageMyUpdate></Configuration>");
+            var menus = new List<MiteVelToolkit.ContextMenuLaunchApp.TrayMenuItem[]>();
+            EventHandler<MiteVelToolkit.ContextMenuLaunchApp.TrayMenuItemCollection> changed = (sender, e) => { lock (menus) menus.Add(e.MenuItems.ToArray()); };
+            MiteVelToolkit.ContextMenuLaunchApp.TrayIconManager.MenuChanged += changed;
+            var launcher = new Launcher();
+            var host = new TrayHost(new[] { Type.GetType("SoftwareHubPL.SoftwareHubPlugIn, SoftwareHubPL", true) });
+            try
+            {
+                host.Container.ComposeExportedValue<MiteVelToolkit.ContextMenuLaunchApp.ILaunchApp>(launcher);
+                for (int i = 0; i < 50 && menus.Count < 3; i++) Thread.Sleep(100);
+                var menu = menus.Last();
+                Assert.Equal(new[] { 90, 100, 110 }, menu.Select(m => m.Order));
+                foreach (var item in menu) item.ClickAction();
+                Assert.Equal(new[] { "NorlaLia.exe -updates", "NorlaLia.exe -software", "NorlaLia.exe ViewMessages" }, launcher.Launched);
+            }
+            finally
+            {
+                MiteVelToolkit.ContextMenuLaunchApp.TrayIconManager.MenuChanged -= changed;
+                host.Shutdown();
+                File.Delete(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Configuration.xml"));
+            }
+        }
+
         [Fact]
         public void UpdateLearnInfoBringsTheInstallersLogIntoTheLearnCatalog()
         {
@@ -86,7 +137,7 @@ namespace Software.Tests
             File.WriteAllText(log, "<LearnInstallerLog>" + Change("Paint", "Add", "paint.wmv") + Change("Music", "Update", "music.wmv")
                 + Change("Movies", "Delete", string.Empty) + Change("Music", "Rename", "no.wmv") + "</LearnInstallerLog>");
 
-            var host = new TrayHost("CommonPlugin", "Learn");
+            var host = new TrayHost(new Type[0], "CommonPlugin", "Learn");
             try
             {
                 CrossModuleCommunication<CommandLineParametersXME>.Publish(new CommandLineParametersXME { CommandLineParameters = new[] { "-UpdateLearnInfo" } });
