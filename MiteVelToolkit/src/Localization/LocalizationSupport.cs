@@ -16,7 +16,10 @@ namespace MiteVelToolkit.Localization
         /// <summary>The full path of the folder that holds the current language's files.</summary>
         string GetLangPath();
 
-        /// <summary>The region of the UI culture, such as "US" for en-US.</summary>
+        /// <summary>The region and culture of the language, such as US\en-US, as the suite's programs take it.</summary>
+        string GetRegionFolder();
+
+        /// <summary>The region of the language, such as "US" (the first part of GetRegionFolder).</summary>
         string GetCurrentRegion();
     }
 
@@ -36,17 +39,22 @@ namespace MiteVelToolkit.Localization
             return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, GetCurrentCultureName());
         }
 
-        /// <summary>"US" where the UI culture names no country.</summary>
-        public string GetCurrentRegion()
+        public string GetRegionFolder()
         {
+            string culture = GetCurrentCultureName();
             try
             {
-                return new RegionInfo(GetCurrentCultureName()).TwoLetterISORegionName;
+                return new RegionInfo(culture).TwoLetterISORegionName + "\\" + culture;
             }
             catch (ArgumentException)
             {
-                return "US";
+                return "US\\en-US";
             }
+        }
+
+        public string GetCurrentRegion()
+        {
+            return GetRegionFolder().Split('\\')[0];
         }
     }
 
