@@ -164,6 +164,12 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
         /// <summary>Raised before the dialog closes with a result; Cancel keeps it open.</summary>
         public event EventHandler<TaskDialogClosingEventArgs> Closing;
 
+        /// <summary>Closes the dialog from a caller's button.</summary>
+        public void Close()
+        {
+            Close(TaskDialogResult.CustomButtonClicked);
+        }
+
         public void Close(TaskDialogResult result)
         {
             var closing = new TaskDialogClosingEventArgs { TaskDialogResult = result };
