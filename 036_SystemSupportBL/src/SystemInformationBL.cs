@@ -12,7 +12,6 @@ namespace SystemSupportBL
     using MiteVel.Utilities.VCUtilities;
     using MiteVel.Utilities.VCUtilities.FileSecurity;
     using MiteVel.Utilities.KeyUtilities;
-    using MiteVel.Utilities.LogUtilities;
     using MiteVelToolkit.APIs;
     using MiteVelToolkit.App;
     using MiteVelToolkit.HighPrivilegeCommonFunc;

@@ -2,13 +2,11 @@ namespace SystemSupportBL
 {
     using System.ComponentModel.Composition;
     using MiteVel.Utilities.KeyUtilities;
-    using MiteVel.Utilities.UtilityLoader;
     using MiteVel.Utilities.VCUtilities;
     using MiteVelToolkit.App;
     using MiteVelToolkit.HighPrivilegeCommonFunc;
     using MiteVelToolkit.PubSub;
     using MiteVelToolkit.Plugins;
-    using MiteVelToolkit.Shared;
 
     [Export(typeof(IModuleInit))]
     [PartCreationPolicy(CreationPolicy.Shared)]

@@ -18,7 +18,7 @@ namespace VCWebServer.ListenerUtilities
         /// <summary>
         /// READ INFo path.
         /// </summary>
-        private const string SYSTEM_INFO_SUB_PATH = "\\Sony Corporation\\PELVOVAN Care\\LocalSite\\SystemInfo\\SystemInformation.xml";
+        private const string SYSTEM_INFO_SUB_PATH = "\\Sony Corporation\\PELVOVAN Care\\Localsite\\SystemInfo\\SystemInformation.xml";
       
         #endregion //Const and Readonly Variables
 

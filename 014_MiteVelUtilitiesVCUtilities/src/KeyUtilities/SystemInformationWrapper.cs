@@ -13,7 +13,7 @@ namespace MiteVel.Utilities.KeyUtilities
     /// <summary>
     /// The machine's facts, read from WMI (Windows Management Instrumentation), and its network
     /// state. A fact that can't be read leaves the caller's value as it was and the call returns
-    /// false; where WMI is missing, that is every WMI fact.
+    /// false. Where the runtime has no WMI, MachineFacts reads the same facts from this machine.
     /// </summary>
     public class SystemInformationWrapper
     {
@@ -233,6 +233,10 @@ namespace MiteVel.Utilities.KeyUtilities
                         }
                     }
                 }
+            }
+            catch (NotImplementedException)
+            {
+                values.AddRange(MachineFacts.Query(query, property));
             }
             catch (Exception)
             {

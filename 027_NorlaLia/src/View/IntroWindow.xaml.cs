@@ -179,7 +179,7 @@ namespace NorlaLia.View
         {
             _localizationService = ApplicationService.GetInstanceOf<ILocalizationService>();
             _si = ApplicationService.GetInstanceOf<ISystemInfomation>();
-            _si.GetSystemInformationForPanel();
+            new SystemInfo.SystemInfoForIntroduce().GetSystemInformationForIntroduce();
 
         }
 

@@ -4,9 +4,6 @@ namespace MiteVelToolkit.APIs
     public interface ISystemInfomation
     {
         SystemInfomation GetSystemInformation();
-
-        /// <summary>The part of the description that the shell's panels show.</summary>
-        SystemInfomation GetSystemInformationForPanel();
     }
 
     public class SystemInfomation

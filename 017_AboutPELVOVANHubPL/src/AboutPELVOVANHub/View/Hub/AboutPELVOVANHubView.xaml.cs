@@ -9,9 +9,7 @@ using AboutPELVOVANHubPL.ViewModel;
 using MiteVelToolkit.Localization;
 using System.Windows.Automation;
 using MiteVelToolkit.PubSub;
-using MiteVelToolkit.RightPane;
 using MiteVelToolkit.App;
-using MiteVel.Common.Infrastructure;
 
 namespace AboutPELVOVANHub.View.Hub
 {
