@@ -39,8 +39,8 @@ namespace SelfHealTests
         public SelfHealTests()
         {
             string data = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(Path.Combine(data, "PELVOVAN Care", "Config"));
             Environment.SetEnvironmentVariable("ProgramData", data);
+            Directory.CreateDirectory(Path.Combine(VCPathManager.VCProgramDataPath, "Config"));
             VCCommonFunc.Instance = new VCCommonFunc(Path.Combine(data, "LangRegion", "US", "en-US"), false);
             Registry.LocalMachine.CreateSubKey(@"HARDWARE\DESCRIPTION\System\BIOS").SetValue("SystemProductName", Model);
             RegistryKey conditions = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\SelfHealTest");
