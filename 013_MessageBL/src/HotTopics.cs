@@ -7,8 +7,8 @@ using MiteVel.Utilities.VCUtilities;
 
 using System.Web;
 using System.Collections.Generic;
-using MiteVel.Utilities.AppLog;
 using System.ComponentModel.Composition;
+using MiteVelToolkit.App;
 using MiteVelToolkit.App.AppCore;
 using MiteVelToolkit.HighPrivilegeCommonFunc;
 
@@ -22,6 +22,15 @@ namespace MessageBL
 
         public HotTopics()
         {
+        }
+
+        /// <summary>
+        /// The feed's address, to which the model name is added: the setting HotTopicsUrl of
+        /// section Message in Configuration.xml beside the program, else the code's own.
+        /// </summary>
+        private static string HotTopicsUrl
+        {
+            get { return new ConfigManager().GetConfig(Constants.MESSAGE_FEATURE_NAME, "HotTopicsUrl", VU_UPDATES_URL); }
         }
 
         public TopicMessage[] GetTopicMessages()
@@ -150,7 +159,7 @@ namespace MessageBL
                 string modelName = string.Empty;
                 if (_ihighPivilege != null && _ihighPivilege.GetModelName(ref modelName))
                 {
-                    StringBuilder builder = new StringBuilder(VU_UPDATES_URL);
+                    StringBuilder builder = new StringBuilder(HotTopicsUrl);
                     builder.Append(modelName);
 
                     string strURLPath = builder.ToString();

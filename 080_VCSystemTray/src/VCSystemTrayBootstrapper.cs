@@ -13,7 +13,6 @@ using System.ComponentModel.Composition.Hosting;
 using MiteVelToolkit.Metrics;
 using MiteVelToolkit.APIs;
 using VCSystemTray.Properties;
-using MiteVelToolkit.Utilities;
 using System.Windows.Shell;
 using MiteVelToolkit.Localization;
 using MiteVelToolkit.PubSub;

@@ -7,14 +7,16 @@ namespace MiteVel.Utilities.VCUtilities
     /// <summary>
     /// The folders and files of the suite. Folders that callers append names to end with a
     /// separator; HotTopicFolderPath and IntelDataFolderPath don't, because their callers add one.
-    /// The data folder is under %ProgramData%, the program folder is where the suite's programs run.
+    /// The data folder is %ProgramData%\Sony Corporation\PELVOVAN Care (where the tray moves the
+    /// settings to), the program folder is where the suite's programs run.
     /// </summary>
     public static class VCPathManager
     {
+        private const string MAKER_FOLDER = "Sony Corporation";
         private const string PRODUCT_FOLDER = "PELVOVAN Care";
         private static readonly string Separator = Path.DirectorySeparatorChar.ToString();
 
-        /// <summary>The suite's data: %ProgramData%\PELVOVAN Care\.</summary>
+        /// <summary>The suite's data: %ProgramData%\Sony Corporation\PELVOVAN Care\.</summary>
         public static string VCProgramDataPath
         {
             get
@@ -24,7 +26,7 @@ namespace MiteVel.Utilities.VCUtilities
                 {
                     programData = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
                 }
-                return Path.Combine(programData, PRODUCT_FOLDER) + Separator;
+                return Path.Combine(programData, MAKER_FOLDER, PRODUCT_FOLDER) + Separator;
             }
         }
 

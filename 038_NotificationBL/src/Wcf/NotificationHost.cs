@@ -2,7 +2,7 @@ using MiteVelToolkit.APIs;
 
 namespace NotificationBL.Wcf
 {
-	public class NotificationHost : MiteVelToolkit.WcfHelper.AbstractWcfHost<Notification, INotificationContract>
+	public class NotificationHost : MiteVelToolkit.WcfHelper.ProcessWCFHost<Notification, INotificationContract>
 	{
 	}
 }

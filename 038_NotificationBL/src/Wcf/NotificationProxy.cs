@@ -1,19 +1,26 @@
 using System;
+using System.Collections.Generic;
 using System.ServiceModel;
 using System.Threading;
 
 using MiteVelToolkit;
 using MiteVelToolkit.APIs;
+using MiteVelToolkit.App;
 using MiteVelToolkit.WcfHelper;
 
 namespace NotificationBL.Wcf {
 	public class NotificationProxy : DuplexClientBase<INotificationContract>, INotificationContract {
 		private static object _sync = new object();
 		public NotificationProxy(InstanceContext callbackInstance)
+			: this(callbackInstance, VCHostProcess.VCOut_Process) {
+		}
+
+		/// <summary>A proxy to the notification service that the process hosts.</summary>
+		public NotificationProxy(InstanceContext callbackInstance, VCHostProcess process)
 			: base(callbackInstance, new NetNamedPipeBinding() {
 				ReceiveTimeout = TimeSpan.MaxValue,
 				SendTimeout = TimeSpan.MaxValue
-			}, AbstractWcfHost<Notification, INotificationContract>.EndpointAddress()) {
+			}, ProcessWCFHost<Notification, INotificationContract>.EndpointAddress(process)) {
 		}
 
 		#region INotificationContract Members
@@ -22,6 +29,17 @@ namespace NotificationBL.Wcf {
 			try {
 				Monitor.Enter(_sync, ref lockTaken);
 				Channel.NotifyUserAsync(pelvovanGatePriority, notification, action, type, duration, description);
+			}
+			finally {
+				if (lockTaken) Monitor.Exit(_sync);
+			}
+		}
+
+		public void NotifyUserForProblemsAsync(string notification, string action, List<NotificationItemState> itemsState, NotificationType type, ToastDuration duration) {
+			bool lockTaken = false;
+			try {
+				Monitor.Enter(_sync, ref lockTaken);
+				Channel.NotifyUserForProblemsAsync(notification, action, itemsState, type, duration);
 			}
 			finally {
 				if (lockTaken) Monitor.Exit(_sync);

@@ -125,10 +125,12 @@ namespace NotificationBL.Wcf
                             if (_notificationPL == null)
                                 _notificationPL = AppCore.ApplicationService.GetInstanceOf<INotificationPresentation>();
 
+                            // The Gate did not take it (or was not asked): the toast view is told
+                            // so, as a resent toast is, or it would show nothing.
                             Action presentationAction = () =>
                             {
                                 if (_notificationPL != null)
-                                    _notificationPL.NotifyUserAsync(pelvovanGatePriority, notification, action, type, duration, description);
+                                    _notificationPL.NotifyUserAsync(false, notification, action, type, duration, description);
                             };
 
                             // Invoke is synchronous, so this thread waits until the UI thread has

@@ -287,8 +287,8 @@ namespace NotificationPL.Control
         }
 
         /// <summary>
-        /// Hides the hosting window rather than closing it. Does nothing if the control is not yet
-        /// inside a window.
+        /// Hides the hosting window at once, then lets its controller close it, so that the next
+        /// toast may show. Hiding does nothing if the control is not yet inside a window.
         /// </summary>
         public void ExecuteClose()
         {
@@ -296,6 +296,8 @@ namespace NotificationPL.Control
             Window window = Window.GetWindow(this);
             if(null != window)
                 window.Visibility = Visibility.Hidden;
+            if (null != ToastController)
+                ToastController.ToastClosed();
         }
 
         /// <summary>

@@ -8,9 +8,7 @@ using MiteVelToolkit.APIs;
 using MiteVelToolkit.APIs.Notification;
 using MiteVelToolkit.App.AppCore.Service;
 using MiteVelToolkit.Logger;
-using MiteVelToolkit.Diagnostic;
 using MiteVelToolkit.Localization;
-using MiteVelToolkit.Notification;
 using NotificationPL.Control;
 using NotificationAPI;
 using MiteVelToolkit.App.AppCore;
@@ -22,7 +20,7 @@ namespace NotificationPL.View
     /// </summary>
     [Export(typeof(INotificationPresentation))]
     [PartCreationPolicy(CreationPolicy.Shared)]
-    public class NotificationView : INotificationPresentation, INotificationContract
+    public class NotificationView : INotificationPresentation, INotificationContract, IPartImportsSatisfiedNotification
     {
         /// <summary>
         /// AllowDefault lets composition succeed without a host. Every display and tray call then
@@ -64,6 +62,38 @@ namespace NotificationPL.View
                 {
                     _host.DisplayToast(_toast, duration);
                 }
+            }
+        }
+
+        /// <summary>
+        /// A toast about problems, shown as NotifyUserAsync shows one; it carries the problems, which
+        /// go back to the business layer (NotificationActionChanged) if the toast goes by unopened.
+        /// </summary>
+        public void NotifyUserForProblemsAsync(string notification, string action, List<NotificationItemState> itemsState, NotificationType type, ToastDuration duration)
+        {
+            NotifyUserAsync(false, notification, action, type, duration);
+            _toast.Tag = itemsState;
+        }
+
+        public event Action<List<NotificationItemState>> NotificationActionChanged;
+
+        public void OnImportsSatisfied()
+        {
+            if (null != _host)
+            {
+                _host.NotificationActionChanged += OnToastActionChanged;
+            }
+        }
+
+        /// <summary>The tray closed the toast that showed, as its time ran out.</summary>
+        private void OnToastActionChanged(ActionTriggerType trigger)
+        {
+            var toast = _host.ToastContent as FrameworkElement;
+            var itemsState = null != toast ? toast.Tag as List<NotificationItemState> : null;
+            var handler = NotificationActionChanged;
+            if (null != itemsState && null != handler)
+            {
+                handler(itemsState);
             }
         }
 
@@ -224,7 +254,7 @@ namespace NotificationPL.View
         /// </summary>
         public void NotifyUserActionAsync(string title, string notification, string button1Txt, string button2Txt, bool showCheckbox)
         {
-            _toast = new NotificationControl{ Message = notification, NotificationType = Notification.Warning, ShowCheckbox = showCheckbox, ShowTool = true, OnToolCommand = LaunchControlPanelNotificationAreaIcons, ButtonSet = 0 };
+            _toast = new NotificationControl{ Message = notification, NotificationType = Notification.Warning, ShowCheckbox = showCheckbox, ShowTool = true, OnToolCommand = LaunchControlPanelNotificationAreaIcons, ButtonSet = 0, ToastController = _host };
 
             if (!string.IsNullOrEmpty(button1Txt))
             {
@@ -272,7 +302,7 @@ namespace NotificationPL.View
         [Obsolete("Use NotifyUserActionAsync instead")]
         private void DisplayNotificationToast(string notification, bool restart = true)
         {
-            NotificationControl messageContainer = new NotificationControl { Message = notification, NotificationType = Notification.Warning, ShowTool = true, OnToolCommand = LaunchControlPanelNotificationAreaIcons, ButtonSet = 3 };
+            NotificationControl messageContainer = new NotificationControl { Message = notification, NotificationType = Notification.Warning, ShowTool = true, OnToolCommand = LaunchControlPanelNotificationAreaIcons, ButtonSet = 3, ToastController = _host };
             if (restart)
             {
                 messageContainer.OnButton1Command = ExecuteRestart;

@@ -378,6 +378,8 @@ namespace VCSystemTray.ViewModel
         private void BeginToastAnimation(ToastDuration duration)
         {
             _duration = duration;
+            // A toast the user closed before this one must not keep this one's OnClose back.
+            balloonClosed = false;
 
             AnimateToast(0, 1, new TimeSpan(0, 0, 0, 0, 500));
         }

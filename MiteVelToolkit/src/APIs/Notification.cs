@@ -9,7 +9,8 @@ namespace MiteVelToolkit.APIs
     {
         /// <summary>
         /// A toast with the text; clicking it runs action (a command line switch such as
-        /// "ViewHistory"). Nothing shows while pelvovanGatePriority is set.
+        /// "ViewHistory"). With pelvovanGatePriority the PELVOVAN Gate is offered the message
+        /// first, and the toast shows only when the Gate does not take it.
         /// </summary>
         void NotifyUserAsync(bool pelvovanGatePriority, string notification, string action,
             NotificationType type = NotificationType.MS_Toast, ToastDuration duration = ToastDuration.Long, string description = "");
@@ -38,7 +39,7 @@ namespace MiteVelToolkit.APIs
 
     /// <summary>
     /// The kind of a toast. The first six values are the toast control's styles
-    /// (NotificationPL.Control.Notification), which the tray casts them to.
+    /// (NotificationPL.Control.Notification), which the toast view casts them to.
     /// </summary>
     public enum NotificationType
     {
@@ -47,6 +48,10 @@ namespace MiteVelToolkit.APIs
         General = Normal,
         OnTime = Normal,
         Other = Normal,
+
+        /// <summary>The suite's own toasts; held back while the user is in quiet time.</summary>
+        MS_Toast = Normal,
+        MS = MS_Toast,
         Information = 1,
         Warning = 2,
         AlertUser = Warning,
@@ -55,44 +60,53 @@ namespace MiteVelToolkit.APIs
         USERINTERRACTION = Shield,
         Help = 5,
 
-        /// <summary>The suite's own toasts, shown unless the user turned pop-ups off.</summary>
-        MS_Toast = 6,
-        MS = MS_Toast,
-
-        /// <summary>Toasts of a feature, shown even when pop-ups are off.</summary>
-        MS_Toast_Feature = 7
+        /// <summary>Toasts of a feature, shown even in quiet time (in the Normal style).</summary>
+        MS_Toast_Feature = 6
     }
 
-    /// <summary>How long a toast stays.</summary>
+    /// <summary>How long a toast stays: its value is the number of seconds.</summary>
     public enum ToastDuration
     {
-        NA,
-        SHORT,
-        Medium,
+        /// <summary>Never closes by itself; the user closes it.</summary>
+        Infinite = 0,
+        Indefinite = Infinite,
+        NEVER = Infinite,
+        SHORT = 5,
+        Medium = 7,
         Mid = Medium,
-        _8Seconds,
-        Long,
-        Indefinite,
-        Infinite = Indefinite,
-        NEVER = Indefinite
+        _8Seconds = 8,
+        Long = 10,
+        NA = Long
     }
 
-    /// <summary>How the tray icon runs through its animation frames.</summary>
+    /// <summary>
+    /// How the tray icon runs through its animation frames. The older names (028's tray) are
+    /// aliases of the steps that do the same.
+    /// </summary>
     public enum TrayIconAnimationBehavior
     {
+        /// <summary>Frame after frame, from the first again after the last.</summary>
         ForwardLoop,
         AnimateForever = ForwardLoop,
         Continuous = ForwardLoop,
         RepeatFromStart = ForwardLoop,
         NORMAL = ForwardLoop,
+
+        /// <summary>Frame before frame, from the last again after the first.</summary>
         BackwardLoop,
+        RepeatReverse = BackwardLoop,
+
+        /// <summary>Forward to the last frame and back, over and over.</summary>
         ForwardBackward,
-        RepeatReverse = ForwardBackward,
+        StopAtStart = ForwardBackward,
+
+        /// <summary>Forward once, stopping back at the first frame.</summary>
         ForwardSingleLoop,
-        StopAtStart = ForwardSingleLoop,
+        StopAtEnd = ForwardSingleLoop,
+
+        /// <summary>Forward once, stopping at the last frame.</summary>
         ForwardSinglePlay,
         One = ForwardSinglePlay,
-        StopAtEnd = ForwardSinglePlay,
         StopAtLast = ForwardSinglePlay
     }
 }

@@ -18,8 +18,14 @@ namespace MiteVelToolkit.App
         ApplicationShell = NorlaLia,
         VCApp = NorlaLia,
 
-        /// <summary>The notification-area program, VCSystemTray.exe.</summary>
+        /// <summary>
+        /// The notification-area program, VCSystemTray.exe. The notification plug-in names it as
+        /// the process that shows the toasts (VCOut_Process) and hosts their service
+        /// (VCBootstrapService).
+        /// </summary>
         TRAY,
+        VCOut_Process = TRAY,
+        VCBootstrapService = TRAY,
 
         /// <summary>The local HTTP responder, VCWebServer.exe.</summary>
         VCWebServer,
@@ -47,7 +53,6 @@ namespace MiteVelToolkit.App
 
         EmergencyLaunch,
         Service,
-        VCOut_Process,
         iolo,
         Console,
         TerraMain,
@@ -56,7 +61,6 @@ namespace MiteVelToolkit.App
         LoginProcess,
         HostProcess,
         VCDesktop,
-        VCBootstrapService,
         UCUnRestricted,
         UCRestricted,
         TaskHostEx,

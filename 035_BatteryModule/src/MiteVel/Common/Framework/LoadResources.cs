@@ -11,7 +11,8 @@ namespace MiteVel.Common.Framework
 {
     public class LoadResources
     {
-        public enum Mode{ Embedded, Loose };
+        /// <summary>The tray names the loose style files (View\Styles beside it) Normal.</summary>
+        public enum Mode{ Embedded, Loose, Normal = Loose };
         /// <summary>
         /// Merges one style dictionary into the application resources, chosen by the high-contrast
         /// setting. Each call adds another dictionary and never removes earlier ones; the last one
