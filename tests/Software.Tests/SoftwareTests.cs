@@ -89,9 +89,10 @@ namespace Software.Tests
         {
             public readonly List<string> Launched = new List<string>();
 
-            public void LaunchApplication(string application, string arguments)
+            public bool LaunchApplication(string application, string arguments)
             {
                 Launched.Add(application + " " + arguments);
+                return true;
             }
         }
 

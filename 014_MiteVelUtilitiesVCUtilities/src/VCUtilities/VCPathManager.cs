@@ -7,8 +7,8 @@ namespace MiteVel.Utilities.VCUtilities
     /// <summary>
     /// The folders and files of the suite. Folders that callers append names to end with a
     /// separator; HotTopicFolderPath and IntelDataFolderPath don't, because their callers add one.
-    /// The data folder is under %ProgramData%, where the tray and the web server look for it too; the
-    /// program folder is where the suite's programs run.
+    /// The data folder is %ProgramData%\Sony Corporation\PELVOVAN Care (where the tray moves the
+    /// settings to), the program folder is where the suite's programs run.
     /// </summary>
     public static class VCPathManager
     {

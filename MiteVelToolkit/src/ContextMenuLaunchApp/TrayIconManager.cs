@@ -5,39 +5,47 @@ using System.Linq;
 namespace MiteVelToolkit.ContextMenuLaunchApp
 {
     /// <summary>
-    /// The items of the tray icon's menu, which the plug-ins of the tray add to. The tray builds its
-    /// menu again from the whole list on every change.
+    /// The items of the tray icon's context menu. The tray and the plug-ins add theirs; the tray
+    /// rebuilds its menu from the whole, ordered list on every change.
     /// </summary>
     public static class TrayIconManager
     {
-        private static readonly List<TrayMenuItem> _menuItems = new List<TrayMenuItem>();
+        private static readonly List<TrayMenuItem> Items = new List<TrayMenuItem>();
 
-        /// <summary>Raised with every item, in order, after each change.</summary>
         public static event EventHandler<TrayMenuItemCollection> MenuChanged;
 
-        /// <summary>
-        /// Adds item to the menu at its Order. The menu has one level: parent is null for every
-        /// caller.
-        /// </summary>
-        public static void AddMenuItem(TrayMenuItem parent, TrayMenuItem item)
+        /// <summary>Adds an item; plugin names the plug-in that adds it, null for the program itself.</summary>
+        public static void AddMenuItem(string plugin, TrayMenuItem item)
         {
-            TrayMenuItem[] items;
-            lock (_menuItems)
+            TrayMenuItemCollection menu;
+            lock (Items)
             {
-                _menuItems.Add(item);
-                items = _menuItems.OrderBy(i => i.Order).ToArray();
+                Items.Add(item);
+                menu = new TrayMenuItemCollection(Items.OrderBy(i => i.Order).ToList());
             }
             EventHandler<TrayMenuItemCollection> handler = MenuChanged;
             if (handler != null)
             {
-                handler(null, new TrayMenuItemCollection(items));
+                handler(null, menu);
             }
         }
     }
 
-    /// <summary>A line of the tray menu: its text (or Separator) and what a click does.</summary>
+    /// <summary>The menu's items, in their order.</summary>
+    public class TrayMenuItemCollection : EventArgs
+    {
+        public TrayMenuItemCollection(IList<TrayMenuItem> menuItems)
+        {
+            MenuItems = menuItems;
+        }
+
+        public IList<TrayMenuItem> MenuItems { get; private set; }
+    }
+
+    /// <summary>One item of the tray menu: its place (lower first), text and action.</summary>
     public class TrayMenuItem
     {
+        /// <summary>The text of a separator line.</summary>
         public const string Separator = "-";
 
         public TrayMenuItem(int order, string text, Action clickAction)
@@ -50,20 +58,10 @@ namespace MiteVelToolkit.ContextMenuLaunchApp
 
         public int Order { get; private set; }
 
-        public string Text { get; private set; }
+        public string Text { get; set; }
 
-        public Action ClickAction { get; private set; }
+        public Action ClickAction { get; set; }
 
         public bool Enabled { get; set; }
-    }
-
-    public class TrayMenuItemCollection : EventArgs
-    {
-        public TrayMenuItemCollection(IEnumerable<TrayMenuItem> menuItems)
-        {
-            MenuItems = menuItems;
-        }
-
-        public IEnumerable<TrayMenuItem> MenuItems { get; private set; }
     }
 }
