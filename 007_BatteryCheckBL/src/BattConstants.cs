@@ -30,6 +30,10 @@ namespace BatteryCheckBL
         public const int COLLECTINTERVAL = 10 * 60 * 1000;
         //Defines the number of milliseconds for one hour
         public const int SECONDOFONEHOUR = 60 * 60 * 1000;
+        //Defines the battery information log in the data folder, and how many collections it keeps
+        //(a week at the default interval)
+        public const string BATTINFOLOGFILE = "BatteryInfoLog.xml";
+        public const int MAXBATTINFONUM = 7 * 24 * 6;
         #endregion
     }
 }

@@ -4,7 +4,6 @@ using System.Runtime.InteropServices;
 using System.ComponentModel.Composition;
 using MiteVelToolkit.App;
 using MiteVelToolkit.Plugins;
-using MiteVelToolkit.Logging;
 using MiteVelToolkit.PubSub;
 
 namespace BatteryCheckBL
@@ -14,7 +13,7 @@ namespace BatteryCheckBL
     /// </summary>
     [Export(typeof(IModuleInit))]
     [PartCreationPolicy(CreationPolicy.Shared)]
-    public class BattModuleInit : IModuleInit
+    public partial class BattModuleInit : IModuleInit
     {
         #region METHODS
         /// <summary>

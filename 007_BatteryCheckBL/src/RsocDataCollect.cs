@@ -10,9 +10,7 @@ using Microsoft.Win32;
 
 using System.ComponentModel.Composition;
 using MiteVel.Utilities.VCUtilities;
-using MiteVelToolkit.Logging;
 using MiteVelToolkit.APIs;
-using MiteVelToolkit.HighPrivilegeService;
 using MiteVelToolkit.HighPrivilegeCommonFunc;
 using MiteVel.Utilities.KeyUtilities;
 using MiteVelToolkit.App;
@@ -838,40 +836,56 @@ namespace BatteryCheckBL
                     hbattRSOCList = _highPrivilegeComm.GetEstimatedChargeRemaining();
                     int driverNum = 0;
                     _highPrivilegeComm.GetBatteryDriverNum(ref driverNum);
+                    res = SaveRSOC(hbattRSOCList, driverNum, _highPrivilegeComm.IsBatteryExist());
+                }
+            }
+            catch
+            {
+            }
+            return res;
+        }
 
-                    //Get CurrentTime
-                    DateTime dt = DateTime.Now;
-                    string date = string.Format(_culture, "{0:D4}/{1:D2}/{2:D2}", dt.Year, dt.Month, dt.Day);
-                    string time = string.Format(_culture, "{0:D2}:{1:D2}:{2:D2}", dt.Hour, dt.Minute, dt.Second);
-                    if (_highPrivilegeComm.IsBatteryExist() && hbattRSOCList.Count > 0)
+        /// <summary>
+        /// Saves a sample of the given charges (taken where the battery care function is supported)
+        /// under each battery's node, as of now.
+        /// </summary>
+        internal bool SaveRSOC(Dictionary<BatteryType, double> hbattRSOCList, int driverNum, bool isBatteryExist)
+        {
+            bool res = false;
+            try
+            {
+                //Get CurrentTime
+                DateTime dt = DateTime.Now;
+                string date = string.Format(_culture, "{0:D4}/{1:D2}/{2:D2}", dt.Year, dt.Month, dt.Day);
+                string time = string.Format(_culture, "{0:D2}:{1:D2}:{2:D2}", dt.Hour, dt.Minute, dt.Second);
+                if (isBatteryExist && hbattRSOCList.Count > 0)
+                {
+                    // With one driver every returned value goes under the internal node,
+                    // whatever its key.
+                    if (1 == driverNum)
                     {
-                        // With one driver every returned value goes under the internal node,
-                        // whatever its key.
-                        if (1 == driverNum)
+                        foreach (KeyValuePair<BatteryType, double> kvp in hbattRSOCList)
                         {
-                            foreach (KeyValuePair<BatteryType, double> kvp in hbattRSOCList)
-                            {
-                                SaveXMLFile(BattConstants.INTERNALBATTNODE, date, time, kvp.Value.ToString(_culture));
-                                res = true;
-                            }
-                        }
-                        if (2 == driverNum)
-                        {
-                            foreach (KeyValuePair<BatteryType, double> kvp in hbattRSOCList)
-                            {
-                                if (kvp.Key == BatteryType.Internal)
-                                {
-                                    SaveXMLFile(BattConstants.INTERNALBATTNODE, date, time, kvp.Value.ToString(_culture));
-                                }
-                                if (kvp.Key == BatteryType.External)
-                                {
-                                    SaveXMLFile(BattConstants.EXTERNALVATTNODE, date, time, kvp.Value.ToString(_culture));
-                                }
-                            }
-                            // With two drivers success is reported even if no key matched either
-                            // battery type.
+                            SaveXMLFile(BattConstants.INTERNALBATTNODE, date, time, kvp.Value.ToString(_culture));
                             res = true;
                         }
+                    }
+                    if (2 == driverNum)
+                    {
+                        foreach (KeyValuePair<BatteryType, double> kvp in hbattRSOCList)
+                        {
+                            if (kvp.Key == BatteryType.Internal)
+                            {
+                                SaveXMLFile(BattConstants.INTERNALBATTNODE, date, time, kvp.Value.ToString(_culture));
+                            }
+                            if (kvp.Key == BatteryType.External)
+                            {
+                                SaveXMLFile(BattConstants.EXTERNALVATTNODE, date, time, kvp.Value.ToString(_culture));
+                            }
+                        }
+                        // With two drivers success is reported even if no key matched either
+                        // battery type.
+                        res = true;
                     }
                 }
             }

@@ -4,7 +4,6 @@ using System.ComponentModel.Composition;
 using MiteVelToolkit.App;
 using MiteVelToolkit.PubSub;
 using MiteVelToolkit.Plugins;
-using MiteVelToolkit.Constants;
 
 namespace CollectPOTDataBL
 {

@@ -24,8 +24,9 @@ namespace Metrics
         // The user agent used when posting to the metrics server
         private static string _userAgent = "PELVOVAN Care 6.0";
 
-		// This is the URL path to the metrics server
-		private static string _metricServerPath = "https://metrics.example:443/perl/vcupload.pl";
+		// This is the URL path to the metrics server: the setting UploadUrl of section "Metrics" in
+		// Configuration.xml beside the program
+		private static string _metricServerPath = new MiteVelToolkit.App.ConfigManager().GetConfig("Metrics", "UploadUrl", "https://metrics.example:443/perl/vcupload.pl");
 
         // Used to hold the xml objects
         private static XMLWrapper _rep = new XMLWrapper();

@@ -405,7 +405,9 @@ namespace MetricsPhilatelistBL
 
                 PhilatelistWrapper.Initialize("PELVOVAN Care");
 
-				int retval = PhilatelistWrapper.MiteVelIntelUpload("PELVOVAN Care", metricsZipFilePath, "https://metrics-upload.example:443/perl/vcupload.pl", "PELVOVAN Care 6.0", "METRICS_USER_PLACEHOLDER", PasswordManager.GetNetworkPassword());
+				// The server is the setting UploadUrl of section "Metrics" in Configuration.xml beside the program.
+				string uploadUrl = new ConfigManager().GetConfig("Metrics", "UploadUrl", "https://metrics-upload.example:443/perl/vcupload.pl");
+				int retval = PhilatelistWrapper.MiteVelIntelUpload("PELVOVAN Care", metricsZipFilePath, uploadUrl, "PELVOVAN Care 6.0", "METRICS_USER_PLACEHOLDER", PasswordManager.GetNetworkPassword());
 
 				if(retval != 0)
 				{

@@ -14,6 +14,7 @@ namespace BatteryModule
     using System.Windows.Threading;
     using Microsoft.Win32;
     using MiteVel.Common.Framework;
+    using MiteVelToolkit.HighPrivilegeCommonFunc;
     using System.Runtime;
 
     /// <summary>

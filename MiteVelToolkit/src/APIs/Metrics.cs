@@ -48,16 +48,27 @@ namespace MiteVelToolkit.APIs
 
     public class BaseMetricEntry : IMetricEntry
     {
-        private readonly List<string> _extensionKeys = new List<string>();
+        private List<string> _extensionKeys = new List<string>();
 
         public BaseMetricEntry()
         {
-            ApplicationID = "VC";
+            ApplicationID = "PELVOVAN Care";
             AggregationType = AggregationType.Event;
             StartTicks = DateTime.Now.Ticks;
         }
 
         public virtual string ApplicationID { get; set; }
+
+        /// <summary>
+        /// Puts the entry under another application than the program's own, as the collector's
+        /// data entries do; the same as setting ApplicationID.
+        /// </summary>
+        public string NewApplicationID
+        {
+            get { return ApplicationID; }
+            set { ApplicationID = value; }
+        }
+
         public string Area { get; set; }
         public string Function { get; set; }
         public string Action { get; set; }
@@ -67,6 +78,7 @@ namespace MiteVelToolkit.APIs
         public List<string> ExtensionKeys
         {
             get { return _extensionKeys; }
+            set { _extensionKeys = value ?? new List<string>(); }
         }
 
         public AggregationType AggregationType { get; set; }

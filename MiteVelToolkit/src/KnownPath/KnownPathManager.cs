@@ -32,7 +32,9 @@ namespace MiteVelToolkit.KnownPath
             switch (path)
             {
                 case PathEnum.ProgramData:
-                    return Trim(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData));
+                    // %ProgramData%, as the utilities' VCPathManager reads it.
+                    string programData = Environment.GetEnvironmentVariable("ProgramData");
+                    return Trim(string.IsNullOrEmpty(programData) ? Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) : programData);
                 case PathEnum.ProgramFiles:
                     return Trim(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles));
                 case PathEnum.ProgramFilesX86:

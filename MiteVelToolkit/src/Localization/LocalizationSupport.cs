@@ -15,6 +15,9 @@ namespace MiteVelToolkit.Localization
 
         /// <summary>The full path of the folder that holds the current language's files.</summary>
         string GetLangPath();
+
+        /// <summary>The region of the UI culture, such as "US" or "JP".</summary>
+        string GetCurrentRegion();
     }
 
     /// <summary>
@@ -31,6 +34,18 @@ namespace MiteVelToolkit.Localization
         public string GetLangPath()
         {
             return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, GetCurrentCultureName());
+        }
+
+        public string GetCurrentRegion()
+        {
+            try
+            {
+                return new RegionInfo(GetCurrentCultureName()).TwoLetterISORegionName;
+            }
+            catch (ArgumentException)
+            {
+                return "US";
+            }
         }
     }
 
