@@ -87,7 +87,7 @@ namespace BatteryCheckBL
                 new XAttribute("Date", now.ToString("yyyy/MM/dd", Culture)),
                 new XAttribute("Time", now.ToString("HH:mm:ss", Culture)),
                 batteries.Select(b => new XElement("Battery",
-                    new XAttribute("Type", b.Key),
+                    new XAttribute("Type", b.Key == MiteVelToolkit.HighPrivilegeCommonFunc.BatteryType.External ? "External" : "Internal"),
                     new XAttribute("Charge", b.Value.Charge.ToString(Culture)),
                     new XAttribute("FullChargeCapacity", b.Value.FullChargeCapacity),
                     new XAttribute("DesignCapacity", b.Value.DesignCapacity),

@@ -1055,7 +1055,7 @@ namespace MiteVel.Utilities.KeyUtilities
         }
 
         //
-        // Clears the content of the last child of the current node.
+        // Deletes the last child of the current node.
         //
         public bool DeleteCurrentNodeLastChild()
         {
@@ -1067,7 +1067,7 @@ namespace MiteVel.Utilities.KeyUtilities
                 if (count > 0)
                 {
                     XmlNode node = xmlCurrentNode.ChildNodes.Item(count - 1);
-                    node.RemoveAll();
+                    xmlCurrentNode.RemoveChild(node);
                 }
             }
             return result;

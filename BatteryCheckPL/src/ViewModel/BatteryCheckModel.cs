@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using BatteryCheckBL;
+using MiteVelToolkit.HighPrivilegeCommonFunc;
 
 namespace BatteryCheckPL.ViewModel
 {
@@ -29,7 +30,7 @@ namespace BatteryCheckPL.ViewModel
         {
             Batteries = new BatteryStatus().GetBatteryHealth().Select(battery => new BatteryHealthItem
             {
-                Battery = LocalizationService.GetString(battery.Key.ToString()),
+                Battery = LocalizationService.GetString(battery.Key == BatteryType.External ? "External" : "Internal"),
                 Health = LocalizationService.GetString(battery.Value.ToString())
             }).ToList();
             if (PropertyChanged != null)
