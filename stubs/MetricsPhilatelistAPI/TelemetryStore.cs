@@ -4,7 +4,7 @@
 // that the metrics upload sends: %ProgramData%\PELVOVAN Care\IntelData\UpldReports (the product's
 // data folder, where the installer points the SDK). It takes entries only while the user takes
 // part in the improvement program: the opt-in value CollectData (a DWORD, not 0) under
-// HKLM\SOFTWARE\Sony Corporation\PELVOVAN Improvement. Nothing is sent from here; the upload is
+// HKLM\SOFTWARE\<maker> Corporation\PELVOVAN Improvement. Nothing is sent from here; the upload is
 // PhilatelistWrapper.MiteVelIntelUpload.
 using System;
 using System.Globalization;
