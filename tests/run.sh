@@ -3,6 +3,8 @@
 # Prints one closing line "N passed, N failed" and exits non-zero on a build error or a failed test.
 set -uo pipefail
 cd "$(dirname "$0")/.."
+# WinForms needs a display under Mono: without one, the run goes on under a virtual one.
+if [ -z "${DISPLAY:-}" ] && command -v xvfb-run >/dev/null; then exec xvfb-run -a bash "$PWD/tests/run.sh" "$@"; fi
 dotnet build Suite.slnx -nologo -v q -clp:ErrorsOnly || exit 1
 runner="$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 export MONO_IOMAP=all MONO_REGISTRY_PATH="$(mktemp -d)"

@@ -17,6 +17,20 @@ namespace AdvancedToolsAPI
         HDDSPACE_NOT_ENOUGH,
         SUCCESS,
         CANCELED,
+        /// <summary>
+        /// The elevated service that runs the test could not be reached.
+        /// </summary>
+        SERVICE_EXCEPTION,
+
+        // The names the BL and the page use for the same statuses.
+        AlreadyRunning = ALREADY_RUNNING,
+        InitialFailed = UNABLE_INITIAL,
+        NoDeviceToScan = NO_DEVICE,
+        EnoughHDDSpaceFailed = HDDSPACE_NOT_ENOUGH,
+        Success = SUCCESS,
+        Successful = SUCCESS,
+        Normal = SUCCESS,
+        AbortedByUser = CANCELED,
     }
     /// <summary>
     /// name of hw diagnostic
@@ -49,6 +63,25 @@ namespace AdvancedToolsAPI
         /// Unknown Test
         /// </summary>
         UNKNOWN,
+
+        // The names the BL and the page use for the same tests.
+        CPUTest = CPU,
+        VideoTest = VIDEO,
+        CDDriveTest = CDROM,
+        DVDDriveTest = DVDROM,
+        MemoryStickTest = MEMORYSTICK,
+        USBTest = USB,
+        PCCardTest = PCMCIA,
+        LANTest = LAN,
+        SystemMemoryTest = MEMORY,
+        BluRayTest = BDROM,
+        BatteryPackTest = BATTERY,
+        CpuFanDiagnostic = CPUFD,
+        HardDiskDriveTest = HD,
+        HDAdv = HD_ADVANCE,
+        OpticalDiscConvirmationTool = ODD,
+        MediaCheckTool = MEDIAINFO,
+        SdMmcDiagTest = SD,
     }
 
     /// <summary>
@@ -61,7 +94,19 @@ namespace AdvancedToolsAPI
         /// </summary>
         PASSED,
         FAILED,
-        ABORTED
+        ABORTED,
+
+        // The BL raises Pass/Fail/Aborted and the page handles its own names for them. The fan
+        // test reports its level: level 1 is a pass, level 2 (a failed fan test) asks for support.
+        Pass = PASSED,
+        Fail = FAILED,
+        Aborted = ABORTED,
+        HWDiagSuccess = PASSED,
+        HWDiagFailed = FAILED,
+        CPUFDL1Pass = PASSED,
+        CPUFDL2Pass = FAILED,
+        HWDiagPartSuccess,
+        CPUFDFailed,
     }
 
     /// <summary>

@@ -12,6 +12,7 @@ using MiteVel.Utilities.KeyUtilities;
 using Microsoft.Win32;
 using System.Threading;
 using System.Windows.Threading;
+using SeagateToolsDriver;
 
 namespace AdvancedToolsBL
 {
@@ -141,7 +142,7 @@ namespace AdvancedToolsBL
 			// finish event.
 			Thread th = new Thread(() =>
 				{
-				  if (!MiteVelToolkit.App.AppCore.StateManager.RequestLock(this, MiteVelToolkit.StateManager.LockType.HardwareDiagnosticLock))
+				  if (!MiteVelToolkit.App.AppCore.AppCore.StateManager.RequestLock(this, MiteVelToolkit.StateManager.LockType.HardwareDiagnosticLock))
 				  {
 					  return;
 				  }
@@ -149,7 +150,7 @@ namespace AdvancedToolsBL
 				  MiteVelToolkit.Metrics.MetricsController.LogItem("Diagnostic", tool.ToString(), this.overallresult, null);
 				  if (this.HWDiagFinishEvent != null)
 				  {
-					  MiteVelToolkit.App.AppCore.UIDispatcher.Invoke(new Action(()=>
+					  MiteVelToolkit.App.AppCore.AppCore.UIDispatcher.Invoke(new Action(()=>
 						  {
 							  // Any value not listed, including null, is reported as Fail.
 							  HWDiagTestResult result = HWDiagTestResult.Fail;
@@ -181,9 +182,9 @@ namespace AdvancedToolsBL
 						  }), DispatcherPriority.DataBind);
 					  // Invoke is synchronous, so the lock is released only after the finish
 					  // handlers have run on the UI thread.
-					  if (MiteVelToolkit.App.AppCore.StateManager.IsLocked(MiteVelToolkit.StateManager.LockType.HardwareDiagnosticLock))
+					  if (MiteVelToolkit.App.AppCore.AppCore.StateManager.IsLocked(MiteVelToolkit.StateManager.LockType.HardwareDiagnosticLock))
 					  {
-						  MiteVelToolkit.App.AppCore.StateManager.ReleaseLock(MiteVelToolkit.StateManager.LockType.HardwareDiagnosticLock);
+						  MiteVelToolkit.App.AppCore.AppCore.StateManager.ReleaseLock(MiteVelToolkit.StateManager.LockType.HardwareDiagnosticLock);
 					  }
 				  }
 				  
@@ -857,7 +858,7 @@ namespace AdvancedToolsBL
 			{
 				// Handlers run synchronously on the UI thread, and exceptions they throw are
 				// discarded.
-				MiteVelToolkit.App.AppCore.UIDispatcher.Invoke(new Action(()=>{
+				MiteVelToolkit.App.AppCore.AppCore.UIDispatcher.Invoke(new Action(()=>{
 					try
 					{
 						SeagateFinishEvent(status, reportFileNum);

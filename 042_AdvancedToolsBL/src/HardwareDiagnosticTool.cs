@@ -4,7 +4,6 @@ using MiteVel.Utilities.VCUtilities.FileSecurity;
 using MiteVel.Utilities.XRSUtilitiesWrapper;
 using MiteVel.Utilities.KeyUtilities;
 
-using MiteVelToolkit.Tools;
 using MiteVelToolkit.Localization;
 using MiteVelToolkit.App;
 using MiteVelToolkit.StateManager;

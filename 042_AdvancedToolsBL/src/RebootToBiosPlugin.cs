@@ -14,7 +14,6 @@ using MiteVel.Utilities.VCUtilities;
 using MiteVel.Utilities.XRSUtilitiesWrapper;
 using MiteVelToolkit.App;
 using MiteVelToolkit.Localization;
-using MiteVelToolkit.Tools;
 
 namespace AdvancedToolsBL
 {

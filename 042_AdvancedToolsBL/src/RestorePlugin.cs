@@ -55,7 +55,7 @@ namespace AdvancedToolsBL
                 {
                     // Exceptions are swallowed, so the caller gets no signal that the recovery
                     // boot failed.
-                    Utility.BootPERecovery();
+                    PELVOVANRecoveryMedia.Utility.BootPERecovery();
                 }
                 catch { }
             }

@@ -1,6 +1,5 @@
 using System.ServiceModel;
 using MiteVel.Utilities.VCUtilities;
-using MiteVel.Utilities.Model;
 using MiteVelToolkit.App;
 using MiteVelToolkit.StateManager;
 

@@ -1096,9 +1096,9 @@ namespace AdvancedToolsPL.ViewModel
                 _isVideoTest = false;
                 // Clears the shared video-test flag only if it is present and currently true, so
                 // other readers of the property bag see that the test has ended.
-                if (MiteVelToolkit.App.AppCore.PropertyBag != null && MiteVelToolkit.App.AppCore.PropertyBag.ContainsKey("IsVideoTestActive") && (bool)MiteVelToolkit.App.AppCore.PropertyBag["IsVideoTestActive"])
+                if (MiteVelToolkit.App.AppCore.AppCore.PropertyBag != null && MiteVelToolkit.App.AppCore.AppCore.PropertyBag.ContainsKey("IsVideoTestActive") && (bool)MiteVelToolkit.App.AppCore.AppCore.PropertyBag["IsVideoTestActive"])
                 {
-                    MiteVelToolkit.App.AppCore.PropertyBag["IsVideoTestActive"] = false;
+                    MiteVelToolkit.App.AppCore.AppCore.PropertyBag["IsVideoTestActive"] = false;
                 }
             }
             
@@ -1421,13 +1421,13 @@ namespace AdvancedToolsPL.ViewModel
                     _isVideoTest = true;
                     // Adds or overwrites the shared flag so other modules can see that a video
                     // test is in progress; the finish handler clears it.
-                    if (!MiteVelToolkit.App.AppCore.PropertyBag.ContainsKey("IsVideoTestActive"))
+                    if (!MiteVelToolkit.App.AppCore.AppCore.PropertyBag.ContainsKey("IsVideoTestActive"))
                     {
-                        MiteVelToolkit.App.AppCore.PropertyBag.Add("IsVideoTestActive", true);
+                        MiteVelToolkit.App.AppCore.AppCore.PropertyBag.Add("IsVideoTestActive", true);
                     }
                     else
                     {
-                        MiteVelToolkit.App.AppCore.PropertyBag["IsVideoTestActive"] = true;
+                        MiteVelToolkit.App.AppCore.AppCore.PropertyBag["IsVideoTestActive"] = true;
                     }
                     break;
                 case "ODD":

@@ -46,9 +46,15 @@ namespace MiteVelToolkit.APIs
         double? Value { get; set; }
     }
 
+    /// <summary>The applications whose health metrics are logged under their own ID.</summary>
+    public enum ApplicationIDEnum
+    {
+        MITEVELONLINE_HEALTH
+    }
+
     public class BaseMetricEntry : IMetricEntry
     {
-        private readonly List<string> _extensionKeys = new List<string>();
+        private List<string> _extensionKeys = new List<string>();
 
         public BaseMetricEntry()
         {
@@ -58,6 +64,13 @@ namespace MiteVelToolkit.APIs
         }
 
         public virtual string ApplicationID { get; set; }
+
+        /// <summary>Logs the entry under another application's ID.</summary>
+        public string NewApplicationID
+        {
+            get { return ApplicationID; }
+            set { ApplicationID = value; }
+        }
         public string Area { get; set; }
         public string Function { get; set; }
         public string Action { get; set; }
@@ -67,6 +80,7 @@ namespace MiteVelToolkit.APIs
         public List<string> ExtensionKeys
         {
             get { return _extensionKeys; }
+            set { _extensionKeys = value ?? new List<string>(); }
         }
 
         public AggregationType AggregationType { get; set; }

@@ -15,6 +15,9 @@ namespace MiteVelToolkit.Localization
 
         /// <summary>The full path of the folder that holds the current language's files.</summary>
         string GetLangPath();
+
+        /// <summary>The region and culture folder of the language, such as US\en-US.</summary>
+        string GetRegionFolder();
     }
 
     /// <summary>
@@ -31,6 +34,24 @@ namespace MiteVelToolkit.Localization
         public string GetLangPath()
         {
             return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, GetCurrentCultureName());
+        }
+
+        public string GetRegionFolder()
+        {
+            return GetCurrentRegion() + "\\" + GetCurrentCultureName();
+        }
+
+        /// <summary>The region of the UI culture, such as US; US where the culture names none.</summary>
+        public string GetCurrentRegion()
+        {
+            try
+            {
+                return new RegionInfo(GetCurrentCultureName()).TwoLetterISORegionName;
+            }
+            catch (ArgumentException)
+            {
+                return "US";
+            }
         }
     }
 

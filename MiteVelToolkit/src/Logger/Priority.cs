@@ -7,6 +7,7 @@ namespace MiteVelToolkit.Logger
         Low,
         Medium,
         High,
+        Info = Low,
         HIGH = High,
         Critical
     }

@@ -1,3 +1,4 @@
+using System;
 using System.ComponentModel;
 using System.ComponentModel.Composition;
 using System.ServiceModel;
@@ -19,8 +20,8 @@ namespace MiteVelToolkit.ProgressBar
         bool IsVisible { get; set; }
         bool EnableCancelButton { get; set; }
 
-        /// <summary>Set when the user cancels from the shell; the running task polls it.</summary>
-        bool CancelRequested { get; set; }
+        /// <summary>Raised when the user cancels from the shell; the running task stops.</summary>
+        event EventHandler CancelRequested;
 
         /// <summary>True while one-click care owns the progress bar.</summary>
         bool InOCC { get; set; }
@@ -104,11 +105,7 @@ namespace MiteVelToolkit.ProgressBar
             set { _enableCancelButton = value; OnPropertyChanged("EnableCancelButton"); }
         }
 
-        public bool CancelRequested
-        {
-            get { return _cancelRequested; }
-            set { _cancelRequested = value; OnPropertyChanged("CancelRequested"); }
-        }
+        public event EventHandler CancelRequested;
 
         public bool InOCC
         {
@@ -118,14 +115,19 @@ namespace MiteVelToolkit.ProgressBar
 
         public void OnCancel()
         {
-            CancelRequested = true;
+            _cancelRequested = true;
+            EventHandler handler = CancelRequested;
+            if (handler != null)
+            {
+                handler(this, EventArgs.Empty);
+            }
         }
 
         public void SetProgress(string title, string description, int progress, bool isIndeterminateProgress, bool isVisible, bool enableCancelButton)
         {
             if (isVisible && !IsVisible)
             {
-                CancelRequested = false;
+                _cancelRequested = false;
             }
             Title = title;
             Description = description;
@@ -137,7 +139,7 @@ namespace MiteVelToolkit.ProgressBar
 
         public bool IsCancelRequested()
         {
-            return CancelRequested;
+            return _cancelRequested;
         }
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.ServiceModel;
-using MiteVel.Utilities.Model;
 using MiteVelToolkit.WcfHelper;
 using AdvancedToolsBL.ServiceInterface;
 using AdvancedToolsAPI;
