@@ -3,15 +3,15 @@
 # Prints one closing line "N passed, N failed" and exits non-zero on a build error or a failed test.
 set -uo pipefail
 cd "$(dirname "$0")/.."
-# WinForms needs a display under Mono: without one, the run goes on under a virtual one.
-if [ -z "${DISPLAY:-}" ] && command -v xvfb-run >/dev/null; then exec xvfb-run -a bash "$PWD/tests/run.sh" "$@"; fi
 dotnet build Suite.slnx -nologo -v q -clp:ErrorsOnly || exit 1
 runner="$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 export MONO_IOMAP=all MONO_REGISTRY_PATH="$(mktemp -d)"
+# WinForms code (the task dialog, the tools' message pump) needs a display: the tests get a virtual one where there is one.
+run=(mono); command -v xvfb-run >/dev/null && run=(xvfb-run -a mono)
 passed=0 failed=0 status=0
 for dll in tests/*/bin/Debug/*.Tests.dll; do
   xml="$(mktemp)"
-  mono "$runner" "$dll" -noshadow -xml "$xml" || status=1
+  timeout 900 "${run[@]}" "$runner" "$dll" -noshadow -xml "$xml" || status=1
   p=$(grep -o '<assembly [^>]* passed="[0-9]*"' "$xml" | sed 's/.*passed="\([0-9]*\)"/\1/')
   f=$(grep -o '<assembly [^>]* failed="[0-9]*"' "$xml" | sed 's/.*failed="\([0-9]*\)"/\1/')
   passed=$((passed + ${p:-0})) failed=$((failed + ${f:-1}))

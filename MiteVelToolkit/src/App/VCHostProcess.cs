@@ -38,8 +38,9 @@ namespace MiteVelToolkit.App
         Agent = VCAgent,
         agent = VCAgent,
 
-        /// <summary>The administrative service.</summary>
+        /// <summary>The administrative service; the premium tools' services name it iolo.</summary>
         VCAdmin,
+        iolo = VCAdmin,
 
         /// <summary>Console hosts that run the services' classes in process.</summary>
         VCGUIConsole,
@@ -48,7 +49,6 @@ namespace MiteVelToolkit.App
         EmergencyLaunch,
         Service,
         VCOut_Process,
-        iolo,
         Console,
         TerraMain,
         PELVOVANUpdate,
@@ -63,13 +63,18 @@ namespace MiteVelToolkit.App
         TALNENIA,
         SystemProcess,
         StandardUser,
-        PrivilegeNotRequired,
         ManageMyUpdate,
-        ITSupportApp,
         HostProcess64Bit,
         HostProcess32Bit,
         HPC,
         CommonSerive,
-        Client
+        Client,
+
+        /// <summary>
+        /// The tray by what it does for the plug-ins: it runs without elevation at every logon
+        /// (Learn's -updatelearninfo) and holds the tray menu (the software hub's links).
+        /// </summary>
+        PrivilegeNotRequired = TRAY,
+        ITSupportApp = TRAY
     }
 }

@@ -16,8 +16,11 @@ namespace MiteVelToolkit.Localization
         /// <summary>The full path of the folder that holds the current language's files.</summary>
         string GetLangPath();
 
-        /// <summary>The region and culture folder of the language, such as US\en-US.</summary>
+        /// <summary>The region and culture of the language, such as US\en-US, as the suite's programs take it.</summary>
         string GetRegionFolder();
+
+        /// <summary>The two-letter region of the UI culture, such as "US".</summary>
+        string GetCurrentRegion();
     }
 
     /// <summary>
@@ -38,10 +41,18 @@ namespace MiteVelToolkit.Localization
 
         public string GetRegionFolder()
         {
-            return GetCurrentRegion() + "\\" + GetCurrentCultureName();
+            string culture = GetCurrentCultureName();
+            try
+            {
+                return new RegionInfo(culture).TwoLetterISORegionName + "\\" + culture;
+            }
+            catch (ArgumentException)
+            {
+                return "US\\en-US";
+            }
         }
 
-        /// <summary>The region of the UI culture, such as US; US where the culture names none.</summary>
+        /// <summary>The two-letter region of the UI culture, such as "US"; empty for a culture of no region.</summary>
         public string GetCurrentRegion()
         {
             try
@@ -50,7 +61,7 @@ namespace MiteVelToolkit.Localization
             }
             catch (ArgumentException)
             {
-                return "US";
+                return string.Empty;
             }
         }
     }

@@ -1,4 +1,3 @@
-using System;
 using System.ComponentModel;
 using System.ComponentModel.Composition;
 using System.ServiceModel;
@@ -21,7 +20,7 @@ namespace MiteVelToolkit.ProgressBar
         bool EnableCancelButton { get; set; }
 
         /// <summary>Raised when the user cancels from the shell; the running task stops.</summary>
-        event EventHandler CancelRequested;
+        event System.EventHandler CancelRequested;
 
         /// <summary>True while one-click care owns the progress bar.</summary>
         bool InOCC { get; set; }
@@ -105,7 +104,7 @@ namespace MiteVelToolkit.ProgressBar
             set { _enableCancelButton = value; OnPropertyChanged("EnableCancelButton"); }
         }
 
-        public event EventHandler CancelRequested;
+        public event System.EventHandler CancelRequested;
 
         public bool InOCC
         {
@@ -116,10 +115,10 @@ namespace MiteVelToolkit.ProgressBar
         public void OnCancel()
         {
             _cancelRequested = true;
-            EventHandler handler = CancelRequested;
+            var handler = CancelRequested;
             if (handler != null)
             {
-                handler(this, EventArgs.Empty);
+                handler(this, System.EventArgs.Empty);
             }
         }
 

@@ -13,11 +13,4 @@ namespace MiteVelToolkit.PubSub
     {
         public bool ShortTest { get; set; }
     }
-
-    /// <summary>Asks for a drive test report as an HTML file.</summary>
-    public class ExportReportXME : BaseXME
-    {
-        public int reportNumber { get; set; }
-        public string htmlFilePath { get; set; }
-    }
 }
