@@ -17,6 +17,8 @@ namespace MiteVelToolkit.App
         Ui = NorlaLia,
         ApplicationShell = NorlaLia,
         VCApp = NorlaLia,
+        /// <summary>The advanced tools' BL opens the drive test's finish service here.</summary>
+        SystemProcess = NorlaLia,
 
         /// <summary>The notification-area program, VCSystemTray.exe.</summary>
         TRAY,
@@ -37,10 +39,14 @@ namespace MiteVelToolkit.App
         VCAgent,
         Agent = VCAgent,
         agent = VCAgent,
+        /// <summary>The advanced tools' BL opens the agent's tools service here.</summary>
+        HostProcess32Bit = VCAgent,
 
         /// <summary>The administrative service; the premium tools' services name it iolo.</summary>
         VCAdmin,
         iolo = VCAdmin,
+        /// <summary>The advanced tools' BL opens the launch and drive-test services here.</summary>
+        HostProcess64Bit = VCAdmin,
 
         /// <summary>Console hosts that run the services' classes in process.</summary>
         VCGUIConsole,
@@ -61,11 +67,8 @@ namespace MiteVelToolkit.App
         UCRestricted,
         TaskHostEx,
         TALNENIA,
-        SystemProcess,
         StandardUser,
         ManageMyUpdate,
-        HostProcess64Bit,
-        HostProcess32Bit,
         HPC,
         CommonSerive,
         Client,
