@@ -1,10 +1,6 @@
-using System;
 using System.ComponentModel.Composition;
-using System.Windows;
-using System.Windows.Controls;
 using AdvancedToolsPL.ViewModel;
 using MiteVelToolkit;
-using MiteVelToolkit.BaseClasses;
 using MiteVelToolkit.Localization;
 using MiteVelToolkit.Plugins;
 
@@ -17,55 +13,14 @@ namespace AdvancedToolsPL.View
     /// </summary>
     [PluginExport("DiagnosticsView", "02.00_MenuItem_8", "08.10_NavBar_A", PluginType.ViewPlugin, "AdvancedTools", 20, "ADVANCED_TOOLS", "", "")]
     [PartCreationPolicy(CreationPolicy.Shared)]
-    public partial class DiagnosticsView : UserControl, IPlugin
+    public partial class DiagnosticsView : AdvancedToolsPage
     {
-        private readonly INavigationManager _navigationManager;
-        private readonly ILocalizationService _localizationService;
-        private Lazy<IPlugin, IPluginMetadata> _parentPlugin;
-
         [ImportingConstructor]
         public DiagnosticsView(DiagnosticsViewModel viewModel, INavigationManager navigationManager, ILocalizationService localizationService)
+            : base(navigationManager, localizationService, "08.10_PageTitle_C", 10200)
         {
             InitializeComponent();
             DataContext = viewModel;
-            _navigationManager = navigationManager;
-            _localizationService = localizationService;
-        }
-
-        public string HubKey { get { return "ADVANCED_TOOLS"; } }
-        public ShellState RequestedSize { get { return ShellState.Small; } }
-        public bool SwitchPluginOnCreateBreadcrumb { get { return true; } }
-        public string HelpFilePath { get { return null; } }
-        public int HelpFileIndex { get { return 10200; } }
-
-        public UIElement GetUIView()
-        {
-            return this;
-        }
-
-        public string GetTitle()
-        {
-            return _localizationService.GetLocalizedResource<string>("AdvancedTools", "08.10_PageTitle_C");
-        }
-
-        public NavItem GetParent()
-        {
-            return _parentPlugin == null ? null
-                : new NavItem { ViewTitle = _parentPlugin.Value.GetTitle(), Parent = null, ParentPlugin = _parentPlugin };
-        }
-
-        public void SetData(object data)
-        {
-        }
-
-        public void SetParent(Lazy<IPlugin, IPluginMetadata> plugin)
-        {
-            _parentPlugin = plugin;
-        }
-
-        public void NavigateToView()
-        {
-            _navigationManager.NavigateTo(this, null);
         }
     }
 }
