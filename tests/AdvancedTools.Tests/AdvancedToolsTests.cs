@@ -48,7 +48,7 @@ namespace AdvancedTools.Tests
         }
     }
 
-    /// <summary>The notification contract as the tray would answer it: the toasts are kept.</summary>
+    /// <summary>The notification contract, which the module imports; the notification plug-in is not loaded here.</summary>
     [Export(typeof(INotification))]
     public class Toasts : INotification
     {
