@@ -32,5 +32,11 @@ namespace MiteVelToolkit.VGNotification
         {
             return false;
         }
+
+        /// <summary>True when the service removed the category's notification; it is not installed here.</summary>
+        public bool RemoveNotification(string category)
+        {
+            return false;
+        }
     }
 }

@@ -46,6 +46,14 @@ namespace MiteVelToolkit.APIs
         double? Value { get; set; }
     }
 
+    /// <summary>The applications whose health metrics are logged under their own ID.</summary>
+    /// <summary>The applications, other than the program's own, that entries can be logged for.</summary>
+    public enum ApplicationIDEnum
+    {
+        /// <summary>The power collector's health data, logged as "PELVOVAN Care D".</summary>
+        MITEVELONLINE_HEALTH
+    }
+
     public class BaseMetricEntry : IMetricEntry
     {
         private List<string> _extensionKeys = new List<string>();

@@ -4,15 +4,6 @@ using MiteVelToolkit.APIs;
 namespace MiteVelToolkit.Metrics
 {
     /// <summary>
-    /// The applications, other than the program's own, that entries can be logged for.
-    /// </summary>
-    public enum ApplicationIDEnum
-    {
-        /// <summary>The power collector's health data, logged as "PELVOVAN Care D".</summary>
-        MITEVELONLINE_HEALTH
-    }
-
-    /// <summary>
     /// Records what the user does, as usage metrics, through the metrics log the process has
     /// loaded. Without one (no metrics plug-in) nothing is recorded, and a metric that can't be
     /// recorded never stops the work that logs it.
