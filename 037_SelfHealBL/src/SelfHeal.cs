@@ -7,6 +7,7 @@ using System.Windows;
 using Microsoft.WindowsAPICodePack.Dialogs;
 using SelfHeal;
 using SelfHealAPI;
+using ManageMyUpdateBL;
 using MiteVel.Utilities.VCUtilities;
 using MiteVelToolkit;
 using MiteVelToolkit.APIs;

@@ -122,6 +122,27 @@ namespace ManageMyUpdateAPI
         }
 
         /// <summary>
+        /// A message with an Ok button and the information icon.
+        /// </summary>
+        public static TaskDialogResult ShowTaskDialog(string caption, string content, string instruction)
+        {
+            return ShowTaskDialog(caption, content, instruction, 1, TaskDialogStandardIcon.Information);
+        }
+
+        /// <summary>
+        /// The standard buttons have the values of the bit mask above.
+        /// </summary>
+        public static TaskDialogResult ShowTaskDialog(string caption, string content, string instruction, TaskDialogStandardButtons buttons, TaskDialogStandardIcon icon, Window parentWindow = null)
+        {
+            return ShowTaskDialog(caption, content, instruction, (int)buttons, icon, parentWindow);
+        }
+
+        public static TaskDialogResult ShowTaskDialog(string caption, string content, string instruction, uint buttonSet, TaskDialogStandardIcon icon, Window parentWindow = null)
+        {
+            return ShowTaskDialog(caption, content, instruction, (int)buttonSet, icon, parentWindow);
+        }
+
+        /// <summary>
         /// The caller supplies the dialog. Each call adds two new buttons to its Controls, and
         /// unlike the other overload, this runs on the calling thread without the dispatcher.
         /// </summary>

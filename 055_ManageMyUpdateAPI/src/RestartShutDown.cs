@@ -7,6 +7,16 @@ namespace ManageMyUpdateAPI
 		/// </summary>
 		None,
 		Restart,
-		ShutDown
+		ShutDown,
+
+		// The same three under the names the update mechanisms, the install queue and the pages use;
+		// Restart_AutoInstall is shown with the shutdown heading.
+		NONE = None,
+		RESTART = Restart,
+		NeedRestart = Restart,
+		SHUT_DOWN = ShutDown,
+		NeedShutdown = ShutDown,
+		ShutdownSystem = ShutDown,
+		Restart_AutoInstall = ShutDown
 	}
 }

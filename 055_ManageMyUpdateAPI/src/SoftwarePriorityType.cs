@@ -6,6 +6,13 @@ namespace ManageMyUpdateAPI
 		/// Normal is the default value.
 		/// </summary>
 		Normal,
-		Critical
+		Critical,
+
+		// The same two under the names the update mechanisms use.
+		NONE = Normal,
+		None = Normal,
+		Optional = Normal,
+		HIGH = Critical,
+		CriticalUpdates = Critical
 	}
 }

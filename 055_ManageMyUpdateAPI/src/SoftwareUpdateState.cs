@@ -41,7 +41,31 @@ namespace ManageMyUpdateAPI
         /// <summary>
         /// Install failed.
         /// </summary>
-        Failed
+        Failed,
+
+        // The same states under the names the status services, the list merge and the pages use.
+        NoAction = Available,
+        CompatibleNotDownloaded = Available,
+        WAITING = Queued,
+        DOWNLOADING = Downloading,
+        SELFHEAL_DOWNLOADING = Downloading,
+        DownloadCompleted = Downloaded,
+        CompatibleDownloaded = Downloaded,
+        INSTALLING = Installing,
+        VERIFYING = Validating,
+        CompatibleInstalled = Installed,
+        Error = Failed,
+
+        /// <summary>
+        /// No longer offered by the last check.
+        /// </summary>
+        ExpiredUpdate,
+        Incompatible,
+        PENDING_REBOOT,
+        RestartRequired,
+        UnInstallable,
+        CompatibleManagedByClientToInstall,
+        CompatibleManagedByClientToDownload
 	}
 	#endregion
 }

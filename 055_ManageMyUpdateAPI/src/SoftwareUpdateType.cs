@@ -3,9 +3,13 @@ namespace ManageMyUpdateAPI
 	public enum SoftwareUpdateType
 	{
 		Updates,
+		NONE = Updates,
 		/// <summary>
 		/// Updates is the default value.
 		/// </summary>
-		AtoNose
+		AtoNose,
+		NEW_SOFTWARE,
+		/// <summary>The self-heal patches.</summary>
+		Other
 	}
 }

@@ -9,6 +9,8 @@ namespace ManageMyUpdateAPI
 	{
 		E_XMLFILENOTFOUND,
 		E_POWERNOTPLUGIN,
-		E_CRCNotSame
+		E_CRCNotSame,
+		InvalidCRC = E_CRCNotSame,
+		Success
 	}
 }

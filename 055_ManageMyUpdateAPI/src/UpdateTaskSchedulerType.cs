@@ -7,6 +7,8 @@ namespace ManageMyUpdateAPI
 		/// </summary>
 		RebootOrShutdownPatch, 
 		SelfUpdatePatch,
+		VuInstallTask = RebootOrShutdownPatch,
+		SelfPatchTask = SelfUpdatePatch
 	}
 
 }

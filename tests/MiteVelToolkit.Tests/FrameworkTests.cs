@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Resources;
 using System.Threading;
@@ -112,17 +113,16 @@ namespace MiteVelToolkit.Tests
         }
 
         [Fact]
-        public void AQuestionIsAnsweredOnlyByTheHandlersOfItsTarget()
+        public void AQuestionIsAnsweredByEveryQueryHandlerUnderItsPluginsName()
         {
-            CrossModuleCommunication<Question>.SubscribeForQuery("InternetConnected", q => true);
-            CrossModuleCommunication<Question>.SubscribeForQuery("Other", q => false);
             CrossModuleCallbackData[] answers = null;
-
-            CrossModuleCommunication<Question>.Ask(new Question { EventTarget = "InternetConnected" }, a => answers = a);
-            Assert.Equal(new object[] { true }, Array.ConvertAll(answers, a => a.PluginReply));
-
             CrossModuleCommunication<Question>.Ask(new Question { EventTarget = "Nobody" }, a => answers = a);
             Assert.Empty(answers);
+
+            CrossModuleCommunication<Question>.SubscribeForQuery("AdvancedTools", q => q.EventTarget == "UsePayAsYouGo");
+            CrossModuleCommunication<Question>.SubscribeForQuery("Other", q => { throw new InvalidOperationException(); });
+            CrossModuleCommunication<Question>.Ask(new Question { EventTarget = "UsePayAsYouGo" }, a => answers = a);
+            Assert.Equal(new object[] { "AdvancedTools", true }, new object[] { answers.Single().PluginName, answers.Single().PluginReply });
         }
 
         [Fact]

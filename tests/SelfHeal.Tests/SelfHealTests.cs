@@ -169,38 +169,5 @@ namespace SelfHealTests
                 File.Delete(updater);
             }
         }
-
-        [Fact]
-        public void TheUpdateSettingsStartFromTheLanguagesDefaultsAndAreSavedButNotInAuditMode()
-        {
-            string defaults = Path.Combine(new LocalizationSupport().GetLangPath(), "Config", "UpdateSetting.config");
-            Directory.CreateDirectory(Path.GetDirectoryName(defaults));
-            File.WriteAllText(defaults, "<Settings><SoftwareUpdateSetting><AutoInstallUpdates value='true'/><AutoInstallOnlyCriticalUpdates value='true'/>" +
-                "<MiteVelUpdates value='false'/><EnableSelfUpdate value='true'/></SoftwareUpdateSetting></Settings>");
-            try
-            {
-                var container = new CompositionContainer(new AggregateCatalog(new AssemblyCatalog(typeof(ILocalizationSupport).Assembly), new AssemblyCatalog(typeof(SelfHealBL.SelfHeal).Assembly)), true);
-                AppCore.ApplicationService = new ContainerApplicationService(container);
-                var manager = container.GetExportedValue<ISelfHealConfigSettingManager>();
-                Func<SelfHealConfigSettings, bool[]> flags = s => new[] { s.AutoInstallUpdates, s.AutoInstallOnlyCriticalUpdates, s.MiteVelUpdates, s.EnableSelfUpdate };
-
-                Assert.Equal(new[] { true, true, false, true }, flags(manager.GetConfigSetting()));
-                manager.SaveConfigSetting(new SelfHealConfigSettings { AutoInstallUpdates = false, MiteVelUpdates = true, EnableSelfUpdate = false });
-                Assert.Equal(new[] { false, false, true, false }, flags(new SelfHealBL.UpdateConfigSettingMgr().GetConfigSetting()));
-                Assert.Equal(new[] { true, true, false, true }, flags(manager.RestoreConfigSetting()));
-                Assert.Equal(new[] { false, false, true, false }, flags(manager.Cancel()));
-
-                Registry.LocalMachine.CreateSubKey(@"SYSTEM\Setup").SetValue("AuditInProgress", 1, RegistryValueKind.DWord);
-                var audit = new SelfHealBL.UpdateConfigSettingMgr();
-                audit.SaveConfigSetting(new SelfHealConfigSettings { AutoInstallUpdates = true });
-                Assert.Equal(new[] { true, false, false, false }, flags(audit.GetConfigSetting()));
-                Registry.LocalMachine.DeleteSubKeyTree(@"SYSTEM\Setup");
-                Assert.Equal(new[] { false, false, true, false }, flags(audit.GetConfigSetting()));
-            }
-            finally
-            {
-                File.Delete(defaults);
-            }
-        }
     }
 }

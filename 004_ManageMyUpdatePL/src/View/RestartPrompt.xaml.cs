@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using MiteVelToolkit.BaseClasses;
 using MiteVelToolkit.Plugins;
-using MiteVelToolkit.Attributes;
 using MiteVelToolkit.Localization;
 using MiteVelToolkit.PubSub;
 using MiteVelToolkit.App;

@@ -4,7 +4,6 @@ using MiteVelToolkit.Plugins;
 using System.ComponentModel.Composition;
 using MiteVelToolkit.Localization;
 using MiteVelToolkit.Configuration;
-using MiteVelToolkit.Attributes;
 using ManageMyUpdatePL.ViewModel;
 using ManageMyUpdateAPI;
 

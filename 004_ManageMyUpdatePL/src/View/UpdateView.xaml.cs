@@ -8,7 +8,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Media3D;
 using ManageMyUpdatePL.Converter;
-using ManageMyUpdatePL.Helper;
 using ManageMyUpdatePL.ViewModel;
 using MiteVel.Common.DataGridUtilities;
 using MiteVelToolkit;

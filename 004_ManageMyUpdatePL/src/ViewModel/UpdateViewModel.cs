@@ -14,10 +14,8 @@ using MiteVelToolkit.Localization;
 using MiteVelToolkit.PubSub;
 using MiteVelToolkit.StateManager;
 using MiteVelToolkit.UserAccessControl;
-using IApplicationService = MiteVelToolkit.Switchboard.IApplicationService;
 using MiteVelToolkit.ProgressBar;
 using MiteVelToolkit.AuditMode;
-using MiteVel.Common.UpdateManager;
 
 
 namespace ManageMyUpdatePL.ViewModel

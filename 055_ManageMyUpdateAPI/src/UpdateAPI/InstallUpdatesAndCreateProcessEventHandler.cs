@@ -19,6 +19,7 @@ namespace ManageMyUpdateAPI.UpdateAPI
 	public enum UpdateMechanismType
 	{
 		SelfHeal,
-		PELVOVANUpdate
+		PELVOVANUpdate,
+		PELVOVAN = PELVOVANUpdate
 	}
 }

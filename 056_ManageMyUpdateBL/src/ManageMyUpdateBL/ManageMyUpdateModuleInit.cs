@@ -29,12 +29,12 @@ namespace ManageMyUpdateBL
             MiteVelToolkit.App.CrossModuleCommunication<MiteVelToolkit.PubSub.QueryMiteVelSelfUpdateXME>
                 .SubscribeForQuery(Constants.PLUGIN_NAME, QuerySelfUpdateAvailable);
             MiteVelToolkit.App.CrossModuleCommunication<MiteVelToolkit.PubSub.PluginLoadXME>.Subscribe(OnPluginsLoadedAndInitialized, MiteVelToolkit.App.DispatchThread.NonGUI);
-            if (MiteVelToolkit.App.AppCore.HostProcess == MiteVelToolkit.App.VCHostProcess.VCAdmin)
+            if (MiteVelToolkit.App.AppCore.AppCore.HostProcess == MiteVelToolkit.App.VCHostProcess.VCAdmin)
             {
                 StartVCAdminUpdateHosts();
             }
 
-            if (MiteVelToolkit.App.AppCore.HostProcess == MiteVelToolkit.App.VCHostProcess.Service)
+            if (MiteVelToolkit.App.AppCore.AppCore.HostProcess == MiteVelToolkit.App.VCHostProcess.Service)
             {
                 StartUpdateDataHost();
             }
@@ -46,7 +46,7 @@ namespace ManageMyUpdateBL
 
         private void OnPluginsLoadedAndInitialized(MiteVelToolkit.PubSub.PluginLoadXME obj)
         {
-            if (MiteVelToolkit.App.AppCore.HostProcess == MiteVelToolkit.App.VCHostProcess.Service)
+            if (MiteVelToolkit.App.AppCore.AppCore.HostProcess == MiteVelToolkit.App.VCHostProcess.Service)
             {
                 // Only the broadcast "all plug-ins initialized" event triggers the check. Events
                 // aimed at one target and non-initialized events are ignored.
@@ -75,18 +75,18 @@ namespace ManageMyUpdateBL
         {
             UpdateManagerVCAdminHost updateManagerVCAdminHost = new UpdateManagerVCAdminHost();
             updateManagerVCAdminHost.Open();
-            MiteVelToolkit.App.AppCore.WcfHosts.RegisterHost(Constants.PLUGIN_NAME, updateManagerVCAdminHost);
+            MiteVelToolkit.App.AppCore.AppCore.WcfHosts.RegisterHost(Constants.PLUGIN_NAME, updateManagerVCAdminHost);
         }
 
         private void StartUpdateDataHost()
         {
             UpdateStatusHost vauDataHost = new UpdateStatusHost();
             vauDataHost.Open();
-            MiteVelToolkit.App.AppCore.WcfHosts.RegisterHost(Constants.PLUGIN_NAME, vauDataHost);
+            MiteVelToolkit.App.AppCore.AppCore.WcfHosts.RegisterHost(Constants.PLUGIN_NAME, vauDataHost);
 
             UpdateEventHost updateEventHost = new UpdateEventHost();
             updateEventHost.Open();
-            MiteVelToolkit.App.AppCore.WcfHosts.RegisterHost(Constants.PLUGIN_NAME, updateEventHost);
+            MiteVelToolkit.App.AppCore.AppCore.WcfHosts.RegisterHost(Constants.PLUGIN_NAME, updateEventHost);
         }
         #endregion
 
@@ -103,7 +103,7 @@ namespace ManageMyUpdateBL
                 switch (param.ToLowerInvariant())
                 {
                     case "-autoupdate":
-                        if (MiteVelToolkit.App.AppCore.HostProcess != MiteVelToolkit.App.VCHostProcess.VCUI)
+                        if (MiteVelToolkit.App.AppCore.AppCore.HostProcess != MiteVelToolkit.App.VCHostProcess.VCUI)
                         {
                             continue;
                         }
@@ -117,7 +117,7 @@ namespace ManageMyUpdateBL
                         // "-keeptoinstall" is not blanked. The IsPublishedInstall flag keeps
                         // ContinueToInstallUpdates to one run per instance, however often the
                         // switch arrives.
-                        if ((MiteVelToolkit.App.AppCore.HostProcess != MiteVelToolkit.App.VCHostProcess.VCUI) || IsPublishedInstall)
+                        if ((MiteVelToolkit.App.AppCore.AppCore.HostProcess != MiteVelToolkit.App.VCHostProcess.VCUI) || IsPublishedInstall)
                         {
                             continue;
                         }
@@ -126,7 +126,7 @@ namespace ManageMyUpdateBL
                         contiUpdateSoftwareManager.ContinueToInstallUpdates();
                         break;
                     case "-vssurunning":
-                        if (MiteVelToolkit.App.AppCore.HostProcess != MiteVelToolkit.App.VCHostProcess.VCUI)
+                        if (MiteVelToolkit.App.AppCore.AppCore.HostProcess != MiteVelToolkit.App.VCHostProcess.VCUI)
                         {
                             continue;
                         }
@@ -137,7 +137,7 @@ namespace ManageMyUpdateBL
                         vSSUpdateSoftwareManager.StartVSSUUpdate(true);
                         break;
                     case "-vssuobjectcreate":
-                        if (MiteVelToolkit.App.AppCore.HostProcess != MiteVelToolkit.App.VCHostProcess.VCUI)
+                        if (MiteVelToolkit.App.AppCore.AppCore.HostProcess != MiteVelToolkit.App.VCHostProcess.VCUI)
                         {
                             continue;
                         }
@@ -146,7 +146,7 @@ namespace ManageMyUpdateBL
                         vSSUCreateUpdateSoftwareManager.StartVSSUUpdate(false);
                         break;
                     case "-selfmanualupdate":
-                        if (MiteVelToolkit.App.AppCore.HostProcess != MiteVelToolkit.App.VCHostProcess.Service)
+                        if (MiteVelToolkit.App.AppCore.AppCore.HostProcess != MiteVelToolkit.App.VCHostProcess.Service)
                         {
                             continue;
                         }
@@ -154,7 +154,7 @@ namespace ManageMyUpdateBL
                         selfUpdateSoftwareManager.DownloadAndInstallSelfUpdate();
                         break;
                     case "-restartlaterprompt":
-                        if (MiteVelToolkit.App.AppCore.HostProcess != MiteVelToolkit.App.VCHostProcess.Service)
+                        if (MiteVelToolkit.App.AppCore.AppCore.HostProcess != MiteVelToolkit.App.VCHostProcess.Service)
                         {
                             continue;
                         }
@@ -162,7 +162,7 @@ namespace ManageMyUpdateBL
                         promptUpdateSoftwareManager.ShowRebootOrShutdownDlg();
                         break;
                     case "-vccheckupdate":
-                        if (MiteVelToolkit.App.AppCore.HostProcess != MiteVelToolkit.App.VCHostProcess.Service)
+                        if (MiteVelToolkit.App.AppCore.AppCore.HostProcess != MiteVelToolkit.App.VCHostProcess.Service)
                         {
                             continue;
                         }
@@ -170,7 +170,7 @@ namespace ManageMyUpdateBL
                         vSSUpdateCheckUpdateSoftwareManager.GetAvailableUpdates();
                         break;
                     case "-selfupdatecheck":
-                        if (MiteVelToolkit.App.AppCore.HostProcess != MiteVelToolkit.App.VCHostProcess.Service)
+                        if (MiteVelToolkit.App.AppCore.AppCore.HostProcess != MiteVelToolkit.App.VCHostProcess.Service)
                             continue;
                         UpdateSoftwareManager updateSoftwareManager = MiteVelToolkit.App.AppCore.ApplicationService.GetInstanceOf<UpdateSoftwareManager>();
                         updateSoftwareManager.GetAvailableSelfUpdate();
@@ -232,7 +232,7 @@ namespace ManageMyUpdateBL
                 switch (param.ToLowerInvariant())
                 {
                     case "-systemlogoff":
-                        if (MiteVelToolkit.App.AppCore.HostProcess == MiteVelToolkit.App.VCHostProcess.VCAdmin)
+                        if (MiteVelToolkit.App.AppCore.AppCore.HostProcess == MiteVelToolkit.App.VCHostProcess.VCAdmin)
                         {
                             UpdateVCAdminManager adminManager = MiteVelToolkit.App.AppCore.ApplicationService.GetInstanceOf<UpdateVCAdminManager>();
                             adminManager.UnRegistryEvent();

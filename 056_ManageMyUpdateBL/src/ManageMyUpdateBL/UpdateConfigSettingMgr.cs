@@ -10,6 +10,7 @@ using MiteVel.Utilities.VCUtilities;
 using ManageMyUpdateBL.UpdateMechanism;
 using MiteVelToolkit.App.AppCore;
 using MiteVelToolkit.Localization;
+using SelfHealAPI;
 
 namespace ManageMyUpdateBL
 {
@@ -17,8 +18,8 @@ namespace ManageMyUpdateBL
     /// Shared creation policy gives one instance per container, so the audit-mode cache is shared
     /// by all importers.
     /// </summary>
-    [Export(typeof(IUpdateConfigSettingManager)), PartCreationPolicy(CreationPolicy.Shared)]
-    public class UpdateConfigSettingMgr : IUpdateConfigSettingManager
+    [Export(typeof(IUpdateConfigSettingManager)), Export(typeof(ISelfHealConfigSettingManager)), PartCreationPolicy(CreationPolicy.Shared)]
+    public class UpdateConfigSettingMgr : IUpdateConfigSettingManager, ISelfHealConfigSettingManager
     {
         private const string CONFIGURATION_FILE_NAME = "Config\\UpdateSetting.config";
 
@@ -483,5 +484,34 @@ namespace ManageMyUpdateBL
             }
             return setting;
         }
+
+        #region ISelfHealConfigSettingManager Members
+        // The self-heal plug-in's view of the same settings.
+        SelfHealConfigSettings ISelfHealConfigSettingManager.GetConfigSetting()
+        {
+            return GetConfigSetting();
+        }
+
+        void ISelfHealConfigSettingManager.SaveConfigSetting(SelfHealConfigSettings configSettings)
+        {
+            SaveConfigSetting(configSettings as UpdateConfigSettings ?? new UpdateConfigSettings
+            {
+                AutoInstallUpdates = configSettings.AutoInstallUpdates,
+                AutoInstallOnlyCriticalUpdates = configSettings.AutoInstallOnlyCriticalUpdates,
+                MiteVelUpdates = configSettings.MiteVelUpdates,
+                EnableSelfUpdate = configSettings.EnableSelfUpdate
+            });
+        }
+
+        SelfHealConfigSettings ISelfHealConfigSettingManager.RestoreConfigSetting()
+        {
+            return RestoreConfigSetting();
+        }
+
+        SelfHealConfigSettings ISelfHealConfigSettingManager.Cancel()
+        {
+            return Cancel();
+        }
+        #endregion
     }
 }

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.ServiceModel;
 using MiteVelToolkit.WcfHelper;
 using ManageMyUpdateAPI.CrossProcessCommunication;
-using MiteVelToolkit.ClientProxy;
-using MiteVelToolkit.ClientProxy.CrossProcessCommunication;
 using ManageMyUpdateAPI;
 using MiteVelToolkit.App;
 using MiteVelToolkit.Logger;

@@ -6,8 +6,6 @@ using ManageMyUpdateAPI;
 using ManageMyUpdateAPI.DataContract;
 using MiteVelToolkit.App;
 using MiteVelToolkit.Logger;
-using MiteVelToolkit.ClientProxy;
-using MiteVelToolkit.ClientProxy.CrossProcessCommunication;
 
 namespace ManageMyUpdateBL
 {

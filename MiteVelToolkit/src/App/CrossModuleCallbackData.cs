@@ -5,6 +5,9 @@ namespace MiteVelToolkit.App
     /// </summary>
     public class CrossModuleCallbackData
     {
+        /// <summary>The name the answering handler registered under (its plug-in).</summary>
+        public string PluginName { get; set; }
+
         /// <summary>The value the answering handler returned.</summary>
         public object PluginReply { get; set; }
     }

@@ -83,7 +83,8 @@ namespace MiteVelToolkit.App
         }
 
         /// <summary>
-        /// Registers a handler that answers the questions whose EventTarget is eventTarget.
+        /// Registers a handler that answers the questions of type T; its answers carry eventTarget,
+        /// the answering plug-in's name, as their PluginName.
         /// </summary>
         public static void SubscribeForQuery(string eventTarget, Func<T, object> handler)
         {
@@ -94,15 +95,16 @@ namespace MiteVelToolkit.App
         }
 
         /// <summary>
-        /// Asks every handler registered for question.EventTarget, then passes their answers to
-        /// reply, in the order the handlers subscribed. With no handler the answers are empty.
+        /// Asks every handler registered for T (question.EventTarget says what is asked), then
+        /// passes their answers to reply, in the order the handlers subscribed, each with the name
+        /// its handler registered under. With no handler the answers are empty.
         /// </summary>
         public static void Ask(T question, Action<CrossModuleCallbackData[]> reply)
         {
             QueryHandler[] handlers;
             lock (_queryHandlers)
             {
-                handlers = _queryHandlers.Where(q => string.Equals(q.EventTarget, question.EventTarget)).ToArray();
+                handlers = _queryHandlers.ToArray();
             }
 
             var answers = new List<CrossModuleCallbackData>();
@@ -110,7 +112,7 @@ namespace MiteVelToolkit.App
             {
                 try
                 {
-                    answers.Add(new CrossModuleCallbackData { PluginReply = query.Handler(question) });
+                    answers.Add(new CrossModuleCallbackData { PluginName = query.EventTarget, PluginReply = query.Handler(question) });
                 }
                 catch (Exception ex)
                 {

@@ -9,7 +9,12 @@ namespace MiteVelToolkit.App
     {
         None = 0,
 
-        /// <summary>The shell, NorlaLia.exe, where the plug-ins' screens run.</summary>
+        /// <summary>
+        /// The shell, NorlaLia.exe, where the plug-ins' screens run. The update plug-in names it as
+        /// the process that checks the suite's own update and hosts the update status and event
+        /// services for its update page (Service, PELVOVANUpdate): the shell's pages ask it, and
+        /// the notices' actions start NorlaLia.exe with their switches.
+        /// </summary>
         NorlaLia,
         MiteVel = NorlaLia,
         Main = NorlaLia,
@@ -17,6 +22,8 @@ namespace MiteVelToolkit.App
         Ui = NorlaLia,
         ApplicationShell = NorlaLia,
         VCApp = NorlaLia,
+        Service = NorlaLia,
+        PELVOVANUpdate = NorlaLia,
 
         /// <summary>The notification-area program, VCSystemTray.exe.</summary>
         TRAY,
@@ -47,11 +54,9 @@ namespace MiteVelToolkit.App
         VCCoreServiceConsole,
 
         EmergencyLaunch,
-        Service,
         VCOut_Process,
         Console,
         TerraMain,
-        PELVOVANUpdate,
         MiteVelBackground,
         LoginProcess,
         HostProcess,

@@ -4,24 +4,16 @@ using System.Windows;
 using System.Windows.Controls;
 using MiteVelToolkit.BaseClasses;
 using MiteVelToolkit.Plugins;
-using MiteVelToolkit.Attributes;
 using MiteVelToolkit.App;
 using MiteVelToolkit.APIs;
 using MiteVelToolkit.APIs.PELVOVANUpdate;
 using ManageMyUpdateAPI;
 using MiteVelToolkit.PubSub;
-using ManageMyUpdateAPI.Interfaces;
 using MiteVelToolkit.Localization;
-using MiteVelToolkit.Diagnostics;
 using MiteVelToolkit.AuditMode;
 using MiteVelToolkit.Metrics;
 using System.Media;
-using MiteVelToolkit.MiteVelToolKitUtility;
-using MiteVelToolkit.Commons;
 using MiteVelToolkit.Constants;
-using MiteVelToolkit.VISR.Framework.RegistryHandling;
-using MiteVelToolkit.VISR.Framework.PolicyAccess;
-using MiteVelToolkit.VISR.Framework.ManageMyUpdateUtility;
 
 namespace ManageMyUpdatePL.View.Hub
 {

@@ -10,7 +10,6 @@ using MiteVelToolkit;
 using MiteVelToolkit.App;
 using MiteVelToolkit.AuditMode;
 using MiteVelToolkit.BaseClasses;
-using MiteVelToolkit.Cancellation;
 using MiteVelToolkit.Localization;
 using MiteVelToolkit.Metrics;
 using MiteVelToolkit.Plugins;

@@ -8,7 +8,6 @@ using MiteVelToolkit.APIs;
 using MiteVelToolkit.HighPrivilegeCommonFunc;
 using MiteVelToolkit.Localization;
 using MiteVelToolkit.App.AppCore;
-using MiteVelToolkit.App.Environment;
 using MiteVel.Utilities.VCUtilities;
 
 using ManageMyUpdateAPI.UpdateAPI;

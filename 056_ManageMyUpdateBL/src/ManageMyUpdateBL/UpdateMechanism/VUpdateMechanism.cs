@@ -135,10 +135,10 @@ namespace ManageMyUpdateBL.UpdateMechanism
         {
             try
             {
-                // Creates the update service COM object from its class ID. If creation or the cast
-                // fails, the catch leaves _objectVUpdate null, and every public method then skips
-                // the service and returns its default.
-                _objectVUpdate = (VUAgentLib.MiteVelObject)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("FF400668-95B6-41CA-922E-125E5482B0B7")));
+                // Creates the update service's COM object (class FF400668-95B6-41CA-922E-125E5482B0B7).
+                // If creation fails, the catch leaves _objectVUpdate null, and every public method
+                // then skips the service and returns its default.
+                _objectVUpdate = new VUAgentLib.MiteVelObjectClass();
                 // Callback events are only hooked up when running inside the ManageMyUpdate host
                 // process. In any other host this object can still query the service but raises no
                 // progress events.
