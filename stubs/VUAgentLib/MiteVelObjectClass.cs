@@ -36,7 +36,7 @@ namespace VUAgentLib
         public const string UPDATE_LIST_SETTING = "VUAGENT_UPDATE_LIST";
 
         private const int S_OK = 0;
-        private const int S_VU_VAIOUPDATEBUSY = 0x4020E;
+        private const int S_VU_UPDATEBUSY = 0x4020E;
         private const int E_FAIL = unchecked((int)0x80004005);
         private const int E_INVALIDARG = unchecked((int)0x80070057);
 
@@ -252,7 +252,7 @@ namespace VUAgentLib
             {
                 if (_running)
                 {
-                    return S_VU_VAIOUPDATEBUSY;
+                    return S_VU_UPDATEBUSY;
                 }
                 _running = true;
                 _abort = false;
