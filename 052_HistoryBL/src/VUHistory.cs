@@ -25,7 +25,7 @@ namespace HistoryBL
             try
             {
                 //創建VUAgentLib.MiteVelObject實例
-                _objectVUpdate = (VUAgentLib.MiteVelObject)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("FF400668-95B6-41CA-922E-125E5482B0B7")));
+                _objectVUpdate = new VUAgentLib.MiteVelObjectClass();
             }
             catch
             {

@@ -190,6 +190,8 @@ namespace ManageMyUpdateTests
             Assert.Equal(new List<RestartShutDown> { RestartShutDown.Restart }, restart);
             Assert.Contains("-historychanged", published);
             Assert.Equal(new[] { "U1:0" }, _f.History("Result"));
+            MiteVelToolkit.APIs.SoftwareData installed = new HistoryBL.VUHistory().GetUpdateHistory().Single();
+            Assert.Equal(new object[] { "Audio Driver", "0", MiteVelToolkit.APIs.SoftwareDataMethod.Manual }, new object[] { installed.Name, installed.Status, installed.InstalledMethod });
 
             // What is installed is no longer offered.
             _update.CheckAndRefreshAvailableUpdates(ok => listed = ok);
