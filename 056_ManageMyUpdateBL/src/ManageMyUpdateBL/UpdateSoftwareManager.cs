@@ -191,15 +191,15 @@ namespace ManageMyUpdateBL
         /// <summary>
         /// Downloads and installs the ticked updates of the list, unless Windows Update or the
         /// agent is busy or the disk lacks room; a broken download is continued if the user wants.
-        /// onUpdateComplete gets whether all of them went through.
+        /// onUpdateComplete gets whether all of them went through (with none ticked, at once).
         /// </summary>
         public void ExecuteUpdates(ref List<UpdateSoftwareItem> updates, Action<bool> onUpdateComplete)
         {
             List<UpdateSoftwareItem> selected = updates.Where(u => u.CheckedUpdate).ToList();
             bool resume;
-            if (!CanUpdate(selected, out resume))
+            if (selected.Count == 0 || !CanUpdate(selected, out resume))
             {
-                onUpdateComplete(false);
+                onUpdateComplete(selected.Count == 0);
                 return;
             }
             _onUpdateComplete = onUpdateComplete;
