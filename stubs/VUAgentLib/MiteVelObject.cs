@@ -4,7 +4,7 @@
 // agent's entries, and the tray without pushing its settings.
 namespace VUAgentLib
 {
-    public interface MiteVelObject
+    public interface MiteVelObject : IMiteVelObject
     {
         /// <summary>The agent's update history: a root element with one element per update.</summary>
         void GetUpdateHistory(out string history);

@@ -9,7 +9,12 @@ namespace MiteVelToolkit.App
     {
         None = 0,
 
-        /// <summary>The shell, NorlaLia.exe, where the plug-ins' screens run.</summary>
+        /// <summary>
+        /// The shell, NorlaLia.exe, where the plug-ins' screens run. The update plug-in names it as
+        /// the process that checks the suite's own update and hosts the update status and event
+        /// services for its update page (Service, PELVOVANUpdate): the shell's pages ask it, and
+        /// the notices' actions start NorlaLia.exe with their switches.
+        /// </summary>
         NorlaLia,
         MiteVel = NorlaLia,
         Main = NorlaLia,
@@ -19,6 +24,10 @@ namespace MiteVelToolkit.App
         VCApp = NorlaLia,
         /// <summary>The advanced tools' BL opens the drive test's finish service here.</summary>
         SystemProcess = NorlaLia,
+
+        /// <summary>Manage My Update's status and event services and its self-update run in the shell.</summary>
+        Service = NorlaLia,
+        PELVOVANUpdate = NorlaLia,
 
         /// <summary>
         /// The notification-area program, VCSystemTray.exe. The notification plug-in names it as
@@ -59,10 +68,8 @@ namespace MiteVelToolkit.App
         VCCoreServiceConsole,
 
         EmergencyLaunch,
-        Service,
         Console,
         TerraMain,
-        PELVOVANUpdate,
         MiteVelBackground,
         LoginProcess,
         HostProcess,

@@ -1,8 +1,8 @@
 namespace MiteVelToolkit.PubSub
 {
     /// <summary>
-    /// Asks a plug-in (EventTarget) for one of its settings; the answers come back through Ask.
-    /// The advanced tools answer "AdvancedTools" with the pay-as-you-go flag.
+    /// Asks for a setting another plug-in keeps; the answers come back through Ask. The advanced
+    /// tools answer with the pay-as-you-go flag (a bool).
     /// </summary>
     public class QueryConfigSettingXME : BaseXME
     {
