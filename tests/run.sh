@@ -13,7 +13,14 @@ for dll in tests/*/bin/Debug/*.Tests.dll; do
   xml="$(mktemp)"
   # Each test assembly starts from an empty registry of its own (Mono keeps it in a folder).
   export MONO_REGISTRY_PATH="$(mktemp -d)"
-  timeout 900 "${run[@]}" "$runner" "$dll" -noshadow -xml "$xml" || status=1
+  # Mono now and then hangs while it unloads a test domain whose timer thread it aborts, after every
+  # test has run: such a run (killed at the timeout, no result file) is tried once more.
+  for attempt in 1 2; do
+    timeout 300 "${run[@]}" "$runner" "$dll" -noshadow -xml "$xml"; rc=$?
+    [ $rc -eq 124 ] && [ ! -s "$xml" ] && [ $attempt -eq 1 ] && echo "$dll: hung, run again" && continue
+    break
+  done
+  [ $rc -eq 0 ] || status=1
   p=$(grep -o '<assembly [^>]* passed="[0-9]*"' "$xml" | sed 's/.*passed="\([0-9]*\)"/\1/')
   f=$(grep -o '<assembly [^>]* failed="[0-9]*"' "$xml" | sed 's/.*failed="\([0-9]*\)"/\1/')
   passed=$((passed + ${p:-0})) failed=$((failed + ${f:-1}))

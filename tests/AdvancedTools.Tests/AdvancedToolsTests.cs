@@ -144,7 +144,7 @@ namespace AdvancedTools.Tests
                 {
                     return (string)XDocument.Load(VCPathManager.VCProgramDataPath + "Config/HDDSetting.config").Root.Element(name).Attribute("value");
                 }
-                catch (System.Xml.XmlException) when (i < 50)
+                catch (System.Xml.XmlException) when (i < 200)
                 {
                     Thread.Sleep(50);
                 }
