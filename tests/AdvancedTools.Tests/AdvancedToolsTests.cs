@@ -75,24 +75,32 @@ namespace AdvancedTools.Tests
 
     public class AdvancedToolsTests : IDisposable
     {
-        private readonly string _data = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+        // One machine and one host for the whole class: the modules a host starts stay subscribed to
+        // the process's message bus, so a second host would have two modules answer each command.
+        private static readonly string _data = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
         private readonly string _langConfig = Path.Combine(new LocalizationSupport().GetLangPath(), "Config", "HDDSetting.config");
         private static readonly Dispatcher Ui = StartUiThread();
 
         /// <summary>The shell's plug-in host with the advanced tools and the common plug-in, and a UI thread.</summary>
-        private class Host : VCAppHarness, IDisposable
+        private class Host : VCAppHarness
         {
-            public Host()
+            private static Host _shared;
+
+            /// <summary>Starts the class's host the first time a test needs it.</summary>
+            public static void Start()
+            {
+                if (_shared == null)
+                {
+                    _shared = new Host();
+                }
+            }
+
+            private Host()
             {
                 var startInfo = new HarnessStartInfo { RootPluginFolder = AppDomain.CurrentDomain.BaseDirectory, InitializePlugins = true, LogName = "AdvancedTools.log" };
                 startInfo.Plugins.Add(new SimplePluginDefinition("AdvancedTools", Aspect.BL));
                 startInfo.Plugins.Add(new SimplePluginDefinition("CommonPlugin", Aspect.BL));
                 Run(startInfo);
-            }
-
-            public void Dispose()
-            {
-                Shutdown();
             }
 
             protected override void ConfigureHostCatalogs(AggregateCatalog catalog)
@@ -135,6 +143,12 @@ namespace AdvancedTools.Tests
             }
         }
 
+        /// <summary>The user's settings start again from the language folder's.</summary>
+        private static void ResetUserSettings()
+        {
+            File.Delete(VCPathManager.VCProgramDataPath + "Config/HDDSetting.config");
+        }
+
         /// <summary>A value of the user's settings file, once the file can be read.</summary>
         private static string UserSetting(string name)
         {
@@ -142,9 +156,9 @@ namespace AdvancedTools.Tests
             {
                 try
                 {
-                    return (string)XDocument.Load(VCPathManager.VCProgramDataPath + "Config/HDDSetting.config").Root.Element(name).Attribute("value");
+                    return (string)XDocument.Parse(File.ReadAllText(VCPathManager.VCProgramDataPath + "Config/HDDSetting.config")).Root.Element(name).Attribute("value");
                 }
-                catch (System.Xml.XmlException) when (i < 200)
+                catch (System.Xml.XmlException) when (i < 50)
                 {
                     Thread.Sleep(50);
                 }
@@ -154,7 +168,8 @@ namespace AdvancedTools.Tests
         [Fact]
         public void TheDriveTestSettingsAreSavedOnlyWhenChangedAndTheModuleTurnsOnPayAsYouGo()
         {
-            using var host = new Host();
+            Host.Start();
+            ResetUserSettings();
             var manager = AppCore.ApplicationService.GetInstanceOf<IHDDConfigSettingManager>();
             int changes = 0;
             manager.OnConfigChanged += () => changes++;
@@ -197,7 +212,8 @@ namespace AdvancedTools.Tests
         [Fact]
         public void TheHardwareTestsOfferedFollowTheAdvancedSetting()
         {
-            using var host = new Host();
+            Host.Start();
+            ResetUserSettings();
             var diagnostics = AppCore.ApplicationService.GetInstanceOf<IHardwareDiagnostic>();
             string fanTool = Path.Combine(_data, "cfd.exe");
             File.WriteAllText(fanTool, string.Empty);
@@ -333,7 +349,7 @@ namespace AdvancedTools.Tests
         [Fact]
         public void TheCollectorsReportsBecomeMetricsAndAMalformedOneStopsTheRun()
         {
-            using var host = new Host();
+            Host.Start();
             string reports = Path.Combine(VCPathManager.IntelDataFolderPath, "UpldReports");
             Directory.CreateDirectory(reports);
             File.WriteAllText(Path.Combine(reports, "SCP_1.tdt"), string.Join("\r\n", "[VersionDate]", "2-4-2014 Default_0 2", "[Header]",
