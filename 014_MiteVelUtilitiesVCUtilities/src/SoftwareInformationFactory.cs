@@ -1093,6 +1093,7 @@ namespace MiteVel.Utilities.VCUtilities
                             result = true;
                         }
                     }
+                    reader.Close();
                 }
             }
             catch

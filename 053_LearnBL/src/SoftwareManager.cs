@@ -128,6 +128,15 @@ namespace LearnBL
             return retValidDB;
         }
 
+        /// <summary>
+        /// The catalog's software in the user's language: every item Manage My Software lists, or
+        /// (isLearn) the items that have learn files.
+        /// </summary>
+        public SoftwareInformation[] GetCatalogSoftwareList(bool isLearn)
+        {
+            return new SoftwareInformationFactory().GetSoftwareList(isLearn, _strCul, _strCulForSMDF, _strRegionForSMDF);
+        }
+
         public void GetLearnSoftwareList(ref ObservableCollection<SoftwareItem> observerCol)
         {
             SoftwareInformationFactory softInfoFactory = new SoftwareInformationFactory();
@@ -505,7 +514,7 @@ namespace LearnBL
         }
 
         //[S0315777] support unified installer.
-        private string ParseVerificationPath(string strVerificationPath)
+        public string ParseVerificationPath(string strVerificationPath)
         {
             string strPathToVerificationFile = string.Empty;
             if (strVerificationPath.Contains(";"))

@@ -34,7 +34,7 @@ namespace Software.Tests
         }
 
         /// <summary>The tray (the host that runs without elevation) with the given plug-ins.</summary>
-        private class TrayHost : VCAppHarness
+        internal class TrayHost : VCAppHarness
         {
             private readonly Type[] _modules;
 
@@ -64,7 +64,7 @@ namespace Software.Tests
             }
         }
 
-        private static SoftwareInformation Software(string smid)
+        internal static SoftwareInformation Software(string smid)
         {
             var item = new SoftwareInformation();
             foreach (var property in typeof(SoftwareInformation).GetProperties().Where(p => p.PropertyType == typeof(string)))
