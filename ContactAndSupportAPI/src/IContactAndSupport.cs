@@ -19,6 +19,9 @@ namespace ContactAndSupportAPI
         string TroubleshootingURL { get; }
         string SupportByProductURL { get; }
 
+        /// <summary>The battery care site (BatterySection's URL), which one-click care's battery item opens.</summary>
+        string BatteryCareURL { get; }
+
         void LaunchSupportWebsite();
         void LaunchTroubleshootingWebsite();
         void LaunchSupportByProduct();

@@ -18,6 +18,7 @@ namespace ContactAndSupportBL
     ///   &lt;ContactSony|OnTheWeb|SonyPartners|MyPELVOVAN&gt;&lt;Contact Id="Manual" LinkUrl="..." ImagePath="..."/&gt;...&lt;/...&gt;
     ///   &lt;SupportSection&gt;&lt;SupportWebsite&gt;url&lt;/SupportWebsite&gt;&lt;OnlineTroubleshootingHelp&gt;url&lt;/OnlineTroubleshootingHelp&gt;
     ///     &lt;DownloadSoftwareAndDrivers&gt;url&lt;/DownloadSoftwareAndDrivers&gt;&lt;/SupportSection&gt;
+    ///   &lt;BatterySection&gt;&lt;URL&gt;battery care site&lt;/URL&gt;...&lt;/BatterySection&gt;
     /// &lt;/Contacts&gt;
     /// A missing or unreadable file gives empty lists and no links.
     /// </summary>
@@ -83,6 +84,11 @@ namespace ContactAndSupportBL
             get { return ReadSupportLink("DownloadSoftwareAndDrivers"); }
         }
 
+        public string BatteryCareURL
+        {
+            get { return ReadSupportLink("URL", "BatterySection"); }
+        }
+
         public void LaunchSupportWebsite()
         {
             _launchBrowser.LaunchBrowser(SupportWebsiteURL);
@@ -137,10 +143,10 @@ namespace ContactAndSupportBL
             }).ToArray();
         }
 
-        private string ReadSupportLink(string name)
+        private string ReadSupportLink(string name, string section = "SupportSection")
         {
             XmlElement root = LoadContacts();
-            XmlElement link = root == null || root["SupportSection"] == null ? null : root["SupportSection"][name];
+            XmlElement link = root == null || root[section] == null ? null : root[section][name];
             return link == null ? string.Empty : link.InnerText.Trim();
         }
     }

@@ -15,10 +15,18 @@ namespace MiteVelToolkit.PubSub
         public Tuneup Options { get; set; }
     }
 
-    /// <summary>The tools a tune-up runs.</summary>
+    /// <summary>
+    /// The tools a tune-up runs: the first three are the bits of the tune-up setting SystemTuneupOptions,
+    /// the disk defragmenter is a setting of its own.
+    /// </summary>
+    [System.Flags]
     public enum Tuneup
     {
-        None
+        None = 0,
+        HardDiskCleaner = 1,
+        RegistryCleaner = 2,
+        RegistryDefragmenter = 4,
+        HardDiskDefragmenter = 8
     }
 
     /// <summary>Asks the self-heal plug-in to run (EventTarget "-launchSefHeal").</summary>
