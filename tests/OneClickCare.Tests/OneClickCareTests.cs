@@ -189,21 +189,26 @@ namespace OneClickCare.Tests
         }
 
         [Fact]
-        public void TheTuneupRunsTheToolsItsSettingsChooseAndALinkOfTheSuiteReachesItsParts()
+        public void TheTuneupRunsTheToolsItsSettingsChooseAndTheContactsAndTheSuiteGiveTheLinks()
         {
             var settings = _container.GetExportedValue<ITuneupConfigSettingManager>();
             string defaults = Path.Combine(new LocalizationSupport().GetLangPath(), "Config", "SystemTuneupSetting.config");
             Directory.CreateDirectory(Path.GetDirectoryName(defaults));
             new XElement("Configuration", new XElement("SystemTuneup", new XElement("SystemTuneupOptions", new XAttribute("value", "2")),
                 new XElement("HardDiskDefragmenter", new XAttribute("value", "true")))).Save(defaults);
+            // The language folder also holds the contacts, with the battery care site.
+            string contacts = Path.Combine(new LocalizationSupport().GetLangPath(), "Contacts.xml");
+            File.WriteAllText(contacts, "<Contacts><BatterySection Serial='true'><URL>http://127.0.0.1/battery</URL><Redirect>1</Redirect></BatterySection></Contacts>");
             try
             {
                 TuneupConfigSettings chosen = settings.GetConfigSetting();
                 Assert.Equal(new bool?[] { false, true, false, true }, new[] { chosen.HardDiskCleaner, chosen.RegistryCleaner, chosen.RegistryDefragmenter, chosen.HardDiskDefragmenter });
+                Assert.Equal("http://127.0.0.1/battery", _occ.GetBattUrlFromContact());
             }
             finally
             {
                 File.Delete(defaults);
+                File.Delete(contacts);
             }
             // As the tray writes them from the old options; the disk defragmenter was never set.
             Directory.CreateDirectory(Path.Combine(VCPathManager.VCProgramDataPath, "Config"));
