@@ -4,11 +4,8 @@ using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
-using System.Threading.Tasks;
 using System.Xml.Linq;
 using ManageMyUpdateAPI;
 using ManageMyUpdateAPI.CrossProcessCommunication;
@@ -24,6 +21,7 @@ using MiteVelToolkit.Plugins;
 using MiteVelToolkit.PubSub;
 using SelfHealAPI;
 using VUAgentLib;
+using TestShared;
 using Xunit;
 
 // Mono boxes the items of an enum array as their number when they are enumerated, so expected enum
@@ -44,9 +42,9 @@ namespace ManageMyUpdateTests
     {
         public readonly string Url;
         public readonly string AgentFolder;
-        public readonly Dictionary<string, byte[]> Served = new Dictionary<string, byte[]>();
+        public readonly Dictionary<string, byte[]> Served;
         public readonly CompositionContainer Container;
-        private readonly HttpListener _server = new HttpListener();
+        private readonly LocalFileServer _server = new LocalFileServer();
         private readonly string _configFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Configuration.xml");
 
         public UpdateFixture()
@@ -57,13 +55,8 @@ namespace ManageMyUpdateTests
             Directory.CreateDirectory(AgentFolder);
             Environment.SetEnvironmentVariable(MiteVelObjectClass.UPDATE_LIST_SETTING, Path.Combine(AgentFolder, "UpdateList.xml"));
 
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            Url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
-            probe.Stop();
-            _server.Prefixes.Add(Url);
-            _server.Start();
-            Task.Run(() => Serve());
+            Url = _server.Url;
+            Served = _server.Served;
             File.WriteAllText(_configFile, "<Configuration><SelfHeal>" + string.Concat(new[] { "VOU", "VOAP", "VOJ", "VOE", "VOC" }
                 .Select(r => "<urlOfSelfHealIn" + r + " value=\"" + Url + "selfheal/\"/>")) + "</SelfHeal></Configuration>");
 
@@ -106,35 +99,9 @@ namespace ManageMyUpdateTests
             return XElement.Parse(history).Elements("Update").Select(u => (string)u.Element("ID") + ":" + (string)u.Element(field)).ToList();
         }
 
-        private void Serve()
-        {
-            while (_server.IsListening)
-            {
-                HttpListenerContext context;
-                try
-                {
-                    context = _server.GetContext();
-                }
-                catch (Exception)
-                {
-                    return;
-                }
-                byte[] body;
-                if (Served.TryGetValue(context.Request.Url.AbsolutePath, out body))
-                {
-                    context.Response.OutputStream.Write(body, 0, body.Length);
-                }
-                else
-                {
-                    context.Response.StatusCode = 404;
-                }
-                context.Response.Close();
-            }
-        }
-
         public void Dispose()
         {
-            _server.Close();
+            _server.Dispose();
             File.Delete(_configFile);
         }
     }

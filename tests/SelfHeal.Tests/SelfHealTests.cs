@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition.Hosting;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -15,6 +13,7 @@ using MiteVelToolkit.App.AppCore.Service;
 using MiteVelToolkit.Localization;
 using SelfHeal;
 using SelfHealAPI;
+using TestShared;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -30,8 +29,8 @@ namespace SelfHealTests
     {
         private const string Model = "VPCTEST1";
         private readonly string _configFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Configuration.xml");
-        private readonly Dictionary<string, byte[]> _served = new Dictionary<string, byte[]>();
-        private readonly HttpListener _server = new HttpListener();
+        private readonly LocalFileServer _server = new LocalFileServer();
+        private readonly Dictionary<string, byte[]> _served;
         private readonly string _url;
         private readonly string _arch = Environment.Is64BitOperatingSystem ? "64" : "32";
         private readonly string _markers = (Environment.Is64BitOperatingSystem ? @"SOFTWARE\Wow6432Node" : "SOFTWARE") + @"\Sony Corporation\PELVOVAN Updates";
@@ -47,48 +46,17 @@ namespace SelfHealTests
             conditions.SetValue("Build", 3, RegistryValueKind.DWord);
             conditions.SetValue("Driver", "1.2.0.0");
 
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            _url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
-            probe.Stop();
-            _server.Prefixes.Add(_url);
-            _server.Start();
-            Task.Run(() => Serve());
+            _url = _server.Url;
+            _served = _server.Served;
             File.WriteAllText(_configFile, "<Configuration><SelfHeal><urlOfSelfHealInVOU value=\"" + _url + "selfheal/\"/></SelfHeal></Configuration>");
         }
 
         public void Dispose()
         {
-            _server.Close();
+            _server.Dispose();
             File.Delete(_configFile);
             Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\SelfHealTest", false);
             Registry.LocalMachine.DeleteSubKeyTree(_markers, false);
-        }
-
-        private void Serve()
-        {
-            while (_server.IsListening)
-            {
-                HttpListenerContext context;
-                try
-                {
-                    context = _server.GetContext();
-                }
-                catch (Exception)
-                {
-                    return;
-                }
-                byte[] body;
-                if (_served.TryGetValue(context.Request.Url.AbsolutePath, out body))
-                {
-                    context.Response.OutputStream.Write(body, 0, body.Length);
-                }
-                else
-                {
-                    context.Response.StatusCode = 404;
-                }
-                context.Response.Close();
-            }
         }
 
         private string Patch(string name, string priority, string os, string arch, string condition, string crc = "CBF43926", string type = "REG")
