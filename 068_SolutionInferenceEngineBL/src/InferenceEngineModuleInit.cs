@@ -7,7 +7,8 @@ namespace Solution.InferenceEngineBL
     /// <summary>
     /// Starts the engine in the process that loads this plug-in: one inference engine, loaded with
     /// the knowledge store of the user's language and the user context, is handed to both
-    /// watchers, which then watch for the files dropped for it.
+    /// watchers, which then watch for the files dropped for it. The diagnostics scheduler starts
+    /// before them, so that it hears of the diagnostics from their first collection.
     /// </summary>
     [Export(typeof(IModuleInit))]
     [PartCreationPolicy(CreationPolicy.Shared)]
@@ -33,6 +34,9 @@ namespace Solution.InferenceEngineBL
             symptomsWatcher.Initialize(engine);
             userContextWatcher.Initialize(engine);
             symptomsWatcher.InitializeInferenceEngine();
+            var actionManager = MiteVelToolkit.App.AppCore.AppCore.ApplicationService.GetInstanceOf<Solution.ServiceCore.Contracts.IActionManager>();
+            actionManager.Initialize();
+            actionManager.Start();
             userContextWatcher.Start();
             symptomsWatcher.Start();
         }
