@@ -7,6 +7,8 @@ using System.Threading;
 using Microsoft.Win32;
 using MiteVelToolkit.APIs;
 using Solution.InferenceEngineBL.Watchers;
+using Solution.ServiceCore.Contracts;
+using Solution.ServiceCore.Synchronization;
 using Solution.ServiceCore.Helpers;
 using Solution.Types.InferenceEngine;
 using Solution.Types.InferenceEngine.KnowledgeClasses;
@@ -48,6 +50,7 @@ namespace Solution.Tests
 
         public void Dispose()
         {
+            _harness.GetInstanceOf<IActionManager>().Shutdown();
             _harness.GetInstanceOf<SymptomsWatcher>().Shutdown();
             _harness.GetInstanceOf<UserContextComponentWatcher>().Shutdown();
             _harness.Shutdown();
@@ -111,6 +114,32 @@ namespace Solution.Tests
             Assert.Equal(0, InferenceGram.Compare(gram, _provided));
             Assert.Equal("sc:WifiProblem", _toasts.Single().Single().ProblemId);
             Assert.Contains("sc:Alerted sc:WifiProblem", File.ReadAllText(ConfigHelper.UserContextFullPath));
+        }
+
+        [Fact]
+        public void ADiagnosticTheEngineListsRunsThroughTheScriptPluginAndItsResultGivesItsProblem()
+        {
+            // The script plug-in as SolutionTests joins it: its runs are completed by the test.
+            _harness.Container.ComposeExportedValue(SolutionTests.Container.Value.GetExportedValue<IKnowledgeActionExecution<DiagnosticActionKnowledge>>());
+            var runs = SolutionTests.Scripts.Runs;
+            int before;
+            lock (runs) before = runs.Count;
+            Drop("disk.ttl", SolutionTests.Symptom("DiskFull", "true"));
+            var gram = WaitForInferences(g => g.Diagnostics.Count > 0);
+            Assert.Equal(new[] { "sc:UnknowProblem" }, gram.Problems.Select(p => p.Id));
+
+            ActionSynchronizationObject<DiagnosticActionKnowledge> run = null;
+            for (int i = 0; i < 50 && run == null; i++, Thread.Sleep(100))
+            {
+                lock (runs) run = runs.Skip(before).OfType<ActionSynchronizationObject<DiagnosticActionKnowledge>>().SingleOrDefault();
+            }
+            Assert.NotNull(run);
+            Assert.Equal("CheckWifi.ps1", run.Action.Knowledge.ActionUri);
+            run.Results = new object[] { "true" };
+            run.RaiseCompleted();
+
+            gram = WaitForInferences(g => g.Problems.Count > 1);
+            Assert.Equal("sc:WifiProblem", gram.Problems[0].Id);
         }
 
         [Fact]

@@ -51,8 +51,8 @@ sc:CleanDisk a sc:Solution ; sc:Title ""Clean up"" ; sc:FixProbability 40 .
 ";
 
         private static readonly string Root = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-        private static readonly ScriptResults Scripts = new ScriptResults();
-        private static readonly Lazy<CompositionContainer> Container = new Lazy<CompositionContainer>(() =>
+        internal static readonly ScriptResults Scripts = new ScriptResults();
+        internal static readonly Lazy<CompositionContainer> Container = new Lazy<CompositionContainer>(() =>
         {
             var container = new CompositionContainer(new AggregateCatalog(
                 new TypeCatalog(typeof(Solution.PowerShellBL.ModuleInit), typeof(FixScriptExecution), typeof(DiagnosticScriptExecution), typeof(UrlManager)),
@@ -210,7 +210,7 @@ sc:CleanDisk a sc:Solution ; sc:Title ""Clean up"" ; sc:FixProbability 40 .
         }
 
         /// <summary>Stands in for PowerShell: hands back the run objects for the test to complete.</summary>
-        private class ScriptResults : IScriptManager
+        internal class ScriptResults : IScriptManager
         {
             public readonly List<BaseSynchronizationObject> Runs = new List<BaseSynchronizationObject>();
             public string[] Parameters;
@@ -219,7 +219,7 @@ sc:CleanDisk a sc:Solution ; sc:Title ""Clean up"" ; sc:FixProbability 40 .
             {
                 Parameters = parameters;
                 var run = new DiagnosticSynchronizationObject(action);
-                Runs.Add(run);
+                lock (Runs) Runs.Add(run);
                 return run;
             }
 
