@@ -95,7 +95,7 @@ namespace MiteVel.Utilities.Tests
             Assert.Equal(string.Empty, common.ReadResourceValue("PELVOVANButtonResource", "Checking"));
             Assert.Equal("fr-CA", common.CultureFolder);
             Assert.Equal(Region.VOU, common.GetRegionEnumValue());
-            Assert.Equal(Region.VOJ, new VCCommonFunc(Path.Combine("LangRegion", "JP", "ja-JP"), false).GetRegionEnumValue());
+            Assert.Equal(Region.VOJ, new VCCommonFunc(Path.Combine("Contact", "langregion", "JP", "ja-JP"), false).GetRegionEnumValue());
         }
 
         [Fact]

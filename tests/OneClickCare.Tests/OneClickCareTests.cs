@@ -63,7 +63,7 @@ namespace OneClickCare.Tests
         {
             Environment.SetEnvironmentVariable("ProgramData", _data);
             // The health checks' texts in the language folder; the checks it doesn't name are not on this machine.
-            string language = Path.Combine(_data, "LangRegion", "US", "en-US");
+            string language = Path.Combine(_data, "Contact", "langregion", "US", "en-US");
             Directory.CreateDirectory(language);
             new XElement("root", new[] { "Firewall", "FirewallNotVerified:Firewall not verified", "WindowsRestorePoint:Restore point", "DeviceManager:Devices",
                 "InternetConnectivity:Internet" }.Select(t => new XElement("data", new XAttribute("name", t.Split(':')[0]), new XElement("value", t.Split(':').Last()))))

@@ -40,7 +40,7 @@ namespace SelfHealTests
             string data = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("ProgramData", data);
             Directory.CreateDirectory(Path.Combine(VCPathManager.VCProgramDataPath, "Config"));
-            VCCommonFunc.Instance = new VCCommonFunc(Path.Combine(data, "LangRegion", "US", "en-US"), false);
+            VCCommonFunc.Instance = new VCCommonFunc(Path.Combine(data, "Contact", "langregion", "US", "en-US"), false);
             Registry.LocalMachine.CreateSubKey(@"HARDWARE\DESCRIPTION\System\BIOS").SetValue("SystemProductName", Model);
             RegistryKey conditions = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\SelfHealTest");
             conditions.SetValue("Build", 3, RegistryValueKind.DWord);

@@ -56,7 +56,7 @@ namespace MiteVel.Utilities.VCUtilities
         private string _regionFolder;
 
         /// <summary>
-        /// languagePath is a language folder such as LangRegion\US\en-US; its name is the culture
+        /// languagePath is a language folder such as Contact\langregion\US\en-US; its name is the culture
         /// and its parent's the region unless CultureFolder and RegionFolder are set. With
         /// loadResources the language's text files are read now rather than on first use.
         /// </summary>

@@ -36,10 +36,10 @@ namespace MiteVel.Utilities.VCUtilities
             get { return AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar) + Separator; }
         }
 
-        /// <summary>The language folders, one per region and culture, such as US\en-US.</summary>
+        /// <summary>The language folders, one per region and culture, such as US\en-US, under Contact\langregion.</summary>
         public static string LangRegionFolderPath
         {
-            get { return Path.Combine(VCProgramFilesPath, "LangRegion") + Separator; }
+            get { return Path.Combine(VCProgramFilesPath, "Contact", "langregion") + Separator; }
         }
 
         /// <summary>The root under which Contact\langregion\&lt;region&gt;\&lt;culture&gt;\Contacts.xml lies.</summary>

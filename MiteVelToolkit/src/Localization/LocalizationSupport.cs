@@ -6,7 +6,8 @@ using System.IO;
 namespace MiteVelToolkit.Localization
 {
     /// <summary>
-    /// The language the suite runs in, and the folder of its language files beside the program.
+    /// The language the suite runs in, and the folder of its language files beside the program
+    /// (Contact\langregion\&lt;region&gt;\&lt;culture&gt;).
     /// </summary>
     public interface ILocalizationSupport
     {
@@ -36,7 +37,7 @@ namespace MiteVelToolkit.Localization
 
         public string GetLangPath()
         {
-            return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, GetCurrentCultureName());
+            return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Contact", "langregion", GetRegionFolder());
         }
 
         public string GetRegionFolder()
