@@ -640,8 +640,7 @@ namespace HistoryBL
                         {
                             FileInfo fileInfo = new FileInfo(filePath);
 
-                            // Example: "HDDReport3.xml" gives index 3. Both the html and xml paths
-                            // point into the html report folder.
+                            // Example: "HDDReport3.xml" gives index 3.
                             string tmpIndex = fileInfo.Name.Split('.')[0].Replace("HDDReport", String.Empty);
                             int index = int.Parse(tmpIndex.Split('(')[0]);
 
@@ -656,7 +655,7 @@ namespace HistoryBL
                             object[] customData = new object[3]{ 
                                      index.ToString(), 
                                      Path.Combine(htmlFolderPath, htmlReportFileName), 
-                                     Path.Combine(htmlFolderPath, xmlReportFileName) };
+                                     Path.Combine(reportFolderPath, xmlReportFileName) };
 
                             SoftwareData data = new SoftwareData
                             {

@@ -161,6 +161,11 @@ namespace HistoryTests
 
             page.ToggleFullHistoryView();
             Assert.Equal(new[] { "Fix" }, page.DisplayedHistory.Select(h => h.Name));
+
+            // A drive-test report goes with its own file too.
+            Make(VCPathManager.HddDiagnosticsReportFolderPath, "HDDReport7.xml", "<Report/>");
+            page.PerformThirdLinkAction(ReadHistory().Single(h => h.Category == HistoryCategory.SeagateReport));
+            Assert.DoesNotContain(ReadHistory(), h => h.Category == HistoryCategory.SeagateReport);
         }
     }
 }
