@@ -548,6 +548,7 @@ namespace OneClickCareBL
             Directory.CreateDirectory(VCPathManager.HtmlReportFolderPath);
             _report.Save(ReportFile(_reportNumber));
             File.WriteAllText(HtmlFile(_reportNumber), Html(_report));
+            CrossModuleCommunication<CommandLineParametersXME>.Publish(new CommandLineParametersXME { CommandLineParameters = new[] { "-historychanged", ((int)HistoryCategory.OCCReport).ToString() } });
         }
 
         private static IEnumerable<XElement> Items(XDocument report, FixType tile)
