@@ -23,7 +23,7 @@ namespace MiteVelToolkit.KnownPath
             Windows,
             WinSystem32Path,
 
-            /// <summary>The root of the local web server's sites.</summary>
+            /// <summary>The system folder, which holds the local web server's program folder (inetsrv).</summary>
             IISRoot
         }
 
@@ -45,9 +45,8 @@ namespace MiteVelToolkit.KnownPath
                 case PathEnum.Windows:
                     return Trim(Environment.GetFolderPath(Environment.SpecialFolder.Windows));
                 case PathEnum.WinSystem32Path:
-                    return Trim(Environment.GetFolderPath(Environment.SpecialFolder.System));
                 case PathEnum.IISRoot:
-                    return Trim(Path.Combine(Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.Windows)) ?? string.Empty, "inetpub", "wwwroot"));
+                    return Trim(Environment.GetFolderPath(Environment.SpecialFolder.System));
             }
             return string.Empty;
         }
