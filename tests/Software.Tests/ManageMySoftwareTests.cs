@@ -204,6 +204,12 @@ namespace Software.Tests
             SQLiteHelper.ExecuteNonQuery("DROP TABLE SoftwareLocalization");
             Assert.False(manager.ValidDatabase());
             Assert.Empty(List(manager));
+
+            // A check before the catalog is made leaves it to be made.
+            Environment.SetEnvironmentVariable("ProgramData", Path.Combine(_folder, "later"));
+            Assert.False(manager.ValidDatabase());
+            new SoftwareInformationFactory().CreateAllTables();
+            Assert.True(manager.ValidDatabase());
         }
     }
 }

@@ -5,8 +5,9 @@ namespace MiteVel.Utilities.VCUtilities
 {
     /// <summary>
     /// Runs statements on the software catalog, VCPathManager.VCProgramDataPath +
-    /// SoftwareInformation.db, which the first statement creates. All statements share one
-    /// connection, so a reader the caller leaves open doesn't lock the others out.
+    /// SoftwareInformation.db, which the first statement that writes creates; a read of a missing
+    /// catalog fails and leaves it missing. All statements share one connection, so a reader the
+    /// caller leaves open doesn't lock the others out.
     /// </summary>
     public static class SQLiteHelper
     {
@@ -16,7 +17,7 @@ namespace MiteVel.Utilities.VCUtilities
 
         public static int ExecuteNonQuery(string commandText, params SQLiteParameter[] parameters)
         {
-            using (SQLiteCommand command = CreateCommand(commandText, parameters))
+            using (SQLiteCommand command = CreateCommand(commandText, parameters, true))
             {
                 return command.ExecuteNonQuery();
             }
@@ -24,12 +25,12 @@ namespace MiteVel.Utilities.VCUtilities
 
         public static SQLiteDataReader ExecuteReader(string commandText, params SQLiteParameter[] parameters)
         {
-            return CreateCommand(commandText, parameters).ExecuteReader();
+            return CreateCommand(commandText, parameters, false).ExecuteReader();
         }
 
-        private static SQLiteCommand CreateCommand(string commandText, SQLiteParameter[] parameters)
+        private static SQLiteCommand CreateCommand(string commandText, SQLiteParameter[] parameters, bool create)
         {
-            SQLiteCommand command = new SQLiteCommand(commandText, Connection());
+            SQLiteCommand command = new SQLiteCommand(commandText, Connection(create));
             if (parameters != null)
             {
                 command.Parameters.AddRange(parameters);
@@ -38,7 +39,7 @@ namespace MiteVel.Utilities.VCUtilities
         }
 
         /// <summary>The open connection to the catalog, opened again when the data folder moved.</summary>
-        private static SQLiteConnection Connection()
+        private static SQLiteConnection Connection(bool create)
         {
             lock (_connectionLock)
             {
@@ -48,10 +49,12 @@ namespace MiteVel.Utilities.VCUtilities
                     if (_connection != null)
                     {
                         _connection.Dispose();
+                        _connection = null;
                     }
                     Directory.CreateDirectory(VCPathManager.VCProgramDataPath);
-                    _connection = new SQLiteConnection(new SQLiteConnectionStringBuilder { DataSource = file }.ToString());
-                    _connection.Open();
+                    SQLiteConnection connection = new SQLiteConnection(new SQLiteConnectionStringBuilder { DataSource = file, FailIfMissing = !create }.ToString());
+                    connection.Open();
+                    _connection = connection;
                 }
                 return _connection;
             }
