@@ -108,7 +108,7 @@ namespace CommonPluginBL.Tests
             string program = AppDomain.CurrentDomain.BaseDirectory + "BatteryModule.exe";
             string calls = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
             File.WriteAllText(program, "#!/bin/sh\necho \"$1\" >> " + calls + "\n"
-                + "[ \"$1\" = Check ] && printf 'True\\nTrue\\nFalse\\n2\\n2\\nbat1\\nBATTERYSTATUSOK\\nExternal\\nWORN\\n'\nexit 0\n");
+                + "[ \"$1\" = Check ] && printf 'True\\nTrue\\nFalse\\n2\\n2\\nbat1\\nBATTERYSTATUSOK\\nbat2\\nWORN\\n'\nexit 0\n");
             Process.Start("chmod", "+x \"" + program + "\"").WaitForExit();
             try
             {

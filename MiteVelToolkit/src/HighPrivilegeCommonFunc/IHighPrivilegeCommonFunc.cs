@@ -43,14 +43,15 @@ namespace MiteVelToolkit.HighPrivilegeCommonFunc
 
     /// <summary>
     /// Which battery a value is about. The parts call the main battery bat1 or Internal and the
-    /// second (sheet) battery bat2 or External.
+    /// second (sheet) battery bat2 or External; in this order of the names, ToString gives bat1
+    /// and bat2, as the battery program prints them.
     /// </summary>
     public enum BatteryType
     {
         Internal,
         bat1 = Internal,
-        External,
-        bat2 = External
+        bat2,
+        External = bat2
     }
 
     /// <summary>
