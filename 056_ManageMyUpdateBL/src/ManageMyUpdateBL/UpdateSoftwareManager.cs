@@ -491,9 +491,17 @@ namespace ManageMyUpdateBL
             return answer.Result;
         }
 
+        /// <summary>
+        /// Offers the restart or shutdown an update needs; with ticked updates still to install, a
+        /// restart schedules the task that goes on with them (-keeptoinstall) after it.
+        /// </summary>
         public void NotifyRebootOrShutdownEvent(RestartShutDown operation)
         {
             _pendingRestart = operation;
+            if (operation == RestartShutDown.Restart && _updateSoftware.Any(u => u.CheckedUpdate && u.Status.State != SoftwareUpdateState.Installed))
+            {
+                Utility.CreateTaskscheduler(UpdateTaskSchedulerType.VuInstallTask);
+            }
             if (OnNotifyShutdownRestartedNeededEvent != null)
             {
                 OnNotifyShutdownRestartedNeededEvent(this, new ShutdownRestartedNeededEventArgs { RestartOrShutDown = operation });
