@@ -70,7 +70,7 @@ namespace Tray.Tests
             string programData = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
             string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("ProgramData", programData);
-            string language = Path.Combine(folder, new LocalizationSupport().GetCurrentCultureName());
+            string language = Path.Combine(folder, "Contact", "langregion", new LocalizationSupport().GetRegionFolder());
             Directory.CreateDirectory(VCPathManager.VCProgramDataPath);
             WriteDefaults(language, "UpdateSetting.config", "SoftwareUpdateSetting", "AutoInstallUpdates", "AutoInstallOnlyCriticalUpdates", "MiteVelUpdates");
             WriteDefaults(language, "OneClickCareSetting.config", "OneClickCare", "RunStatusCheck", "OptionInterval", "OptionOneRunDay", "OptionOneRunTime", "RunIntelMonitor");
