@@ -86,14 +86,14 @@ namespace CommonPluginBL.Tests
         public void TheFirstBootIsRecordedOutsideAuditModeOnlyAndGoesToTheAgent()
         {
             SetAudit(1);
-            using (new Host(VCHostProcess.UCUnRestricted))
+            using (new Host(VCHostProcess.TRAY))
             {
                 Assert.True(AppCore.ApplicationService.GetInstanceOf<IAuditMode>().IsInAuditMode());
                 Assert.False(VCCommonFunc.Instance.FirstBootFlag);
             }
 
             SetAudit(0);
-            using (new Host(VCHostProcess.UCUnRestricted))
+            using (new Host(VCHostProcess.TRAY))
             {
                 Assert.True(VCCommonFunc.Instance.FirstBootFlag);
             }
@@ -112,7 +112,8 @@ namespace CommonPluginBL.Tests
             Process.Start("chmod", "+x \"" + program + "\"").WaitForExit();
             try
             {
-                using (new Host(VCHostProcess.UCUnRestricted))
+                // The tray's ten-minute timer publishes the switch in the tray itself.
+                using (new Host(VCHostProcess.TRAY))
                 {
                 CrossModuleCommunication<CommandLineParametersXME>.Publish(new CommandLineParametersXME { CommandLineParameters = new[] { "-BattInfoCollect" } });
                 for (int i = 0; i < 100 && !File.Exists(calls); i++)

@@ -37,6 +37,9 @@ namespace MiteVelToolkit.App
         TRAY,
         VCOut_Process = TRAY,
         VCBootstrapService = TRAY,
+        /// <summary>The About dialog opens here (the tray menu's About), and the battery timer's -battinfocollect is handled here.</summary>
+        Console = TRAY,
+        UCUnRestricted = TRAY,
 
         /// <summary>The local HTTP responder, VCWebServer.exe.</summary>
         VCWebServer,
@@ -68,13 +71,11 @@ namespace MiteVelToolkit.App
         VCCoreServiceConsole,
 
         EmergencyLaunch,
-        Console,
         TerraMain,
         MiteVelBackground,
         LoginProcess,
         HostProcess,
         VCDesktop,
-        UCUnRestricted,
         UCRestricted,
         TaskHostEx,
         TALNENIA,
