@@ -1,4 +1,5 @@
 using System.ComponentModel.Composition;
+using System.Linq;
 using HistoryPL.View;
 using MiteVelToolkit.App;
 using MiteVelToolkit.Plugins;
@@ -6,12 +7,16 @@ using MiteVelToolkit.PubSub;
 
 namespace HistoryPL
 {
-    /// <summary>Opens the history page when another part asks for it (HistoryViewXME "historypage").</summary>
+    /// <summary>
+    /// Opens the history page when another part asks for it (HistoryViewXME "historypage"), and when the
+    /// shell is started with -viewhistory (the tray menu's History).
+    /// </summary>
     [Export(typeof(IModuleInit))]
     [PartCreationPolicy(CreationPolicy.Shared)]
     public class HistoryModuleInit : IModuleInit
     {
         private const string HISTORY_EVENT_TARGET = "historypage";
+        private const string COMMAND_PARAM_HISTORY = "-viewhistory";
 
         public bool IsInitialized { get; private set; }
 
@@ -23,6 +28,15 @@ namespace HistoryPL
         {
             IsInitialized = true;
             CrossModuleCommunication<HistoryViewXME>.Subscribe(ShowHistoryPage, DispatchThread.UI);
+            CrossModuleCommunication<CommandLineParametersXME>.Subscribe(ParseCommandLine, DispatchThread.UI);
+        }
+
+        private void ParseCommandLine(CommandLineParametersXME xme)
+        {
+            if (xme.CommandLineParameters.Any(p => string.Equals(p, COMMAND_PARAM_HISTORY, System.StringComparison.OrdinalIgnoreCase)))
+            {
+                ShowHistoryPage(new HistoryViewXME { EventTarget = HISTORY_EVENT_TARGET });
+            }
         }
 
         private void ShowHistoryPage(HistoryViewXME xme)
