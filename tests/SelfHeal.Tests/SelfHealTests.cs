@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using System.IO;
 using System.Linq;
@@ -10,7 +11,11 @@ using Microsoft.Win32;
 using MiteVel.Utilities.VCUtilities;
 using MiteVelToolkit.App;
 using MiteVelToolkit.App.AppCore.Service;
+using MiteVelToolkit.APIs;
+using MiteVelToolkit.HighPrivilegeCommonFunc;
 using MiteVelToolkit.Localization;
+using MiteVelToolkit.Plugins;
+using MiteVelToolkit.PubSub;
 using SelfHeal;
 using SelfHealAPI;
 using TestShared;
@@ -135,6 +140,39 @@ namespace SelfHealTests
             finally
             {
                 File.Delete(updater);
+            }
+        }
+
+        [Fact]
+        public void TheShellsSelfUpdateSwitchToTheTrayAsksTheTrayForTheSuitesUpdate()
+        {
+            // The tray is started by name from the path: here a script that notes its arguments.
+            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            string calls = Path.Combine(folder, "calls");
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "vcsystemtray.exe"), "#!/bin/sh\necho \"$@\" >> " + calls + "\n");
+            System.Diagnostics.Process.Start("chmod", "+x \"" + Path.Combine(folder, "vcsystemtray.exe") + "\"").WaitForExit();
+            string path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", folder + Path.PathSeparator + path);
+            try
+            {
+                // The self-heal plug-in as the tray composes it; the agent's helper and the toasts are not asked.
+                var container = new CompositionContainer(new AggregateCatalog(new AssemblyCatalog(typeof(AppCore).Assembly), new AssemblyCatalog(typeof(SelfHealBL.SelfHeal).Assembly)), true);
+                container.ComposeExportedValue<IHighPrivilegeCommonFunc>(null);
+                container.ComposeExportedValue<INotification>(null);
+                AppCore.ApplicationService = new ContainerApplicationService(container);
+                AppCore.HostProcess = VCHostProcess.TRAY;
+                container.GetExportedValue<ModuleInitializer>().Initialize(container.GetExports<IModuleInit>().ToList());
+
+                CrossModuleCommunication<CommandLineParametersXME>.Publish(new CommandLineParametersXME { CommandLineParameters = new[] { "-SelfUpdate", "-updatecontact" } });
+                for (int i = 0; i < 100 && !File.Exists(calls); i++) Thread.Sleep(100);
+                Assert.Equal(new[] { "-selfmanualupdate" }, File.ReadAllLines(calls));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+                AppCore.HostProcess = VCHostProcess.None;
+                Directory.Delete(folder, true);
             }
         }
     }
