@@ -16,6 +16,8 @@ using MiteVel.Utilities.VCUtilities;
 using MiteVelToolkit.App;
 using MiteVelToolkit.App.AppCore.Service;
 using MiteVelToolkit.HighPrivilegeCommonFunc;
+using MiteVelToolkit.Plugins;
+using MiteVelToolkit.PubSub;
 using Xunit;
 
 namespace Tray.Tests
@@ -44,6 +46,7 @@ namespace Tray.Tests
         }
 
         private readonly HttpListener _server = new HttpListener();
+        private readonly CompositionContainer _container;
         private readonly string _config = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Configuration.xml");
         private string _served = Feed;
         private string _asked;
@@ -60,9 +63,10 @@ namespace Tray.Tests
             File.WriteAllText(_config, "<Configuration><Aes><Key value=\"" + Convert.ToBase64String(new byte[32]) + "\"/></Aes>" +
                 "<Message><HotTopicsUrl value=\"http://127.0.0.1:" + port + "/hottopic-feed?mdl=\"/></Message></Configuration>");
             Environment.SetEnvironmentVariable("ProgramData", Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N")));
-            var container = new CompositionContainer(new AggregateCatalog(new AssemblyCatalog(typeof(AppCore).Assembly), new TypeCatalog(typeof(MessageViewModel))), true);
-            container.ComposeExportedValue((IHighPrivilegeCommonFunc)new ModelOnly().GetTransparentProxy());
-            AppCore.ApplicationService = new ContainerApplicationService(container);
+            _container = new CompositionContainer(new AggregateCatalog(new AssemblyCatalog(typeof(AppCore).Assembly), new AssemblyCatalog(typeof(HotTopics).Assembly),
+                new TypeCatalog(typeof(MessageViewModel))), true);
+            _container.ComposeExportedValue((IHighPrivilegeCommonFunc)new ModelOnly().GetTransparentProxy());
+            AppCore.ApplicationService = new ContainerApplicationService(_container);
         }
 
         public void Dispose()
@@ -107,6 +111,20 @@ namespace Tray.Tests
             Assert.False(viewModel.HasNoMessages);
             // The download is kept encrypted only while it is read.
             Assert.False(File.Exists(VCPathManager.hottopicsFilePath));
+        }
+
+        [Fact]
+        public void TheTraysHourlyCheckReadsTheFeedAgainAndThePagesShowWhatItRead()
+        {
+            VCCommonFunc.Instance.CultureFolder = "en-US";
+            _container.GetExportedValue<ModuleInitializer>().Initialize(_container.GetExports<IModuleInit>().ToList());
+            var viewModel = AppCore.ApplicationService.GetInstanceOf<MessageViewModel>();
+            for (int i = 0; i < 100 && viewModel.Messages.Length == 0; i++) Thread.Sleep(100);
+
+            _served = Feed.Replace("<item id=\"2\"", "<item id=\"3\"><region id=\"US\"><language id=\"EN\"><title>New</title></language></region></item><item id=\"2\"");
+            CrossModuleCommunication<CommandLineParametersXME>.Publish(new CommandLineParametersXME { CommandLineParameters = new[] { "-autocheckmessage" } });
+            for (int i = 0; i < 100 && viewModel.Messages.Length < 2; i++) Thread.Sleep(100);
+            Assert.Equal(new[] { "Battery & care", "New" }, viewModel.Messages.Select(m => m.Title));
         }
 
         [Fact]

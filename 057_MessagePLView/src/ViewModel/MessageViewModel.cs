@@ -12,8 +12,8 @@ namespace MessagePL.ViewModel
 {
     /// <summary>
     /// The messages the pages and the live tile show: the hot topics of this model and region
-    /// (MessageBL), read once in the background when the view model is made. Shared by the pages
-    /// and the tile.
+    /// (MessageBL), read in the background when the view model is made and again at each check for
+    /// new messages. Shared by the pages and the tile.
     /// </summary>
     [Export]
     [PartCreationPolicy(CreationPolicy.Shared)]
@@ -33,6 +33,19 @@ namespace MessagePL.ViewModel
         {
             var loader = new Thread(LoadMessages) { IsBackground = true, Name = "Message feed" };
             loader.Start();
+        }
+
+        /// <summary>The message business: the messages its checks read are shown.</summary>
+        [Import(AllowDefault = true)]
+        public MessageBusiness Business
+        {
+            set
+            {
+                if (value != null)
+                {
+                    value.MessagesRead += messages => Messages = messages;
+                }
+            }
         }
 
         /// <summary>The messages page, which the live tile opens.</summary>
