@@ -3,13 +3,16 @@ using System.ComponentModel.Composition;
 using MiteVelToolkit.App;
 using MiteVelToolkit.Plugins;
 using MiteVelToolkit.PubSub;
+using OneClickCarePL.View;
 using OneClickCarePL.ViewModel;
 
 namespace OneClickCarePL
 {
     /// <summary>
     /// Hands one-click care's requests from the other parts to its screen: the tune-up (SystemTuneupXME
-    /// "OneClickCare", the troubleshooters' page) and the manual status check (StatusCheckXME "-manualcheck").
+    /// "OneClickCare", the troubleshooters' page), the manual status check (StatusCheckXME "-manualcheck"), the
+    /// report messages, and the shell's switches -performance, -security and -systemsettings (the tray's icon,
+    /// by the state one-click care left it in), which open the page at that tile.
     /// </summary>
     [Export(typeof(IModuleInit))]
     [PartCreationPolicy(CreationPolicy.Shared)]
@@ -29,6 +32,16 @@ namespace OneClickCarePL
             IsInitialized = true;
             CrossModuleCommunication<SystemTuneupXME>.Subscribe(SystemTuneup, DispatchThread.UI);
             CrossModuleCommunication<StatusCheckXME>.Subscribe(StatusCheck, DispatchThread.UI);
+            CrossModuleCommunication<ViewReportXME>.Subscribe(xme => Screen.ViewReport(xme), DispatchThread.UI);
+            CrossModuleCommunication<ExportReportXME>.Subscribe(xme => Screen.ExportHtmlReport(xme), DispatchThread.UI);
+            CrossModuleCommunication<DeleteReportXME>.Subscribe(xme => Screen.DeleteReport(xme), DispatchThread.UI);
+            CrossModuleCommunication<UndoCleaningXME>.Subscribe(xme => Screen.UndoCleaning(xme), DispatchThread.UI);
+            CrossModuleCommunication<CommandLineParametersXME>.Subscribe(ParseCommandLine, DispatchThread.UI);
+        }
+
+        private static OCCViewModel Screen
+        {
+            get { return AppCore.ApplicationService.GetInstanceOf<OCCViewModel>(); }
         }
 
         private static void SystemTuneup(SystemTuneupXME xme)
@@ -45,6 +58,32 @@ namespace OneClickCarePL
             {
                 AppCore.ApplicationService.GetInstanceOf<OCCViewModel>().StatusCheck();
             }
+        }
+
+        private static void ParseCommandLine(CommandLineParametersXME xme)
+        {
+            foreach (string parameter in xme.CommandLineParameters)
+            {
+                switch ((parameter ?? string.Empty).ToLowerInvariant())
+                {
+                    case "-performance":
+                        ShowPage(StatusType.Performance);
+                        break;
+                    case "-security":
+                        ShowPage(StatusType.Security);
+                        break;
+                    case "-systemsettings":
+                        ShowPage(StatusType.SystemSettings);
+                        break;
+                }
+            }
+        }
+
+        private static void ShowPage(StatusType tile)
+        {
+            IPlugin page = AppCore.ApplicationService.GetInstanceOf<OCCView>();
+            page.SetData(tile);
+            page.NavigateToView();
         }
     }
 }
