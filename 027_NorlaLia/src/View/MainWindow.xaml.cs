@@ -110,7 +110,7 @@ namespace NorlaLia.View
             SystemEvents.DisplaySettingsChanged += new EventHandler(DisplaySettingsChanged);
 
             // Subscribe for event that triggers if the main window need to be activated
-            CrossModuleCommunication<CommandLineParametersXME>.Subscribe(ActivateWindow);
+            CrossModuleCommunication<CommandLineParametersXME>.Subscribe(ActivateWindow, DispatchThread.UI);
         }
 
         #endregion
