@@ -22,7 +22,7 @@ namespace SolvePL.View
 
         protected TroubleshooterListPage(TroubleshooterListViewModel viewModel)
         {
-            Content = new FilterControl();
+            Content = new StackPanel { Children = { new FilterControl(), new TroubleshooterList() } };
             DataContext = viewModel;
         }
 
