@@ -130,7 +130,7 @@ sc:CleanDisk a sc:Solution ; sc:Title ""Clean up"" ; sc:FixProbability 40 .
             Assert.Equal(new[] { "sc:WifiProblem", "sc:TurnWifiOn", "Wi-Fi on", "2", "adapter slow" },
                 new[] { report.ProblemId, report.SolutionId }.Concat(report.Results).Concat(report.Exceptions));
             Assert.NotNull(report.TimeStamp);
-            Assert.Equal(new object[] { "FixActionScriptExecutionCompleted", VCHostProcess.Client }, new object[] { completed.Command, completed.TargetProcess });
+            Assert.Equal(new object[] { "FixActionScriptExecutionCompleted", VCHostProcess.NorlaLia }, new object[] { completed.Command, completed.TargetProcess });
             var back = (ScriptExecutionPayload)new BinaryFormatter().Deserialize(new MemoryStream((byte[])completed.Data));
             Assert.Equal(new[] { "sc:TurnWifiOn", "sc:WifiProblem" }, new[] { back.FixAction.Id, back.Problem.Id });
         }

@@ -28,6 +28,16 @@ namespace MiteVelToolkit.App
         /// <summary>Manage My Update's status and event services and its self-update run in the shell.</summary>
         Service = NorlaLia,
         PELVOVANUpdate = NorlaLia,
+        /// <summary>
+        /// The advanced tools' BL shows and removes its recovery-disc notice here on -create_disc and
+        /// -uninstall; 001's copy of the same module names this process Service.
+        /// </summary>
+        LoginProcess = NorlaLia,
+        /// <summary>
+        /// The script plug-in sends a fix's completion here (FixActionScriptExecutionCompleted): the
+        /// Solution Center's page that waits for it runs in the shell.
+        /// </summary>
+        Client = NorlaLia,
 
         /// <summary>
         /// The notification-area program, VCSystemTray.exe. The notification plug-in names it as
@@ -56,6 +66,11 @@ namespace MiteVelToolkit.App
         agent = VCAgent,
         /// <summary>The advanced tools' BL opens the agent's tools service here.</summary>
         HostProcess32Bit = VCAgent,
+        /// <summary>
+        /// The common plug-in opens the high-privilege helper's service here: its facade starts the
+        /// agent (OpenVCAgentServic) and calls it there.
+        /// </summary>
+        HPC = VCAgent,
 
         /// <summary>The administrative service; the premium tools' services name it iolo.</summary>
         VCAdmin,
@@ -71,7 +86,6 @@ namespace MiteVelToolkit.App
         Console,
         TerraMain,
         MiteVelBackground,
-        LoginProcess,
         HostProcess,
         VCDesktop,
         UCUnRestricted,
@@ -80,9 +94,7 @@ namespace MiteVelToolkit.App
         TALNENIA,
         StandardUser,
         ManageMyUpdate,
-        HPC,
         CommonSerive,
-        Client,
 
         /// <summary>
         /// The tray by what it does for the plug-ins: it runs without elevation at every logon
