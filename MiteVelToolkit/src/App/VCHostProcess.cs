@@ -77,6 +77,11 @@ namespace MiteVelToolkit.App
         iolo = VCAdmin,
         /// <summary>The advanced tools' BL opens the launch and drive-test services here.</summary>
         HostProcess64Bit = VCAdmin,
+        /// <summary>
+        /// The common plug-in opens the licence facade's service here: its proxies start the
+        /// administrative service (OpenVCAdminServic) and call it there.
+        /// </summary>
+        TALNENIA = VCAdmin,
 
         /// <summary>Console hosts that run the services' classes in process.</summary>
         VCGUIConsole,
@@ -91,7 +96,6 @@ namespace MiteVelToolkit.App
         UCUnRestricted,
         UCRestricted,
         TaskHostEx,
-        TALNENIA,
         StandardUser,
         ManageMyUpdate,
         CommonSerive,
