@@ -26,6 +26,7 @@ namespace JalreZa
                 thread.Name = "VCAdmin Iolo Host Thread";
                 thread.Priority = ThreadPriority.Normal;
                 thread.Start();
+                CrossModuleCommunication<ShutdownVCAdmin>.Subscribe(this.ReleaseObjects);
             }
 
         }

@@ -54,6 +54,21 @@ namespace NetworkDiagnostics.Tests
         }
 
         [Fact]
+        public void TheAgentProgramOpensTheNetworkServiceAndRunsUntilHaltall()
+        {
+            EventWaitHandle ready = MiteVel.Utilities.KeyUtilities.SimpleEventSync.GetEventHandle("Global\\VCAgent_ND_WCF_Ready");
+            var agent = new Thread(() => Solution.Updater.Utility.HostProcessHarness.Main("VCAgent", new string[0]));
+            agent.Start();
+
+            // The network module sets the event once the agent's network service is open.
+            Assert.True(ready.WaitOne(20000));
+            Assert.Equal(VCHostProcess.VCAgent, AppCore.HostProcess);
+            Assert.True(agent.IsAlive);
+            Solution.Updater.Utility.HostProcessHarness.Main("VCAgent", new[] { "/haltall" });
+            Assert.True(agent.Join(10000));
+        }
+
+        [Fact]
         public void TheInternetCheckAsksTheConfiguredHostsInTurnAndAProxysAnswerCounts()
         {
             var ports = new Dictionary<int, int>();
