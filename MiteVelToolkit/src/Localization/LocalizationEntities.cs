@@ -10,6 +10,17 @@ namespace MiteVelToolkit.Localization
         public string PluginName { get; set; }
         public string CountryFilter { get; set; }
         public string AppendStringKey { get; set; }
+
+        /// <summary>The text shown for DisplayKey: the plug-in's resource, else the host's, else the key.</summary>
+        public string DisplayText
+        {
+            get
+            {
+                var localization = App.AppCore.AppCore.ApplicationService == null ? null
+                    : App.AppCore.AppCore.ApplicationService.GetInstanceOf<ILocalizationService>();
+                return localization == null ? DisplayKey : localization.GetLocalizedResource(PluginName, DisplayKey);
+            }
+        }
     }
 
     /// <summary>The localized description of a live tile.</summary>
