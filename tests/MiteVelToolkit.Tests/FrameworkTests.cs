@@ -72,6 +72,24 @@ namespace MiteVelToolkit.Tests
             Assert.Null(service.GetInstanceOf<object, IDictionary<string, object>>("Nobody"));
         }
 
+        [Plugins.PluginExport("Cards", Plugins.PluginType.LearnView, "", 10, "SOFTWARE_HUB", Category = "Title_2a", Description = "Text_2b")]
+        public class NamedKeysScreen
+        {
+        }
+
+        [Fact]
+        public void AScreenExportedWithItsKeysSetByNameCarriesThemAsTheKeysTheShellReads()
+        {
+            var container = new CompositionContainer(new TypeCatalog(typeof(NamedKeysScreen)));
+
+            // A screen is a WPF type, which Mono lacks: the export is read as object under IPlugin's contract.
+            var metadata = container.GetExports<object, Plugins.IPluginMetadata>(AttributedModelServices.GetContractName(typeof(Plugins.IPlugin))).Single().Metadata;
+
+            Assert.Equal("Title_2a", metadata.CategoryKey);
+            Assert.Equal("Text_2b", metadata.DescriptionKey);
+            Assert.Equal("Cards", metadata.ViewName);
+        }
+
         class Ping : BaseXME
         {
         }

@@ -311,7 +311,7 @@ namespace Solution.Updater.Utility.Harness
             catalog.Catalogs.Add(new AssemblyCatalog(typeof(AppCore).Assembly));
 
             // Initialize the container
-            Container = new CompositionContainer(catalog);
+            Container = new CompositionContainer(catalog, true);
         }
 
         protected virtual void ConfigureDefaultServices()

@@ -56,7 +56,7 @@ namespace MiteVelToolkit.Plugins
             AppendString = appendString;
         }
 
-        /// <summary>A named screen whose keys are set by name (Category, Description).</summary>
+        /// <summary>A named screen whose keys are set by name (Category, Description: the CategoryKey and DescriptionKey the shell reads).</summary>
         public PluginExportAttribute(string viewName, PluginType pluginType, string pluginName, int uiPriority, string hubId)
             : base(typeof(IPlugin))
         {
@@ -77,8 +77,8 @@ namespace MiteVelToolkit.Plugins
         public string HubId { get; private set; }
         public string CountryFilter { get; private set; }
         public string AppendString { get; private set; }
-        public string Category { get; set; }
-        public string Description { get; set; }
+        public string Category { get { return CategoryKey; } set { CategoryKey = value; } }
+        public string Description { get { return DescriptionKey; } set { DescriptionKey = value; } }
         public string TitleKey { get; set; }
     }
 }
