@@ -27,7 +27,7 @@ namespace AdvancedToolsPL.View
             _helpFileIndex = helpFileIndex;
         }
 
-        public string HubKey { get { return "ADVANCED_TOOLS"; } }
+        public string HubKey { get { return "02.00_MenuItem_8"; } }
         public ShellState RequestedSize { get { return ShellState.Small; } }
         public bool SwitchPluginOnCreateBreadcrumb { get { return true; } }
         public string HelpFilePath { get { return null; } }
