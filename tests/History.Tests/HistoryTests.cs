@@ -153,18 +153,19 @@ namespace HistoryTests
             page.RefreshCollectionView();
             Assert.All(page.DisplayedHistory, h => Assert.Equal(HistoryCategory.OCCReport, h.Category));
 
-            SoftwareData report = page.DisplayedHistory.First();
-            page.PerformThirdLinkAction(report);
-            Assert.False(File.Exists((string)report.CustomData[1]) || File.Exists((string)report.CustomData[2]));
-            Assert.DoesNotContain(report.Name, ReadHistory().Select(h => h.Name));
-            Assert.Equal(3, page.DisplayedHistory.Count);
-
             page.ToggleFullHistoryView();
             Assert.Equal(new[] { "Fix" }, page.DisplayedHistory.Select(h => h.Name));
+            page.ToggleFullHistoryView();
 
-            // A drive-test report goes with its own file too.
+            // A drive-test report goes with its files (a care report through one-click care: see its tests).
             Make(VCPathManager.HddDiagnosticsReportFolderPath, "HDDReport7.xml", "<Report/>");
-            page.PerformThirdLinkAction(ReadHistory().Single(h => h.Category == HistoryCategory.SeagateReport));
+            Make(VCPathManager.HtmlReportFolderPath, "HDDReport7.html", "<html/>");
+            SoftwareData disk = ReadHistory().Single(h => h.Category == HistoryCategory.SeagateReport);
+            page.FilterText = page.SearchCriteria.Single(c => c.Contains("SeagateReport"));
+            page.RefreshCollectionView();
+            page.PerformThirdLinkAction(disk);
+            Assert.False(File.Exists((string)disk.CustomData[1]) || File.Exists((string)disk.CustomData[2]));
+            Assert.Empty(page.DisplayedHistory);
             Assert.DoesNotContain(ReadHistory(), h => h.Category == HistoryCategory.SeagateReport);
         }
     }

@@ -10,6 +10,7 @@ using System.Xml.Linq;
 using ContactAndSupportBL;
 using HistoryAPI;
 using HistoryBL;
+using HistoryPL.ViewModel;
 using ioloToolsTypeLib;
 using MiteVel.Utilities.VCUtilities;
 using MiteVelToolkit;
@@ -146,6 +147,29 @@ namespace OneClickCare.Tests
             Assert.Empty(Directory.GetFiles(VCPathManager.HtmlReportFolderPath));
             Assert.Null(_occ.GetOCCReport(again, _settings, _security));
             Assert.Empty(again);
+        }
+
+        [Fact]
+        public void ACareReportOpenedAndDeletedOnTheHistoryPageGoesToOneClickCare()
+        {
+            _occ.BeginOneClickCare(FixType.All, CheckType.User);
+            Assert.Equal("Check All 0", _screen.Next());
+            // One-click care's module hands the report messages to its screen, which hands them to the engine as here
+            // (the screen's view model is WPF, which Mono lacks).
+            CrossModuleCommunication<ViewReportXME>.Subscribe(xme => _occ.ViewOCCReport(xme.reportNumber, xme.htmlFilePathForVC));
+            CrossModuleCommunication<DeleteReportXME>.Subscribe(xme => _occ.DeleteOCCReport(xme.reportNumber));
+            IUpdateHistory history = _container.GetExportedValue<IUpdateHistory>();
+            var page = new HistoryViewModel(history, _container.GetExportedValue<ILocalizationService>());
+            SoftwareData report = history.GetUpdateHistory().Single(h => h.Category == HistoryCategory.OCCReport);
+            string html = (string)report.CustomData[1];
+            File.Delete(html);
+
+            page.PerformLinkAction(report);
+            Assert.Contains("Firewall not verified", File.ReadAllText(html));
+
+            page.PerformThirdLinkAction(report);
+            Assert.False(File.Exists(html) || File.Exists(Report(1)));
+            Assert.Empty(history.GetUpdateHistory().Where(h => h.Category == HistoryCategory.OCCReport));
         }
 
         [Fact]

@@ -11,8 +11,10 @@ using System.Windows.Controls;
 using HistoryAPI;
 using HistoryPL.Comparer;
 using MiteVelToolkit.APIs;
+using MiteVelToolkit.App;
 using MiteVelToolkit.BaseClasses;
 using MiteVelToolkit.Localization;
+using MiteVelToolkit.PubSub;
 
 namespace HistoryPL.ViewModel
 {
@@ -177,11 +179,15 @@ namespace HistoryPL.ViewModel
             }
         }
 
-        /// <summary>Open: a report opens its page; any other entry its link.</summary>
+        /// <summary>Open: one-click care writes a care report's page and opens it; another report opens its page; any other entry its link.</summary>
         public void PerformLinkAction(SoftwareData softwareData)
         {
             string page = ReportFile(softwareData, 1);
-            if (IsReport(softwareData) && File.Exists(page))
+            if (IsCareReport(softwareData))
+            {
+                CrossModuleCommunication<ViewReportXME>.Publish(new ViewReportXME { reportNumber = ReportNumber(softwareData), htmlFilePathForVC = page });
+            }
+            else if (IsReport(softwareData) && File.Exists(page))
             {
                 Process.Start(page);
             }
@@ -191,11 +197,11 @@ namespace HistoryPL.ViewModel
             }
         }
 
-        /// <summary>Export: saves a copy of a report's page where the user chooses.</summary>
+        /// <summary>Export: saves a report's page where the user chooses (one-click care writes a care report's).</summary>
         public void PerformSecondLinkAction(SoftwareData softwareData)
         {
             string page = ReportFile(softwareData, 1);
-            if (softwareData == null || !IsReport(softwareData) || !File.Exists(page))
+            if (softwareData == null || !IsReport(softwareData) || (!IsCareReport(softwareData) && !File.Exists(page)))
             {
                 return;
             }
@@ -203,11 +209,18 @@ namespace HistoryPL.ViewModel
             var dialog = new Microsoft.Win32.SaveFileDialog { FileName = Path.GetFileName(page), Filter = "HTML|*.html" };
             if (dialog.ShowDialog() == true)
             {
-                File.Copy(page, dialog.FileName, true);
+                if (IsCareReport(softwareData))
+                {
+                    CrossModuleCommunication<ExportReportXME>.Publish(new ExportReportXME { reportNumber = ReportNumber(softwareData), htmlFilePath = dialog.FileName });
+                }
+                else
+                {
+                    File.Copy(page, dialog.FileName, true);
+                }
             }
         }
 
-        /// <summary>Delete: removes a report's files and its entry. Other entries stay.</summary>
+        /// <summary>Delete: removes a report's files (one-click care a care report's) and its entry. Other entries stay.</summary>
         public void PerformThirdLinkAction(SoftwareData softwareData)
         {
             if (softwareData == null || !IsReport(softwareData))
@@ -215,11 +228,18 @@ namespace HistoryPL.ViewModel
                 return;
             }
 
-            foreach (string file in new[] { ReportFile(softwareData, 1), ReportFile(softwareData, 2) })
+            if (IsCareReport(softwareData))
             {
-                if (File.Exists(file))
+                CrossModuleCommunication<DeleteReportXME>.Publish(new DeleteReportXME { reportNumber = ReportNumber(softwareData) });
+            }
+            else
+            {
+                foreach (string file in new[] { ReportFile(softwareData, 1), ReportFile(softwareData, 2) })
                 {
-                    File.Delete(file);
+                    if (File.Exists(file))
+                    {
+                        File.Delete(file);
+                    }
                 }
             }
             History.Remove(softwareData);
@@ -229,6 +249,16 @@ namespace HistoryPL.ViewModel
         {
             return softwareData.Category == HistoryCategory.OCCReport || softwareData.Category == HistoryCategory.SeagateReport ||
                    softwareData.Category == HistoryCategory.VdcTemp;
+        }
+
+        private static bool IsCareReport(SoftwareData softwareData)
+        {
+            return softwareData != null && softwareData.Category == HistoryCategory.OCCReport;
+        }
+
+        private static int ReportNumber(SoftwareData softwareData)
+        {
+            return int.Parse(ReportFile(softwareData, 0));
         }
 
         /// <summary>A report keeps its number, its page and its own file in CustomData 0, 1 and 2.</summary>
