@@ -253,7 +253,7 @@ namespace HistoryPL.ViewModel
 
         private static bool IsCareReport(SoftwareData softwareData)
         {
-            return softwareData != null && softwareData.Category == HistoryCategory.OCCReport;
+            return softwareData.Category == HistoryCategory.OCCReport;
         }
 
         private static int ReportNumber(SoftwareData softwareData)
