@@ -34,12 +34,12 @@ namespace Software.Tests
         {
             public ShellHost() : base(new Type[0], "CommonPlugin", "ManageMySoftware")
             {
-                Container.ComposeExportedValue<ISoftwareServiceContract>(new SoftwareService());
             }
 
             protected override void ConfigureHost()
             {
                 AppCore.HostProcess = VCHostProcess.VCGUIConsole;
+                Container.ComposeExportedValue<ISoftwareServiceContract>(new SoftwareService());
             }
         }
 

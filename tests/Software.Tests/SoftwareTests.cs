@@ -37,14 +37,21 @@ namespace Software.Tests
         internal class TrayHost : VCAppHarness
         {
             private readonly Type[] _modules;
+            private readonly MiteVelToolkit.ContextMenuLaunchApp.ILaunchApp _launcher;
+
+            public TrayHost(Type[] modules, params string[] plugins) : this(modules, null, plugins)
+            {
+            }
 
             /// <summary>
             /// modules: module classes of a plug-in whose screens MEF can't read here (WPF), taken
-            /// alone.
+            /// alone. launcher, when given, is the launch service, composed before the modules start
+            /// (MEF's recomposition races with their threads).
             /// </summary>
-            public TrayHost(Type[] modules, params string[] plugins)
+            public TrayHost(Type[] modules, MiteVelToolkit.ContextMenuLaunchApp.ILaunchApp launcher, params string[] plugins)
             {
                 _modules = modules;
+                _launcher = launcher;
                 var startInfo = new HarnessStartInfo { RootPluginFolder = AppDomain.CurrentDomain.BaseDirectory, InitializePlugins = true, LogName = "Software.log" };
                 foreach (string plugin in plugins)
                 {
@@ -61,6 +68,11 @@ namespace Software.Tests
             protected override void ConfigureHost()
             {
                 AppCore.HostProcess = VCHostProcess.PrivilegeNotRequired;
+            }
+
+            protected override void BeforePluginInitialization()
+            {
+                if (_launcher != null) Container.ComposeExportedValue(_launcher);
             }
         }
 
@@ -105,10 +117,9 @@ namespace Software.Tests
             EventHandler<MiteVelToolkit.ContextMenuLaunchApp.TrayMenuItemCollection> changed = (sender, e) => { lock (menus) menus.Add(e.MenuItems.ToArray()); };
             MiteVelToolkit.ContextMenuLaunchApp.TrayIconManager.MenuChanged += changed;
             var launcher = new Launcher();
-            var host = new TrayHost(new[] { Type.GetType("SoftwareHubPL.SoftwareHubPlugIn, SoftwareHubPL", true) });
+            var host = new TrayHost(new[] { Type.GetType("SoftwareHubPL.SoftwareHubPlugIn, SoftwareHubPL", true) }, launcher);
             try
             {
-                host.Container.ComposeExportedValue<MiteVelToolkit.ContextMenuLaunchApp.ILaunchApp>(launcher);
                 for (int i = 0; i < 50 && menus.Count < 3; i++) Thread.Sleep(100);
                 var menu = menus.Last();
                 Assert.Equal(new[] { 90, 100, 110 }, menu.Select(m => m.Order));

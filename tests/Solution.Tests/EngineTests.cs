@@ -28,12 +28,24 @@ namespace Solution.Tests
     public class EngineTests : IDisposable
     {
         private readonly string _root = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-        private readonly VCAppHarness _harness = new VCAppHarness();
+        private readonly EngineHost _harness;
         private readonly List<List<NotificationItemState>> _toasts = new List<List<NotificationItemState>>();
         private InferenceGram _provided;
 
+        /// <summary>The engine's host with the toasts composed before its modules start (MEF's recomposition races with their threads).</summary>
+        private class EngineHost : VCAppHarness
+        {
+            public INotification Toasts;
+
+            protected override void BeforePluginInitialization()
+            {
+                Container.ComposeExportedValue(Toasts);
+            }
+        }
+
         public EngineTests()
         {
+            _harness = new EngineHost { Toasts = new Toasts(_toasts) };
             // The code's own switch for plain knowledge and context files.
             var key = (string)typeof(RegistryHelper).GetField("RegPathMiteVel", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
             Registry.LocalMachine.CreateSubKey(key).SetValue("SolutionState", "{91983F38-0023-43F0-B68F-E42A979A97FF}");
@@ -44,7 +56,6 @@ namespace Solution.Tests
             startInfo.Plugins.Add(new SimplePluginDefinition("Solution.InferenceEngine", Aspect.BL));
             startInfo.Plugins.Add(new SimplePluginDefinition("Terra", Aspect.BL));
             _harness.Run(startInfo);
-            _harness.Container.ComposeExportedValue<INotification>(new Toasts(_toasts));
             _harness.GetInstanceOf<IInferenceProvider>().InferenceChanged += gram => _provided = gram;
         }
 
