@@ -494,15 +494,15 @@ namespace Analyzer
 			}
             NewSize = ReverseTimeDtrees.Count;
             int Sz0;
-            // The system tree is taken as the first tree with DtProcIdx of -1, or the first tree
-            // with elements, whichever comes first; a report with neither adds no system tree, so
+            // The system tree is taken as the first tree with DtProcIdx of -1 that has elements;
+            // a report with none adds no system tree, so
             // SystemDtrees can be shorter than the kept report count.
             for (Sz0 = 0; Sz0 < NewSize; Sz0++)
             {
                 int SI;
                 for (SI = 0; SI < ReverseTimeDtrees[Sz0].Count; SI++)
                 {
-                    if (ReverseTimeDtrees[Sz0][SI].DtProcIdx == -1) break;
+                    if (ReverseTimeDtrees[Sz0][SI].DtProcIdx != -1) continue;
                     if (ReverseTimeDtrees[Sz0][SI].DtreeRoot.NumberOfElements != 0) break;
                 }
                 if (SI < ReverseTimeDtrees[Sz0].Count)
@@ -1013,9 +1013,9 @@ namespace Analyzer
 				Ratios1.Syst = 0.0;
 				// Each change is relative to the newer report's average; a zero average gives an
 				// infinite or NaN result.
-				tuple DiffI = new tuple ((Ratios1.Proc - RatiosList[RatiosList.Count-1].Proc)/Ratios1.Proc,
-				                         (Ratios1.Disk - RatiosList[RatiosList.Count-1].Disk)/Ratios1.Disk,
-				                         (Ratios1.Net - RatiosList[RatiosList.Count-1].Net)/Ratios1.Net, 0.0);
+				tuple DiffI = new tuple ((RatiosList[RatiosList.Count-1].Proc - Ratios1.Proc)/Ratios1.Proc,
+				                         (RatiosList[RatiosList.Count-1].Disk - Ratios1.Disk)/Ratios1.Disk,
+				                         (RatiosList[RatiosList.Count-1].Net - Ratios1.Net)/Ratios1.Net, 0.0);
 				DiffI.Syst = this.MaxOf3 (DiffI.Proc, DiffI.Disk, DiffI.Net);
 				FullList.Add (new tuple (DiffI.Proc, DiffI.Disk, DiffI.Net, DiffI.Syst));
 				RatiosList.Add (Ratios1);
@@ -1351,10 +1351,10 @@ namespace Analyzer
 						NoPeerProcesses = NoPeerProcesses + C.DtMainModuleName + ", ";
 				}
 			}
-			// N counts system processes, including ones with no peer, whose ratios were never
-			// added; with N of 0 this yields NaN.
-			TopPropP /= N;
-			TopPropD /= N;
+			// NumCmpr counts only the matched system processes whose ratios were added; with
+			// none matched this yields NaN.
+			TopPropP /= NumCmpr;
+			TopPropD /= NumCmpr;
 			int WorseNum = 0;
 			int I;
 			for (I = 0; I < NumCmpr; I++) if (ScoreList[I].Proc > 1.0) WorseNum++;
@@ -1677,10 +1677,10 @@ namespace Analyzer
 					// Average bottleneck per icon group, scored into 1..9.
 					double Iv = vscores[I]/wscores[I];
 					NaNs = NaNs+WriteIconMessage (uscores[I], LowerEnd, HigherEnd, ScaleAndScore (1.0, Iv, LowerEnd, HigherEnd));
-					DefaultValue += (vscores[I]/wscores[I]);
+					DefaultValue += ScaleAndScore (1.0, Iv, LowerEnd, HigherEnd);
 				}
-				// The section score is the mean unscaled bottleneck ratio across groups, not a
-				// value in 1..9; with no groups it is NaN and skipped in the total.
+				// The section score is the mean icon score across groups, a value in 1..9; with
+				// no groups it is NaN and skipped in the total.
 				DefaultValue /= uscores.Count;
 			ReptXmlWriter.WriteEndElement ();					
 			ReptXmlWriter.WriteStartElement ("ActionSection");
