@@ -952,7 +952,7 @@ namespace Analyzer {
             int[] mtrans = new int[u.Modules.Length];
             for (int m = 0; m < u.Modules.Length; m++) {
                 modinfo_t modinfo = u.Modules[m];
-                string modulever = utils.cvtversion(modinfo.version.dwFileVersionMS, modinfo.version.dwProductVersionLS);
+                string modulever = utils.cvtversion(modinfo.version.dwFileVersionMS, modinfo.version.dwFileVersionLS);
                 string productver = utils.cvtversion(modinfo.version.dwProductVersionMS, modinfo.version.dwProductVersionLS);
                 DateTime filetime = DateTime.FromFileTime(modinfo.filetime);
 
@@ -1066,6 +1066,7 @@ namespace Analyzer {
                                         + badStartSamples.ToString() 
                                         + " not header; skipped " 
                                         + skippedSamples.ToString());
+                    continue;
                 }
 
                 // In a config record, index holds the record count including itself, and ival
@@ -1868,20 +1869,20 @@ namespace Analyzer {
                         }
                     } else {
                         for (int p2 = 0; p2 < s.Count; ++p2) {
-                            // Near the file edges no new sample is pushed. The window only moves
-                            // its current index, so every sample becomes the current element
-                            // exactly once.
-                            if (p2 < window.Middle || p2 >= s.Count - window.Middle) {
+                            // Near the file edges no new sample is pushed (the window was
+                            // prepopulated with the first Size samples); elsewhere the sample Middle
+                            // ahead is pushed, so every sample becomes the current element exactly once.
+                            if (p2 <= window.Middle || p2 >= s.Count - window.Middle) {
                                 window.Advance();
-                                endtime = window.CurElem.sample.timestamp;
+                                endtime = window[window.Size - 1].sample.timestamp;
                             } else {
                                 welem elem;
-                                elem.ctrDuration = (s[p2].timestamp - endtime);
-                                elem.procDuration = (s[p2].timestamp - proc_endtime);
-                                endtime = s[p2].timestamp;
-                                if (s[p2].procs != null)
-                                    proc_endtime = s[p2].timestamp;
-                                elem.sample = s[p2];
+                                elem.ctrDuration = (s[p2 + window.Middle].timestamp - endtime);
+                                elem.procDuration = (s[p2 + window.Middle].timestamp - proc_endtime);
+                                endtime = s[p2 + window.Middle].timestamp;
+                                if (s[p2 + window.Middle].procs != null)
+                                    proc_endtime = s[p2 + window.Middle].timestamp;
+                                elem.sample = s[p2 + window.Middle];
                                 window.Advance(ref elem);
                             }
                             AtSample();
