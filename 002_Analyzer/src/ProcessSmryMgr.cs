@@ -479,7 +479,8 @@ namespace Analyzer
 			this._procListCurrDay.totalTimeInFilesToday = this._totalTimeInFilesToday;
 					
 			// save last day data
-			this.listOf_DailyProcList.Add(_procListCurrDay);
+			if(!this.listOf_DailyProcList.Contains(_procListCurrDay))
+				this.listOf_DailyProcList.Add(_procListCurrDay);
 		}
 		
 		/// <summary>
