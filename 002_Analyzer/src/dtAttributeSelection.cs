@@ -451,6 +451,11 @@ namespace Analyzer
                     int ThisFileSampleCount = filesamples[i].samples.Count;
                     if ((SampleCount + ThisFileSampleCount) > 8200)
                     {
+                        if (SampleCount == 0)
+                        {
+                            SampleCount = 8200;
+                            StartInterval = filesamples[i].endtime - filesamples[i].duration;
+                        }
                         break;
                     }
                     SampleCount += ThisFileSampleCount;
