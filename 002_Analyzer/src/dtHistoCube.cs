@@ -119,6 +119,9 @@ namespace Analyzer
                 DtAttribToHistoDim[(int)dtAttrib.dtCtrProcTime] = 0; //AppCpuDim
                 DtAttribToHistoDim[(int)dtAttrib.dtCtrIOAll] = 1;    //AppIoDim
                 DtAttribToHistoDim[(int)dtAttrib.dtCtrProcPF] = 2;  //AppPfDim
+                DtAttribToHistoDim[(int)dtAttrib.dtCtrProcTimeRate] = 0; //AppCpuDim
+                DtAttribToHistoDim[(int)dtAttrib.dtCtrIOAllRate] = 1;    //AppIoDim
+                DtAttribToHistoDim[(int)dtAttrib.dtCtrProcPFRate] = 2;  //AppPfDim
 
                 AppCpuDim = 0;
                 IDim = 0;
