@@ -26,9 +26,8 @@ namespace Analyzer
         {
             nbuckets = __nbuckets;
             Vector = new double[nbuckets];
-            // Edges are sized for 20 buckets whatever __nbuckets is; diagonal vectors get 21 edges
-            // for their 39 or 58 buckets.
-            Bottoms = new double[21];
+            // Edges are sized for __nbuckets buckets, one more edge than buckets.
+            Bottoms = new double[nbuckets+1];
             
         }
 
@@ -64,8 +63,7 @@ namespace Analyzer
             for (int bucket = 0; bucket < nbuckets; bucket++)
             {
                 nsamples = nsamples + Vector[bucket];
-                // Needs Bottoms[bucket + 1], so Vector may be at most 20 long; longer vectors
-                // overrun the 21 edges.
+                // Needs Bottoms[bucket + 1], so Bottoms holds one more edge than Vector has buckets.
                 double bucketmean = (Bottoms[bucket] + Bottoms[bucket + 1]) / 2.0;
                 siginject = Vector[bucket] * bucketmean;
                 if (Attenuate != NoAttenuate)
