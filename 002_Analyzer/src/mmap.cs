@@ -208,8 +208,9 @@ namespace Analyzer {
         }
 
         /// <summary>
-        /// Returns 0 when the header shows a running, initialised collector, the mapping error when
-        /// it is not initialised, and -1 when the service is not running or cannot be queried.
+        /// Returns 0 when the header shows a running, initialised collector, the mapping error (or -1
+        /// if there is none) when it is not initialised, and -1 when the service is not running or
+        /// cannot be queried.
         /// </summary>
         public int collstatus(out mmap.ipchdr s) {
             s = new mmap.ipchdr();
@@ -219,7 +220,7 @@ namespace Analyzer {
                     mmap m = new mmap();
                     s = m.getipchdr();
                     if (s.sample_interval == 0) {   // means service never initialized
-                        return m.Lasterr;
+                        return m.Lasterr != 0 ? m.Lasterr : -1;
                     } else {
                         return 0;
                     }
