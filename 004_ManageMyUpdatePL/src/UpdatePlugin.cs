@@ -216,9 +216,9 @@ namespace ManageMyUpdatePL
                 {
                     doSelfUpdate = true;
 
-                    var msg = _localizationService.GetLocalizedResource("", "11.09_Message_1") ??
+                    var msg = (_localizationService != null ? _localizationService.GetLocalizedResource("", "11.09_Message_1") : null) ??
                                                     string.Format("[{0}]", "11.09_Message_1");
-                    var title = _localizationService.GetLocalizedResource("", "02.00_Logo_A") ??
+                    var title = (_localizationService != null ? _localizationService.GetLocalizedResource("", "02.00_Logo_A") : null) ??
                             string.Format("[{0}]", "02.00_Logo_A");
 
                     // Yes and No are combined as flags and passed to the dialog helper as a raw
