@@ -32,7 +32,7 @@ namespace ManageMyUpdatePL.View.Hub
 
         /// <summary>
         /// AllowDefault lets composition succeed without a localization service, so this can be
-        /// null; only the audit branch checks it, and the online prompts call it directly.
+        /// null; the audit branch and the online prompts check it.
         /// </summary>
         [Import(AllowRecomposition = true, AllowDefault = true)]
         private ILocalizationService _localizationService;
@@ -123,8 +123,8 @@ namespace ManageMyUpdatePL.View.Hub
                             if (null != replyData && replyData.Length > 0 && (bool)replyData[0].PluginReply)
                             {
                                 // The resource key and its fallback text use different keys.
-                                object CheckingForSelfUpdate = _localizationService.GetLocalizedResource(Constants.CONFIG_ManageMyUpdateResourceFile, "11.02_Message_1") ?? String.Format("[{0}]", "11.09_Message_1");
-                                object Logo = _localizationService.GetLocalizedResource(Constants.CONFIG_ManageMyUpdateResourceFile, "02.00_Logo_A") ?? String.Format("[{0}]", "02.00_Logo_A");
+                                object CheckingForSelfUpdate = (_localizationService != null ? _localizationService.GetLocalizedResource(Constants.CONFIG_ManageMyUpdateResourceFile, "11.02_Message_1") : null) ?? String.Format("[{0}]", "11.09_Message_1");
+                                object Logo = (_localizationService != null ? _localizationService.GetLocalizedResource(Constants.CONFIG_ManageMyUpdateResourceFile, "02.00_Logo_A") : null) ?? String.Format("[{0}]", "02.00_Logo_A");
                                 var taskDialogResult = ManageUpdateUtility.ShowTaskDialog(Logo.ToString(), CheckingForSelfUpdate.ToString(), string.Empty, 1, Microsoft.WindowsAPICodePack.Dialogs.TaskDialogStandardIcon.Information, null);
                                     checkingUpdate = true;
                             }
@@ -145,8 +145,8 @@ namespace ManageMyUpdatePL.View.Hub
                     {
                         if (_updateManager != null && _updateManager.GetSelfUpdate == SelfUpdateStatus.SELFUPDATE_PROMPT)
                         {
-                            object SelfUpdateMessage = _localizationService.GetLocalizedResource(Constants.CONFIG_ManageMyUpdateResourceFile, "11.09_Message_1") ?? String.Format("[{0}]", "11.09_Message_1");
-                            object Logo = _localizationService.GetLocalizedResource(Constants.CONFIG_ManageMyUpdateResourceFile, "02.00_Logo_A") ?? String.Format("[{0}]", "02.00_Logo_A");
+                            object SelfUpdateMessage = (_localizationService != null ? _localizationService.GetLocalizedResource(Constants.CONFIG_ManageMyUpdateResourceFile, "11.09_Message_1") : null) ?? String.Format("[{0}]", "11.09_Message_1");
+                            object Logo = (_localizationService != null ? _localizationService.GetLocalizedResource(Constants.CONFIG_ManageMyUpdateResourceFile, "02.00_Logo_A") : null) ?? String.Format("[{0}]", "02.00_Logo_A");
                             // Button flag 6 differs from the 1 used by the informational dialogs;
                             // only a Yes result starts the download.
                             var taskDialogResult = ManageUpdateUtility.ShowTaskDialog(Logo.ToString(), SelfUpdateMessage.ToString(), string.Empty, 6, Microsoft.WindowsAPICodePack.Dialogs.TaskDialogStandardIcon.Information, null);
