@@ -817,6 +817,7 @@ namespace ManageMyUpdatePL.ViewModel
             // in Cancel it aborts the batch and switches back.
             if (this.CurrrentUpdateState == UpdateState.Update)
             {
+                this._isUpdateRunning = true;
                 this.CurrrentUpdateState = UpdateState.Cancel;
                 this.SetUpdateAllButtonLabel();
 
@@ -1072,6 +1073,8 @@ namespace ManageMyUpdatePL.ViewModel
                             }
                         }
                     }
+
+                    CalculateTotalDownloadSize();
 
                     SetButtonsStateWhileUpdating();
                 }
