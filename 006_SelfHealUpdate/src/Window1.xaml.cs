@@ -47,6 +47,7 @@ namespace SelfHealUpdate
         /// shown.
         /// </summary>
         private bool _clickOCC = false;
+        private bool _shutdownRequested = false;
         private bool _isSpaceEnough = true;
         private bool _updateSucceed = false;
         private int _numUpdate =0;
@@ -112,13 +113,15 @@ namespace SelfHealUpdate
                 int count = Process.GetProcessesByName(Process.GetCurrentProcess().ProcessName).Length;
                 if (count > 1)
                 {
-                    // Shutdown does not stop this constructor, so the remaining steps still run.
+                    // Shutdown does not stop this constructor, so it returns here.
                     exit_application();
+                    return;
                 }
             }
             catch
             {
                 exit_application();
+                return;
             }
 
             InitializeComponent();
@@ -128,7 +131,7 @@ namespace SelfHealUpdate
 
             // Silent mode does all its work during construction. It exits here when nothing is
             // queued; otherwise updater_UpdatePatchesCompleted exits once the install ends.
-            if (_silence)
+            if (_silence && !_shutdownRequested)
             {
                 //
                 // silence, check and update silently
@@ -310,6 +313,7 @@ namespace SelfHealUpdate
                 }
 
                 // A non-empty, unknown mode shuts down.
+                _shutdownRequested = true;
                 exit_application();
             }
         }
