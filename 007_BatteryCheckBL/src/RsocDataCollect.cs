@@ -527,8 +527,8 @@ namespace BatteryCheckBL
                 for (int  t = 0; t < rsocList.Count;t++ )
                 {
                     // Keeps every collectNumInOneHour-th slot, starting at index 0, so one point
-                    // per hour; with collectNumInOneHour 0 the list stays empty and Last() below
-                    // throws.
+                    // per hour; with collectNumInOneHour 0 the list stays empty and is returned
+                    // empty.
                     if (collectNumInOneHour >= 1 && ((t % collectNumInOneHour) == 0))
                     {
                         lastRsocList.Add(rsocList[t]);
@@ -537,7 +537,7 @@ namespace BatteryCheckBL
                 //Guarantee the chart  display correct last hour info
                 int totalCount = lastRsocList.Count;
                 //Get Last Item
-                if (lastRsocList.Last() == -1)
+                if (lastRsocList.Count > 0 && lastRsocList.Last() == -1)
                 {
                     Dictionary<BatteryType, double> dic = new Dictionary<BatteryType, double>();
                     if (null == _highPrivilegeComm)
