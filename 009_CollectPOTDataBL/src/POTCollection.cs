@@ -219,14 +219,32 @@ namespace CollectPOTDataBL
         private bool StringCMP(string sourseA, string sourseB)
         {
             bool isBigger = false;
-            // CompareTo returns -1, 0 or 1 here, so only a strict "greater than" gives true; equal
-            // strings give false. Record numbers are compared as text, not as numbers.
-            if (1 == sourseA.CompareTo(sourseB))
+            // RecordCMP returns -1, 0 or 1, so only a strict "greater than" gives true; equal
+            // strings give false.
+            if (1 == RecordCMP(sourseA, sourseB))
             {
                 isBigger = true;
             }
 
             return isBigger;
+        }
+
+        /// <summary>
+        /// compare two record numbers by their value
+        /// </summary>
+        /// <param name="sourseA">record number need to be compared</param>
+        /// <param name="sourseB">record number based on</param>
+        /// <returns>-1, 0 or 1 as the first is smaller, equal or bigger</returns>
+        private int RecordCMP(string sourseA, string sourseB)
+        {
+            // A longer record number is the bigger one, e.g. "10000" after "9999"; numbers of one
+            // length compare as text.
+            if (sourseA.Length != sourseB.Length)
+            {
+                return sourseA.Length.CompareTo(sourseB.Length);
+            }
+
+            return sourseA.CompareTo(sourseB);
         }
 
         /// <summary>
@@ -338,13 +356,13 @@ namespace CollectPOTDataBL
 
                     // Skips events newer than the newest shutdown, because that boot is still
                     // running and has no closing event yet.
-                    if (-1 == _lastNodeToCollected.CompareTo(recordNum))
+                    if (-1 == RecordCMP(_lastNodeToCollected, recordNum))
                     {
                         continue;
                     }
                     // Stops once records fall below the last collected mark. Unlike the other
                     // scans, an equal number is still kept here.
-                    if (-1 == recordNum.CompareTo(_lastNodeHasCollected))
+                    if (-1 == RecordCMP(recordNum, _lastNodeHasCollected))
                     {
                         break;
                     }
@@ -389,9 +407,8 @@ namespace CollectPOTDataBL
                     if ( 0 == i )
                     {
                         // The newest shutdown is both the upper bound for the other scans and the
-                        // mark saved for the next run. It is written before any data is saved.
+                        // mark saved for the next run. It is written after the data is saved.
                         _lastNodeToCollected = recordNum;
-                        SetRegForLastRecordNum(recordNum);
                         i++;
                     }
 
@@ -432,7 +449,7 @@ namespace CollectPOTDataBL
                     string recordNum = string.Empty;
 
                     CollectEventDetailFromEventLog(timeName, out createTime, out recordNum);
-                    if (-1 == _lastNodeToCollected.CompareTo(recordNum))
+                    if (-1 == RecordCMP(_lastNodeToCollected, recordNum))
                     {
                         continue;
                     }
@@ -490,7 +507,7 @@ namespace CollectPOTDataBL
 
                     CollectEventDetailFromEventLog(timeName, out createTime, out recordNum);
 
-                    if (-1 == _lastNodeToCollected.CompareTo(recordNum))
+                    if (-1 == RecordCMP(_lastNodeToCollected, recordNum))
                     {
                         continue;
                     }
@@ -551,7 +568,7 @@ namespace CollectPOTDataBL
 
                     CollectEventDetailFromEventLog(timeName, out createTime, out recordNum);
 
-                    if (-1 == _lastNodeToCollected.CompareTo(recordNum))
+                    if (-1 == RecordCMP(_lastNodeToCollected, recordNum))
                     {
                         continue;
                     }
@@ -587,7 +604,7 @@ namespace CollectPOTDataBL
                     string recordNum = string.Empty;
 
                     CollectEventDetailFromEventLog(timeName, out createTime, out recordNum);
-                    if (-1 == _lastNodeToCollected.CompareTo(recordNum))
+                    if (-1 == RecordCMP(_lastNodeToCollected, recordNum))
                     {
                         continue;
                     }
@@ -705,6 +722,11 @@ namespace CollectPOTDataBL
                         _powerOnTimeList.Remove(goal);
                     }
                 }
+
+                if (!string.IsNullOrEmpty(_lastNodeToCollected))
+                {
+                    SetRegForLastRecordNum(_lastNodeToCollected);
+                }
             }
             catch
             {
@@ -737,12 +759,12 @@ namespace CollectPOTDataBL
 
                     // Skips resumes newer than this shutdown. The next check stops at resumes
                     // older than this boot.
-                    if (-1 == ShutDownNumber.CompareTo(curResume.CurRecordNumber))
+                    if (-1 == RecordCMP(ShutDownNumber, curResume.CurRecordNumber))
                     {
                         continue;
                     }
 
-                    if ( 1 == PowerOnNumber.CompareTo(curResume.CurRecordNumber))
+                    if ( 1 == RecordCMP(PowerOnNumber, curResume.CurRecordNumber))
                     {
                         break;
                     }
@@ -752,14 +774,14 @@ namespace CollectPOTDataBL
                     {
                         // Looks for the first sleep event whose record number is at or below the
                         // resume, i.e. the suspend that this resume ends.
-                        if (-1 == curResume.CurRecordNumber.CompareTo(curSleep.CurRecordNumber))
+                        if (-1 == RecordCMP(curResume.CurRecordNumber, curSleep.CurRecordNumber))
                         {
                             continue;
                         }
 
                         // The resume must lie strictly before the shutdown and the sleep strictly
                         // after the power-on, so only suspends inside this period count.
-                        if (1 == ShutDownNumber.CompareTo(curResume.CurRecordNumber) && -1 == PowerOnNumber.CompareTo(curSleep.CurRecordNumber))
+                        if (1 == RecordCMP(ShutDownNumber, curResume.CurRecordNumber) && -1 == RecordCMP(PowerOnNumber, curSleep.CurRecordNumber))
                         {
                             hasExist = true;
                             // The duration goes to the bucket named by the resume's type, not the
