@@ -107,6 +107,7 @@ namespace VCWebServer
             });
 
             thread.Priority = ThreadPriority.Normal;
+            thread.IsBackground = true;
 
             thread.Start();
         }
