@@ -81,13 +81,25 @@ namespace VCWebServer.ListenerUtilities
                 Stream output = response.OutputStream;
                 output.Write(responseByteArray, 0, responseByteArray.Length);
                 output.Close();
-
-                // reinit the callback after the result sent out.
-                Listener.BeginGetContext(ListenerCallback, Listener);
             }
             catch
             {
                 //Do nothing. 
+            }
+            finally
+            {
+                try
+                {
+                    // reinit the callback after the result sent out.
+                    if (Listener.IsListening)
+                    {
+                        Listener.BeginGetContext(ListenerCallback, Listener);
+                    }
+                }
+                catch
+                {
+                    //Do nothing.
+                }
             }
         }
 
