@@ -71,12 +71,13 @@ namespace VCWebServer.ListenerUtilities
         /// <param name="result">the parameter result contains the customer sent parameters.</param>
         public void ListenerCallback(IAsyncResult result)
         {
+            HttpListenerResponse response = null;
             try
             {
                 var listener = (HttpListener)result.AsyncState;
 
                 var context = listener.EndGetContext(result);
-                var response = context.Response;
+                response = context.Response;
 
                 var proxyApp = Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
                                             LAUNCHER_PROXY_EXE);
@@ -91,13 +92,37 @@ namespace VCWebServer.ListenerUtilities
                 Stream output = response.OutputStream;
                 output.Write(responseByteArray, 0, responseByteArray.Length);
                 output.Close();
-
-                // reinit the callback after the result sent out.
-                Listener.BeginGetContext(ListenerCallback, Listener);
             }
             catch
             {
                 //Do nothing. 
+            }
+            finally
+            {
+                try
+                {
+                    if (response != null)
+                    {
+                        response.Close();
+                    }
+                }
+                catch
+                {
+                    //Do nothing.
+                }
+
+                try
+                {
+                    // reinit the callback after the result sent out.
+                    if (Listener.IsListening)
+                    {
+                        Listener.BeginGetContext(ListenerCallback, Listener);
+                    }
+                }
+                catch
+                {
+                    //Do nothing.
+                }
             }
         }
 
