@@ -86,14 +86,23 @@ namespace VCWebServer.ListenerUtilities
                 //The execute program should not have the UAC authority by add folder power by UAC.
                 if (File.Exists(resPath))
                 {
-                    var xmlDocumentStream = new XmlDocument();
+                    try
+                    {
+                        var xmlDocumentStream = new XmlDocument();
 
-                    //load the xml from file.
-                    var sr = new StreamReader(resPath);
-                    var reader = XmlReader.Create(sr);
-                    xmlDocumentStream.Load(reader);
+                        //load the xml from file.
+                        using (var sr = new StreamReader(resPath))
+                        using (var reader = XmlReader.Create(sr))
+                        {
+                            xmlDocumentStream.Load(reader);
+                        }
 
-                    responseString = xmlDocumentStream.InnerXml;
+                        responseString = xmlDocumentStream.InnerXml;
+                    }
+                    catch
+                    {
+                        responseString = "System Info is not available now.";
+                    }
                 }
                 else
                 {
@@ -106,13 +115,25 @@ namespace VCWebServer.ListenerUtilities
                 Stream output = response.OutputStream;
                 output.Write(responseByteArray, 0, responseByteArray.Length);
                 output.Close();
-
-                // reinit the callback after the result sent out.
-                Listener.BeginGetContext(ListenerCallback, Listener);
             }
             catch
             {
                 //Do nothing. 
+            }
+            finally
+            {
+                try
+                {
+                    // reinit the callback after the result sent out.
+                    if (Listener.IsListening)
+                    {
+                        Listener.BeginGetContext(ListenerCallback, Listener);
+                    }
+                }
+                catch
+                {
+                    //Do nothing.
+                }
             }
         }
 
