@@ -58,7 +58,8 @@ namespace VCWebServer.ViewModel
                     XmlReader xmlReader = XmlReader.Create(resPath);
                     xmlReader.MoveToContent();
 
-                    while (xmlReader.Read())
+                    xmlReader.Read();
+                    while (!xmlReader.EOF)
                     {
                         if (xmlReader.NodeType == XmlNodeType.Element)
                         {
@@ -68,6 +69,10 @@ namespace VCWebServer.ViewModel
                             //To save the URL and the service name.
                             _listenerURLs.Add(xmlElement.Name.ToString().ToUpperInvariant(),
                                        xmlElement.FirstAttribute.Value.Replace("*ModelName*", modelName));
+                        }
+                        else
+                        {
+                            xmlReader.Read();
                         }
                     }
 
