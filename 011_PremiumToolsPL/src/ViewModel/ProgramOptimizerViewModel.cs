@@ -266,6 +266,8 @@ namespace PremiumToolsPL.ViewModel
         /// </summary>
         public void OnAnalyzeComplete(string result)
         {
+            // Read before the event is set, since the released worker moves _currDrive on.
+            var currDrive = _currDrive;
             _completionEvent.Set();
             XElement el;
             try
@@ -274,6 +276,9 @@ namespace PremiumToolsPL.ViewModel
             }
             catch (Exception)
             {
+                if (currDrive != null)
+                    currDrive.BeingActedOn = false;
+                OnRefreshCommandsRequested();
                 return;
             }
             // Single requires exactly one listed drive to match the volume letter in the summary.
@@ -436,7 +441,7 @@ namespace PremiumToolsPL.ViewModel
                 drive.FilesDefragmented = int.Parse(el.Attribute("files_defragmented").Value);  
                 drive.FilesMoved = int.Parse(el.Attribute("files_moved").Value); 
                 drive.FileFragmentsEliminated = int.Parse(el.Attribute("file_fragments_eliminated").Value);  
-                drive.PercentFree = (float)drive.FreeSpace / (float)drive.TotalSize / 100;
+                drive.PercentFree = (float)drive.FreeSpace / (float)drive.TotalSize;
 
                 List<FragmentedFileInfo> fragmentedFileList = null;               
                 // The fragmented_files element is optional. When it is missing or has no children,
@@ -710,9 +715,11 @@ namespace PremiumToolsPL.ViewModel
             }
             Task.Factory.StartNew(() =>
             {
+                bool locked = false;
                 try
                 {
-                    if (AppCore.StateManager.RequestLock(this, LockType.SharedMediaFunctions))
+                    locked = AppCore.StateManager.RequestLock(this, LockType.SharedMediaFunctions);
+                    if (locked)
                     {
                         foreach (var entry in LocalDriveInfo.Where(di => di.IsSelected))
                         {
@@ -745,7 +752,7 @@ namespace PremiumToolsPL.ViewModel
                 {
                     //Making sure, app can't get permanently locked
                     //Non-graceful shutdown leaves it accidentally locked
-                    if (AppCore.StateManager.IsLocked(LockType.SharedMediaFunctions))
+                    if (locked && AppCore.StateManager.IsLocked(LockType.SharedMediaFunctions))
                         AppCore.StateManager.ReleaseLock(LockType.SharedMediaFunctions);
                 }
             }
