@@ -16,7 +16,7 @@ namespace MessageBL
 {
     public class HotTopics
     {
-        private const string VU_UPDATES_URL = @"http://support.example/perl/hottopic-feed.pl?mdl=";
+        private const string VU_UPDATES_URL = @"https://support.example/perl/hottopic-feed.pl?mdl=";
         private const string TEMP_FILE = @"\temp.xml";
         private IHighPrivilegeCommonFunc _ihighPivilege = ApplicationService.GetInstanceOf<IHighPrivilegeCommonFunc>();
 
