@@ -992,6 +992,7 @@ namespace MiteVel.Utilities.VCUtilities
                     // true means at least one row exists with this ReleaseId. A query failure is
                     // reported as false.
                     result = reader.Read();
+                    reader.Close();
                 }
             }
             catch
@@ -1018,6 +1019,7 @@ namespace MiteVel.Utilities.VCUtilities
                     SQLiteDataReader reader = SQLiteHelper.ExecuteReader(SQLCOMMANDSELECTONEITEM,
                        new SQLiteParameter(RELEASEID, strReleaseID));
                     result = reader.Read();
+                    reader.Close();
                 }
             }
             catch
@@ -1061,6 +1063,7 @@ namespace MiteVel.Utilities.VCUtilities
                         reader = SQLiteHelper.ExecuteReader(SQLCOMMANDSELECTONEITEM, parameter);
                     }
                     result = reader.Read();
+                    reader.Close();
                 }
             }
             catch
@@ -1647,6 +1650,7 @@ namespace MiteVel.Utilities.VCUtilities
                         {
                             categoryItem.CategoryName = categoryReader.GetString(0);
                         }
+                        categoryReader.Close();
                     }
                     software.CategoryInfo = listCategoryInfo.ToArray();
                     //MainCategory Mapping
@@ -1753,6 +1757,7 @@ namespace MiteVel.Utilities.VCUtilities
                             updateContent = readerupdate.GetString(1);
                         }
                     }
+                    readerupdate.Close();
                 }
                 catch
                 { }
@@ -1795,6 +1800,7 @@ namespace MiteVel.Utilities.VCUtilities
                             fileNameList.Add(strFileName);
                         }
                     }
+                    readerupdate.Close();
                 }
                 catch
                 { }
@@ -2263,7 +2269,12 @@ namespace MiteVel.Utilities.VCUtilities
                     }
                 }
                 catch
-                { }
+                {
+                    if (isLearn)
+                    {
+                        listSoftware = learnSoftware;
+                    }
+                }
                 finally
                 {
                     if (localConnection != null)
@@ -2324,6 +2335,7 @@ namespace MiteVel.Utilities.VCUtilities
                 {
                     categoryItem.CategoryName = categoryReader.GetString(0);
                 }
+                categoryReader.Close();
             }
         }
 
@@ -2364,6 +2376,7 @@ namespace MiteVel.Utilities.VCUtilities
                 softwareLearnFile.PathBackground = reader.GetString(4);
                 softwareLearnFile.PathMovie = reader.GetString(5);
             }
+            reader.Close();
 
             return softwareLearnFile;
         }
