@@ -502,6 +502,19 @@ namespace RenteRex
 
                 p.Start();
 
+                var output = new StringBuilder();
+                p.OutputDataReceived += (sender, e) =>
+                    {
+                        if (e.Data != null)
+                        {
+                            lock (output)
+                            {
+                                output.AppendLine(e.Data);
+                            }
+                        }
+                    };
+                p.BeginOutputReadLine();
+
                 bool killed = false;
                 // Polls every 100 ms so a CancelScan call from another thread is seen while the
                 // child runs; Kill only ends the batch process, and the loop then waits for it to
@@ -521,9 +534,13 @@ namespace RenteRex
                 // A killed run always yields -2 whatever its exit code, so callers can tell a
                 // cancel apart from a failure (-1) or a nonzero script result.
                 ret = killed ? -2 : p.ExitCode;
-                // Output is read only after exit, and the pipe is never drained while the child
-                // runs.
-                _lastOutput = p.StandardOutput.ReadToEnd();
+                // Output is drained while the child runs; waiting again lets the last lines
+                // arrive before they are stored.
+                p.WaitForExit();
+                lock (output)
+                {
+                    _lastOutput = output.ToString();
+                }
             }
             catch (Exception ex)
             {
