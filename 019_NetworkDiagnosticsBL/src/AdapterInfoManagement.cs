@@ -163,11 +163,11 @@ namespace NetworkDiagnosticsBL
                     {
                         foreach (UnicastIPAddressInformation uni in uniCast)
                         {
-                            if (!uni.Address.IsIPv6LinkLocal)
+                            if (uni.Address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork)
                             {
                                 adapterInfo.IPv4Address = uni.Address.ToString();
                             }
-                            else
+                            else if (uni.Address.IsIPv6LinkLocal)
                             {
                                 adapterInfo.IPv6Address = uni.Address.ToString();
                             }
