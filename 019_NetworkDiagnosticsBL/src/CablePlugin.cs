@@ -134,7 +134,8 @@ namespace NetworkDiagnosticsBL
                                         break;
                                     }
 
-                                    if (INTERNAL_IF_OPER_STATUS.IF_OPER_STATUS_NON_OPERATIONAL != mibIfRow.dwOperStatus)
+                                    if (INTERNAL_IF_OPER_STATUS.IF_OPER_STATUS_NON_OPERATIONAL != mibIfRow.dwOperStatus &&
+                                        INTERNAL_IF_OPER_STATUS.IF_OPER_STATUS_DISCONNECTED != mibIfRow.dwOperStatus)
                                     {
                                         bRtnVal = true;
 
