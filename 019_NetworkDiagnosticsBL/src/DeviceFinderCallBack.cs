@@ -72,7 +72,7 @@ namespace NetworkDiagnosticsBL
         {
             foreach (RouterInfo info in this.routerInfo)
             {
-                if (pDevice.PresentationURL.ToLowerInvariant().Trim() == "http://" + info.IpAddress + "/")
+                if (pDevice.PresentationURL != null && pDevice.PresentationURL.ToLowerInvariant().Trim() == "http://" + info.IpAddress + "/")
                 {
                     info.Manufacturer = pDevice.ManufacturerName;
                     info.ManufacturerURL = pDevice.ManufacturerURL;
