@@ -91,6 +91,12 @@ namespace NetworkDiagnosticsBL
                     }
                     catch (Exception ex)
                     {
+                        WebException webEx = ex as WebException;
+                        if (webEx != null && webEx.Response != null)
+                        {
+                            webEx.Response.Close();
+                        }
+
                         // A 407 proxy-authentication error means a proxy answered, which this
                         // treats as reaching the outside network.
                         if (ex.Message.Contains("407"))
