@@ -304,6 +304,9 @@ internal class dtHistoCube
         DtAttribToHistoDim[(int)dtAttrib.dtCtrProcTime] = 0;
         DtAttribToHistoDim[(int)dtAttrib.dtCtrIOAll] = 1;
         DtAttribToHistoDim[(int)dtAttrib.dtCtrProcPF]  = 2;
+        DtAttribToHistoDim[(int)dtAttrib.dtCtrProcTimeRate] = 0;
+        DtAttribToHistoDim[(int)dtAttrib.dtCtrIOAllRate] = 1;
+        DtAttribToHistoDim[(int)dtAttrib.dtCtrProcPFRate] = 2;
         AppCpuDim = 0;
         IDim = 0;
         AppIoDim = 1;
@@ -767,7 +770,8 @@ internal class dtHistoCube
         int j = diag - i;
         // As i grows, i reaching nbuckets ends this diagonal. Only the K=0 plane of the cube is
         // read.
-        if (i >= nbuckets || j >= nbuckets) { break; }
+        if (j >= nbuckets) { continue; }
+        if (i >= nbuckets) { break; }
         Rd = Math.Sqrt(Math.Pow(i - Id, 2d) + Math.Pow(j - Jd, 2d));
         if (Attenuate == YesAttenuate) // project with distance attenuation
           DProjVect.Vector[diag] += Attenuate / (1d + Rd) * Buckets[i, j, 0];
@@ -804,7 +808,8 @@ internal class dtHistoCube
         for (int j = 0; j <= diag - i; j++)
           {
           int k = diag - (i + j);
-          if (i >= nbuckets || j >= nbuckets || k >= nbuckets)
+          if (k >= nbuckets) continue;
+          if (i >= nbuckets || j >= nbuckets)
             {
             break;
             }
