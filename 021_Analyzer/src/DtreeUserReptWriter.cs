@@ -390,9 +390,9 @@ namespace Analyzer
                 int i;
                 for (i = 0; i < Dtrees.Count; i++)
                 {
-                    // The search stops at the first tree that has DtProcIdx -1 or a nonzero
+                    // The search stops at the first tree that has DtProcIdx -1 and a nonzero
                     // element count. Only that tree is moved to SystemDtrees.
-                    if (Dtrees[i].DtProcIdx == -1) break;
+                    if (Dtrees[i].DtProcIdx != -1) continue;
                     if (Dtrees[i].DtreeRoot.NumberOfElements != 0) break;
                 }
                 if (i < Dtrees.Count) //  found it
@@ -944,17 +944,17 @@ namespace Analyzer
                 dtHistoCube BestCube_Best = new dtHistoCube(OldBest, CSub_OldBest);
                 tuple Average_ByBest = GetAverages(BestCube_Best);
                 Average_ByBest.Syst = 0D;
-                // Each change is relative to the next newer accepted report: (older - newer) /
-                // older. For example, averages 40 then 50 give (40 - 50) / 40 = -0.25. An older
+                // Each change is the growth to the next newer accepted report: (newer - older) /
+                // older. For example, averages 40 then 50 give (50 - 40) / 40 = 0.25. An older
                 // average of 0 gives infinity or NaN.
-                tuple FractionByBest = new tuple((Average_ByBest.Proc - AveRptsFromCurr[AveRptsFromCurr.Count - 1].Proc) / Average_ByBest.Proc, (Average_ByBest.Disk - AveRptsFromCurr[AveRptsFromCurr.Count - 1].Disk) / Average_ByBest.Disk, (Average_ByBest.Net - AveRptsFromCurr[AveRptsFromCurr.Count - 1].Net) / Average_ByBest.Net, 0D);
+                tuple FractionByBest = new tuple((AveRptsFromCurr[AveRptsFromCurr.Count - 1].Proc - Average_ByBest.Proc) / Average_ByBest.Proc, (AveRptsFromCurr[AveRptsFromCurr.Count - 1].Disk - Average_ByBest.Disk) / Average_ByBest.Disk, (AveRptsFromCurr[AveRptsFromCurr.Count - 1].Net - Average_ByBest.Net) / Average_ByBest.Net, 0D);
                 // Syst holds the largest of the three relative changes.
                 FractionByBest.Syst = MaxOf3(FractionByBest.Proc, FractionByBest.Disk, FractionByBest.Net);
                 Bests_Bests.Add(new tuple(FractionByBest.Proc, FractionByBest.Disk, FractionByBest.Net, FractionByBest.Syst));
                 AveRptsFromCurr.Add(Average_ByBest);
                 double DaysToThis = LastDtreeToNowSt[nRpts].TotalDays;
                 // Divided by the days between this report and the previously accepted one, which
-                // is always at least 14. For example, -0.25 over 20 days gives -0.0125 per day.
+                // is always at least 14. For example, 0.25 over 20 days gives 0.0125 per day.
                 FractionUsageRpt.Add(new tuple(FractionByBest.Proc / DaysToThis, FractionByBest.Disk / DaysToThis, FractionByBest.Net / DaysToThis, FractionByBest.Syst / DaysToThis));
             }
 
@@ -1327,10 +1327,10 @@ namespace Analyzer
                 if (!FoundIt) NoPProcs = NoPProcs + Dtrees.DtMainModuleName + ", ";
             }
 
-            // Sums cover only matched processes but are divided by all counted processes. With
-            // none counted the result is 0/0 = NaN, and the icons fall back to the midpoint 4.
-            SumBneck_AP /= NumAPProcs;
-            SumBneck_SP /= NumAPProcs;
+            // Sums cover only matched processes and are divided by their number. With none
+            // matched the result is 0/0 = NaN, and the icons fall back to the midpoint 4.
+            SumBneck_AP /= NumPProcs;
+            SumBneck_SP /= NumPProcs;
 
             int NumMoreAP = 0;
             // The ranks count how many matched processes exceed their peer on processor and on
@@ -1684,9 +1684,9 @@ namespace Analyzer
                     LowRangeApplication,
                     HighRangeApplication,
                     ScaleAndScore(1D, IconAveBneck, LowRangeApplication, HighRangeApplication));
-                // The returned score averages the raw per-icon ratios, not the 1..9 icon scores.
+                // The returned score averages the 1..9 icon scores.
                 // No icons gives 0/0 = NaN, which ComputeTotal then skips.
-                AveBneck += IconBneckSums[iIcon] / IconCounts[iIcon];
+                AveBneck += ScaleAndScore(1D, IconAveBneck, LowRangeApplication, HighRangeApplication);
             }
             AveBneck /= IconIds.Count;
             ReptXmlWriter.WriteEndElement(); // close IconSection
