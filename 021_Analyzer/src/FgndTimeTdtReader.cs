@@ -151,8 +151,8 @@ namespace Analyzer
                 _Date = DateTime.ParseExact(fields[0], "MM/dd/yyyy", enCultureInfo);
                 // Exe names are lowercased so that rows differing only in case merge.
                 _ExeNamelc = fields[1].ToLowerInvariant();
-                _nrSamples = double.Parse(fields[2]);
-                _AveFracDesktop = double.Parse(fields[3]);
+                _nrSamples = double.Parse(fields[2], enCultureInfo);
+                _AveFracDesktop = double.Parse(fields[3], enCultureInfo);
                 HistoParse(fields, _nrHistoField, nrHistEntries, out _Samples);
             }
             public virtual void HistoParse(string[] fields, int nrBase, int n, out double[] amt)
@@ -161,7 +161,7 @@ namespace Analyzer
 
                 for (int i = 0; i < n; i++)
                 {
-                    amt[i] = double.Parse(fields[nrBase + i]);
+                    amt[i] = double.Parse(fields[nrBase + i], enCultureInfo);
                 }
             }
             internal double[] _BinLim = { 0.0, 25.0, 50.0, 75.0, 100.0 };
@@ -217,7 +217,7 @@ namespace Analyzer
                 if (DateTime.TryParseExact(fields[0], "MM/dd/yyyy", enCultureInfo, System.Globalization.DateTimeStyles.None, out _Date))
                 {
                     _ExeNamelc = fields[1].ToLowerInvariant();
-                    _TotSec = double.Parse(fields[2]);
+                    _TotSec = double.Parse(fields[2], enCultureInfo);
                     isValidData = true;
                 }
                 return isValidData;
