@@ -62,7 +62,14 @@ namespace Analyzer
                     // 3000 and 400 samples, newest first, take 5000+3000=8000 and then stop at the
                     // 400 only if it would exceed; a 300 after a 500 is never reached.
                     if (samples + newSamples > 8200 )
+                    {
+                        if (samples == 0)
+                        {
+                            samples = 8200;
+                            StartInterval = filesamples[firstFile].endtime - filesamples[firstFile].duration;
+                        }
                         break;
+                    }
 
                     samples += newSamples;
                     // Files are walked from newest to oldest, so each file's start must not be
