@@ -248,7 +248,7 @@ namespace Analyzer
 
                 RegResult result = RegResult.OpenedExistingKey;
 
-                int rc = RegCreateKeyEx(HKEY_LOCAL_MACHINE, keyPath, 0, "", RegOption.NonVolatile, RegSAM.Write, ref securityAttributes, out hKey, out result);
+                int rc = RegCreateKeyEx(HKEY_LOCAL_MACHINE, keyPath, 0, "", RegOption.NonVolatile, RegSAM.Write | RegSAM.WOW64_64Key, ref securityAttributes, out hKey, out result);
                 if (rc != 0)
                 {
                     success = 1;
