@@ -80,7 +80,7 @@ namespace Analyzer {
                     using (ManagementObjectSearcher searcher = new ManagementObjectSearcher()) {
                         //-If CPU speed and CPU are not set, set them
                         if (String.IsNullOrEmpty(this.Cpu) || String.IsNullOrEmpty(this.MaxClockSpeed)
-                            || this.Cpu != "unknown" || this.MaxClockSpeed != "unknown") {
+                            || this.Cpu == "unknown" || this.MaxClockSpeed == "unknown") {
                             searcher.Query.QueryString = "select * from Win32_Processor";
                             foreach (ManagementObject queryObj in searcher.Get()) {
                                 this.Cpu = (string)queryObj["Name"];
@@ -1374,20 +1374,20 @@ namespace Analyzer {
                         }
                     } else {
                         for (i = 0; i < s.Count; i++) {
-                            // In a window larger than one, the first and last Middle samples of a
-                            // file are not pushed again. The window was pre-filled with the first
-                            // Size samples, so only the cursor moves. Every sample still becomes
-                            // CurElem exactly once.
-                            if ((i < window.Middle) || (i >= s.Count - window.Middle)) {
+                            // In a window larger than one, only the cursor moves for the first
+                            // Middle + 1 and the last Middle samples of a file, as the window was
+                            // pre-filled with the first Size samples; otherwise the sample Middle
+                            // ahead is pushed. Every sample becomes CurElem exactly once.
+                            if ((i <= window.Middle) || (i >= s.Count - window.Middle)) {
                                 window.Advance();
-                                oldtime = window.CurElem.sample.timestamp;
+                                oldtime = window[window.Size - 1].sample.timestamp;
                             } else {
-                                w.ctrDuration = s[i].timestamp - oldtime;
-                                w.procDuration = s[i].timestamp - oldproctime;
-                                oldtime = s[i].timestamp;
-                                if (s[i].procs != null)
-                                    oldproctime = s[i].timestamp;
-                                w.sample = s[i];
+                                w.ctrDuration = s[i + window.Middle].timestamp - oldtime;
+                                w.procDuration = s[i + window.Middle].timestamp - oldproctime;
+                                oldtime = s[i + window.Middle].timestamp;
+                                if (s[i + window.Middle].procs != null)
+                                    oldproctime = s[i + window.Middle].timestamp;
+                                w.sample = s[i + window.Middle];
                                 window.Advance(ref w);
                             }
                             AtSample();
@@ -2548,7 +2548,7 @@ namespace Analyzer {
                 int[] modtranslate = new int[s.Modules.Length];
                 for (int i = 0; i < s.Modules.Length; i++) {
                     modinfo_t m = s.Modules[i];
-                    string fileversion = utils.cvtversion(m.version.dwFileVersionMS, m.version.dwProductVersionLS);
+                    string fileversion = utils.cvtversion(m.version.dwFileVersionMS, m.version.dwFileVersionLS);
                     string productversion = utils.cvtversion(m.version.dwProductVersionMS, m.version.dwProductVersionLS);
                     DateTime filetime = DateTime.FromFileTime(m.filetime);
                     int modidx;
@@ -2650,6 +2650,7 @@ namespace Analyzer {
                             iSamples++;
                         int q = iSamples - c;
                         globalData.addmsg("File " + file.path + " sample " + c.ToString() + " not header; skipped " + q.ToString());
+                        continue;
                     }
                     Debug.Assert(s.Samples[iSamples].type == sampleTypes.sampleHdr);
                     UInt32 ucount = s.Samples[iSamples].index;
