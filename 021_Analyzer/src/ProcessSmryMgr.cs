@@ -56,8 +56,8 @@ namespace Analyzer
 
         #region Public Methods
         /// <summary>
-        /// The day still being collected is flushed into the master list first, so calling this
-        /// twice would add that day again.
+        /// The day still being collected is flushed into the master list first, once only, so
+        /// calling this twice writes that day once.
         /// </summary>
         public void saveProcessSummary(string directory, Interval.dtSysInfo MySysInfo, FgndTimeTdtReader.FgndReports fgndReports, Interval.dtConfigInfo DTConfig)
         {
@@ -331,7 +331,8 @@ namespace Analyzer
             _procListCurrDay.endTimeInFile = _endTimeCurrDay;
             _procListCurrDay.totalTimeInFilesToday = _totalTimeInFilesToday;
 
-            listOf_DailyProcList.Add(_procListCurrDay);
+            if (!listOf_DailyProcList.Contains(_procListCurrDay))
+                listOf_DailyProcList.Add(_procListCurrDay);
         }
 
         private void addProcessDataToSmry(smgr aSmplFlMgr)
@@ -408,10 +409,10 @@ namespace Analyzer
                         if (process_data_version >= 7)
                         {
                             index = STAT_WORKINGSET_AVERAGE;
-                            // This is a running halving, not a true mean: with values 100, 100 and
-                            // 400 in turn, it gives 50, 75 and then 237, because the starting zero
-                            // counts as a sample.
-                            procSmryFrPname.stats[index] = (ulong)(procSmryFrPname.stats[index] / 2.0 + procInfo.stats[index] / 2.0);
+                            // This is a running mean over the sample files: with values 100, 100
+                            // and 400 in turn, it gives 100, 100 and then 200.
+                            procSmryFrPname.wsAvgSamples++;
+                            procSmryFrPname.stats[index] = (ulong)(procSmryFrPname.stats[index] + ((double)procInfo.stats[index] - procSmryFrPname.stats[index]) / procSmryFrPname.wsAvgSamples);
                             index = STAT_WORKINGSET_PEAK;
                             if (procSmryFrPname.stats[index] < procInfo.stats[index])
                                 procSmryFrPname.stats[index] = procInfo.stats[index];
@@ -617,6 +618,7 @@ namespace Analyzer
             /// Sized to 15 so it can hold every index up to STAT_WORKINGSET_PEAK.
             /// </summary>
             internal ulong[] stats = new ulong[STAT_WORKINGSET_PEAK + 1];
+            internal ulong wsAvgSamples = 0;
             internal string processFileName = "";
             internal string procDesc = "";
             internal string procCompany = "";
