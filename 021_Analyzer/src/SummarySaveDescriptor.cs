@@ -22,9 +22,9 @@ namespace Analyzer
                 foreach (KeyValuePair<int, int> kvp in entry.Value)
                 {
                     samples += kvp.Value;
+                    sum += (double)kvp.Key * kvp.Value;
                 }
-                // sum is never added to here, so the average column is 0, or NaN when an entry has
-                // no samples.
+                // The average column is NaN when an entry has no samples.
                 sw.Write("{0},{1},{2},{3}", entry.Key.ToString(dateFormat), apId, samples, sum / samples);
                 string headerFormat = brief ? ",{0},{1}" : ",  [{0},{1}]";
                 foreach (KeyValuePair<int, int> kvp in entry.Value)
