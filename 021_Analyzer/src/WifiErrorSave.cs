@@ -39,14 +39,13 @@ namespace Analyzer
         {
             foreach (var pair_date in wifiErrorTable.errorDict)
             {
-                // The date cell ends with a comma, so the error name follows directly on the same
-                // row.
-                sw.Write("{0},", pair_date.Key.Date.ToString(dateFormat));
                 foreach (var pair_error in pair_date.Value)
                 {
-                    // Each error gets its own line, but only the first line of a date carries the
-                    // date prefix.
-                    sw.Write("{0}", pair_error.Key);
+                    // The date cell ends with a comma, so the error name follows directly on the same
+                    // row.
+                    sw.Write("{0},", pair_date.Key.Date.ToString(dateFormat));
+                    // Each error gets its own line, and every line carries the date prefix.
+                    sw.Write(brief ? "{0}," : "{0}", pair_error.Key);
                     // errorMap='(apId,count)*'
                     string format= (brief? "{0},{1}," : ",  [{0},{1}]");
                     foreach (KeyValuePair<string, int> pair_ap in pair_error.Value)
