@@ -42,9 +42,8 @@ namespace Analyzer
                 nSamples = 0; totalSec = 0.0;
                 foreach (var pair_transit in pair_date.Value)
                 { nSamples += pair_transit.Value.occurred; totalSec += pair_transit.Value.enteredTime.Second; }
-                // The header names this column Average, but the raw sum is written without
-                // dividing by the sample count.
-                sw.Write("{0},{1},{2}", pair_date.Key.ToString(dateFormat), nSamples, totalSec);
+                // The Average column is the summed seconds divided by the sample count.
+                sw.Write("{0},{1},{2}", pair_date.Key.ToString(dateFormat), nSamples, totalSec / nSamples);
                 // wifiTransitOccurred='(transitStr,count)*'
                 String format = (brief ? ",{0},{1}" : ",  [{0},{1}]");
                 foreach (var pair_transit in pair_date.Value)
