@@ -321,13 +321,33 @@ namespace Analyzer
          catch ( Exception e )
          {
             globalData.addmsg( "Warning: Exception writing wifi Summary to file: <" + outputFileName + ">. Exception: <" + e.Message + ">." );
-            if ( File.Exists( outputFileName ) )
+            try
             {
-               File.Delete( outputFileName );
+               if ( outputFileStream != null )
+               {
+                  outputFileStream.Close();
+               }
+               if ( outputAPFileStream != null )
+                  outputAPFileStream.Close();
             }
-            if ( File.Exists( accessPointFileName ) )
+            catch ( Exception closeEx )
             {
-               File.Delete( accessPointFileName );
+               globalData.addmsg( "Warning: Exception in closing wifi Summary Summary file: <" + outputFileName + ">. Exception: <" + closeEx.Message + ">." );
+            }
+            try
+            {
+               if ( File.Exists( outputFileName ) )
+               {
+                  File.Delete( outputFileName );
+               }
+               if ( File.Exists( accessPointFileName ) )
+               {
+                  File.Delete( accessPointFileName );
+               }
+            }
+            catch ( Exception deleteEx )
+            {
+               globalData.addmsg( "Warning: Exception deleting wifi Summary file: <" + outputFileName + ">. Exception: <" + deleteEx.Message + ">." );
             }
          }
          finally
