@@ -94,9 +94,10 @@ namespace Analyzer
 			int sample_interval) {
 			try {
 				svcCtl.Refresh();
-				// A running service is restarted so the new arguments take effect. Start arguments
+				// A running or paused service is restarted so the new arguments take effect. Start arguments
 				// are read only at startup.
-				if (svcCtl.Status == ServiceControllerStatus.Running)
+				if (svcCtl.Status == ServiceControllerStatus.Running
+					|| svcCtl.Status == ServiceControllerStatus.Paused)
 				    svcCtl.Stop();
 				svcCtl.Refresh();
 
