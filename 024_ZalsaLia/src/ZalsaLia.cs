@@ -585,6 +585,7 @@ namespace ZalsaLia {
                   IoloCleanFinishEvent(xmlResult);
             }
          } catch {
+            _isRunning = false;
             // Any failure, including malformed tool XML, is reported as the single string
             // "cleanerror" rather than a partial result.
             if (null != IoloCleanFinishEvent)
