@@ -17,7 +17,7 @@ namespace IntelMonitor
             bool isServiceRunning = false;
             ServiceController serviceController = new ServiceController("ESRV_SVC");
             // StartPending counts as running, so a service still starting is not reported as off.
-            if (serviceController.Status == ServiceControllerStatus.Running || serviceController.Status == ServiceControllerStatus.StartPending)
+            if (GetStatusOrStopped(serviceController) == ServiceControllerStatus.Running || GetStatusOrStopped(serviceController) == ServiceControllerStatus.StartPending)
             {
                 isServiceRunning = true;
             }
@@ -35,7 +35,7 @@ namespace IntelMonitor
             ServiceController serviceController = new ServiceController("ESRV_SVC");
 
             //if false and not stopped, which means toggling off
-            if (!onOrOff && serviceController.Status != ServiceControllerStatus.Stopped)
+            if (!onOrOff && GetStatusOrStopped(serviceController) != ServiceControllerStatus.Stopped)
             {
                 // Runs only when the service is running, starting or pending; a stopped service is
                 // left alone and false is returned.
@@ -45,7 +45,7 @@ namespace IntelMonitor
 
             // Status is read again here, not cached, but after the first branch it can only match
             // when switching on, since the two branches need opposite flags.
-            if (onOrOff && serviceController.Status == ServiceControllerStatus.Stopped)
+            if (onOrOff && GetStatusOrStopped(serviceController) == ServiceControllerStatus.Stopped)
             {
                 int processCount = 0;
                 processCount = Process.GetProcessesByName("esrv").Length;
@@ -60,6 +60,21 @@ namespace IntelMonitor
                 isToggled = true;
             }
             return isToggled;
+        }
+
+        /// <summary>
+        /// Returns the service status, treating a service that is not installed as stopped
+        /// </summary>
+        private static ServiceControllerStatus GetStatusOrStopped(ServiceController serviceController)
+        {
+            try
+            {
+                return serviceController.Status;
+            }
+            catch (System.InvalidOperationException)
+            {
+                return ServiceControllerStatus.Stopped;
+            }
         }
 
         /// <summary>
