@@ -121,7 +121,7 @@ namespace IntelMonitorBL
             // The search starts at 1, so a [VersionDate] at position 0 is never taken as the end
             // of the header. The header slice only exists when [HeaderV5] comes before a later
             // [VersionDate].
-            int dateBeginIndex = validContent.IndexOf("[VersionDate]", 1);
+            int dateBeginIndex = validContent.Length > 0 ? validContent.IndexOf("[VersionDate]", 1) : -1;
             int headBeginIndex = validContent.IndexOf("[HeaderV5]");
             //Check the logic of meta data
             if (headBeginIndex != -1 && dateBeginIndex != -1 && headBeginIndex < dateBeginIndex)
@@ -419,13 +419,14 @@ namespace IntelMonitorBL
                             //Using UTC time
                             startTime = timeValue.Split(',')[0];
                             endTime = timeValue.Split(',')[1];
-                            // When TryParse fails, the out value becomes DateTime.MinValue, so the
-                            // ticks become 0.
-                            DateTime.TryParse(startTime, out start);
-                            DateTime.TryParse(endTime, out end);
+                            // When TryParse fails, the out value becomes 0, so the ticks become 0.
+                            long startTicks;
+                            long endTicks;
+                            long.TryParse(startTime, out startTicks);
+                            long.TryParse(endTime, out endTicks);
 
-                            baseMetricEntry.StartTicks = start.Ticks;
-                            baseMetricEntry.EndTicks = end.Ticks;
+                            baseMetricEntry.StartTicks = startTicks;
+                            baseMetricEntry.EndTicks = endTicks;
                         }
                     }
                     continue;
@@ -704,11 +705,10 @@ namespace IntelMonitorBL
             DateTime end = DateTime.UtcNow;
 
             //Get the time from head node
-            if (headBeginIndex != -1 && headBeginIndex < fgndContent.Length)
+            if (endExeIndex != -1 && headBeginIndex != -1 && headBeginIndex < fgndContent.Length)
             {
                 // The header spans [HeaderV5] up to [FgndExeWinSize]. Line 1 starts with the start
-                // and end times. This uses endExeIndex without checking it, so a missing
-                // [HeaderV5] starts the slice at -1 and throws.
+                // and end times. This is skipped when [HeaderV5] is missing.
                 string headMetaData = fgndContent.Substring(endExeIndex, headBeginIndex - endExeIndex);
                 string[] headArray = headMetaData.Split('\n');
                 string headRecord = headArray[1];
@@ -911,9 +911,8 @@ namespace IntelMonitorBL
             }
 
             int coreBeginIndex = thermContent.IndexOf("[CoreTempOffsetData]");
-            // When [TemperatureTargetData] is missing, beginIndex is -1, which passes this test.
-            // Substring(-1, …) then throws.
-            if (coreBeginIndex!=-1 && beginIndex<coreBeginIndex)
+            // This section is skipped when [TemperatureTargetData] is missing.
+            if (beginIndex != -1 && coreBeginIndex!=-1 && beginIndex<coreBeginIndex)
             {
                 string sectionMaxTempData = thermContent.Substring(beginIndex, coreBeginIndex - beginIndex);
 
@@ -929,7 +928,7 @@ namespace IntelMonitorBL
             }
 
             
-            if (coreBeginIndex != -1 && coreBeginIndex < thermContent.Length)
+            if (chipSetOffsetIndex != -1 && chipSetOffsetIndex < thermContent.Length)
             {
                 // The record slice already lost its last character when it was cut. Appending '\r'
                 // lets the final row's last-character removal strip this '\r' and not a real data
@@ -1102,10 +1101,12 @@ namespace IntelMonitorBL
                         int battACDCEvenIndex = battContent.IndexOf("[AC_DC_Events]");
                         if (battACDCEvenIndex != -1 && battACDCEvenIndex < battContent.Length)
                         {
-                            // Uses battInfoIndex even when [BatteryInformation] was not found. In
-                            // that case the start is -1 and Substring throws.
-                            string battInfoACDCEvenContent = battContent.Substring(battInfoIndex, battACDCEvenIndex - battInfoIndex);
-                            RecordCommonTdtContent(profileName, battInfoACDCEvenContent, serialNum, start, end, true);
+                            // This slice is skipped when [BatteryInformation] was not found.
+                            if (battInfoIndex != -1)
+                            {
+                                string battInfoACDCEvenContent = battContent.Substring(battInfoIndex, battACDCEvenIndex - battInfoIndex);
+                                RecordCommonTdtContent(profileName, battInfoACDCEvenContent, serialNum, start, end, true);
+                            }
 
                             // The final section runs to the end minus the last character. Its last
                             // row loses one character to the '\r' strip.
@@ -1287,9 +1288,9 @@ namespace IntelMonitorBL
                 }
 
                 int wifiLocaleIndex = wifiContent.IndexOf("[WifiLocales]");
-                // This test checks wifiAccessPointsIndex, not wifiChannelIndex. The locale slice
+                // Without [WifiLocales], the channel slice runs to the end. The locale slice
                 // runs to the end minus its last character.
-                if (wifiAccessPointsIndex != -1 && wifiChannelIndex < wifiLocaleIndex)
+                if (wifiChannelIndex != -1 && wifiChannelIndex < wifiLocaleIndex)
                 {
                     string wifiChannelContent = wifiContent.Substring(wifiChannelIndex, wifiLocaleIndex - wifiChannelIndex);
                     RecordWifiContent(wifiChannelContent, saveMetaData, start, end);
@@ -1299,6 +1300,11 @@ namespace IntelMonitorBL
                         string wifiLocalesContent = wifiContent.Substring(wifiLocaleIndex, wifiContent.Length - wifiLocaleIndex - 1);
                         RecordWifiContent(wifiLocalesContent, saveMetaData, start, end);
                     }
+                }
+                else if (wifiChannelIndex != -1 && wifiLocaleIndex == -1)
+                {
+                    string wifiChannelContent = wifiContent.Substring(wifiChannelIndex, wifiContent.Length - wifiChannelIndex - 1);
+                    RecordWifiContent(wifiChannelContent, saveMetaData, start, end);
                 }
             }
         }
