@@ -631,7 +631,7 @@ namespace VCSystemTray.ViewModel
         /// </summary>
         public int GetIntervalTime(string nodeName, int defaultValue)
         {
-            int messageInterval = 0;
+            int messageInterval = defaultValue;
 
             try
             {
@@ -654,7 +654,7 @@ namespace VCSystemTray.ViewModel
 
         private int ParseXML(string fileName, string nodeName, int defaultValue)
         {
-            int messageInterval = 0;
+            int messageInterval = defaultValue;
 
             try
             {
