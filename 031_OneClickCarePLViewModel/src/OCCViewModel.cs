@@ -109,9 +109,10 @@ namespace OneClickCarePL.ViewModel
 
             // Old items are matched against the wrapper list by TaskId. Null OldItems, as on a
             // plain Add, leaves the list unchanged.
-            foreach (OCCItemWithCommand s in from OCCItem olditem in oldItems
-                                             where list.Where(l => l.OccItem.TaskId == olditem.TaskId).ToList().Count > 0
-                                             select CreateNewOCCItemWithCommand(olditem))
+            foreach (OCCItemWithCommand s in (from OCCItem olditem in oldItems
+                                              from OCCItemWithCommand l in list
+                                              where l.OccItem.TaskId == olditem.TaskId
+                                              select l).ToList())
             {
                 list.Remove(s);
             }
@@ -888,9 +889,8 @@ namespace OneClickCarePL.ViewModel
 
                         _operationInProgress = true;
                         _oneClickCare.BeginOneClickCare(FixType.All, CheckType.User);
-                        // The flag is cleared as soon as BeginOneClickCare returns, not when the
-                        // check completes.
-                        _operationInProgress = false;
+                        // The flag is cleared in UpdateCompletedOperation when the check
+                        // completes.
                     }
                 }
             }
