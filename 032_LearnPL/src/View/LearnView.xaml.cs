@@ -206,16 +206,18 @@ namespace LearnPL.View
 
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            // The click handler reads the grid's current selection, not the row that was clicked.
-            // With no selected SoftwareItem, item is null and this throws.
-            var item = (DataGrid_Standard.SelectedItem as SoftwareItem);
+            // The click handler reads the item of the row whose button was clicked.
+            var element = sender as FrameworkElement;
+            var item = element != null ? element.DataContext as SoftwareItem : null;
+            if (item == null)
+                return;
             // Only the last path segment is logged. For example, "C:\Apps\Tool.exe" is logged as
             // "Tool.exe", and a path with no backslash is logged whole.
             int idx = item.PathLongDecription.LastIndexOf('\\');
             var applicationName = idx == -1 ? item.PathLongDecription : item.PathLongDecription.Substring(idx+1);
             MetricsController.LogItem("Learn", applicationName, "Click");
             ICollectionView source = CollectionViewSource.GetDefaultView(DataGrid_Standard.ItemsSource);
-            _viewModel.GotoCoverFlowView(source, DataGrid_Standard.SelectedItem);
+            _viewModel.GotoCoverFlowView(source, item);
         }
 
         private void SearchBox_SelectionChanged(Object sender, SelectionChangedEventArgs e)
