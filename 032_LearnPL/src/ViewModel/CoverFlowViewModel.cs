@@ -225,7 +225,8 @@ namespace LearnPL.ViewModel
             ViewSelectorIndex = 1;
             // Clearing _currentSubCategory makes LearnItemsViewFilter accept every item again when
             // the view is refreshed.
-            SelectedSubCategory = _currentSubCategory = null;
+            _currentSubCategory = null;
+            Set("SelectedSubCategory", ref _selectedSubCategory, null);
             AppCore.UIDispatcher.Invoke((Action)(() =>
             {
                 LearnItemsView.Refresh();
@@ -357,7 +358,7 @@ namespace LearnPL.ViewModel
 
                 if (LearnTarget != null)
                 {
-                    NavigateToLearnItem(LearnTarget);
+                    AppCore.UIDispatcher.Invoke((Action)(() => NavigateToLearnItem(LearnTarget)), DispatcherPriority.DataBind);
                 }
             });
         }
