@@ -180,12 +180,13 @@ namespace LearnPL.ViewModel
         private void ClearCurrentFilter()
         {
             // Clear Filter
+            var allItem = SoftwareSearchItems[0];
             SoftwareSearchItems.Clear();
+            SoftwareSearchItems.Add(allItem);
 
             AddItemsToFilter();
 
-            // The rebuild does not add the "all" entry again, so index 0 is the first entry that
-            // AddItemsToFilter produced.
+            // The "all" entry is added again before the rebuild, so index 0 is the "all" entry.
             SelectedSearchItem = SoftwareSearchItems[0];
         }
 
@@ -209,13 +210,16 @@ namespace LearnPL.ViewModel
         {
             if (AddItemsToFilter())
             {
-                // now we can set the data source
-                GroupedSoftware = new ListCollectionView(_softwareItemList);   
-                GroupedSoftware.GroupDescriptions.Add(MainGroup);
-                GroupedSoftware.GroupDescriptions.Add(SubGroup);
-                // The filter is assigned last, so it runs once the grouping is in place.
-                GroupedSoftware.Filter = LearnCategoryFilter;
-                OnPropertyChanged("GroupedSoftware");
+                App.AppCore.UIDispatcher.Invoke(new Action(() =>
+                {
+                    // now we can set the data source
+                    GroupedSoftware = new ListCollectionView(_softwareItemList);   
+                    GroupedSoftware.GroupDescriptions.Add(MainGroup);
+                    GroupedSoftware.GroupDescriptions.Add(SubGroup);
+                    // The filter is assigned last, so it runs once the grouping is in place.
+                    GroupedSoftware.Filter = LearnCategoryFilter;
+                    OnPropertyChanged("GroupedSoftware");
+                }), DispatcherPriority.DataBind);
             }
         }
 
@@ -241,7 +245,7 @@ namespace LearnPL.ViewModel
             var item = sender as SoftwareItem;
 
             // SEARCH ITEM IS EQUAL TO MAIN CATEGORY
-            if (_mainCategoryNameLookup.ContainsKey(subCategoryID))
+            if (_mainCategoryList.Contains(SelectedSearchItem))
             {
                 // Main category ids that were empty are stored as 0 in the lookup, so selecting id
                 // 0 matches items whose main category id is the empty string. Any other id is
