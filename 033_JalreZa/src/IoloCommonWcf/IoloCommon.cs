@@ -49,8 +49,8 @@ namespace JalreZa.IoloCommonWcf
             }
             else
             {
-                PrepareProxy(ref _proxy);
-                _proxy.ReleaseIoloObjects();
+                if (PrepareProxy(ref _proxy))
+                    _proxy.ReleaseIoloObjects();
             }
         }
 
