@@ -45,6 +45,7 @@ namespace JalreZa.MemoryMechanicWcf
 
 		public void StartAnalyze(StringDictionary options)
 		{
+			_cancel = false;
 			var task = Task<string>.Factory.StartNew(() =>
             {
                 try
@@ -70,6 +71,7 @@ namespace JalreZa.MemoryMechanicWcf
 
 		public void StartCompaction(StringDictionary options)
 		{
+			_cancel = false;
 			var task = Task<string>.Factory.StartNew(() =>
 			{
 				try
@@ -90,8 +92,8 @@ namespace JalreZa.MemoryMechanicWcf
 		}
 
     	/// <summary>
-    	/// Once set, the flag is never cleared, so on the shared instance every later run also sees
-    	/// a cancel request.
+    	/// Set by Cancel and cleared when a new analysis or compaction starts on the shared
+    	/// instance.
     	/// </summary>
     	private bool _cancel;
         public void Cancel()
