@@ -18,6 +18,7 @@ namespace JalreZa.NetBoosterWcf
         #region Private Variables
         private NetBoosterProxy _proxy;
         private readonly OperationContext _context;
+        private volatile NetBoosterImpl _impl;
         #endregion
         public NetBooster()
         {
@@ -132,8 +133,9 @@ namespace JalreZa.NetBoosterWcf
             }
             else
             {
-                // Each call creates a fresh impl with its own cancel flag.
-                var impl = new NetBoosterImpl(this);
+                // One impl serves every call, so Cancel reaches the one running the work; the
+                // network tool keeps the progress sink it was first created with.
+                var impl = _impl ?? (_impl = new NetBoosterImpl(this));
                 impl.StartAnalyze(type, options);
             }
         }
@@ -147,7 +149,7 @@ namespace JalreZa.NetBoosterWcf
             }
             else
             {
-                var impl = new NetBoosterImpl(this);
+                var impl = _impl ?? (_impl = new NetBoosterImpl(this));
                 impl.StartOptimize(type, options);
             }
         }
@@ -161,9 +163,9 @@ namespace JalreZa.NetBoosterWcf
             }
             else
             {
-                // The new instance is not the one running the work, so setting its flag does not
-                // reach an operation already in progress.
-                var impl = new NetBoosterImpl(this);
+                // Cancel the instance running the work, so the flag reaches an operation already
+                // in progress.
+                var impl = _impl ?? new NetBoosterImpl(this);
                 impl.Cancel();
             }
         }
