@@ -25,6 +25,7 @@ namespace JalreZa.NetBoosterWcf
 
         public void StartOptimize(NetworkConnectionTypes type, StringDictionary options)
         {
+            _cancel = false;
             var task = Task.Factory.StartNew(() =>
             {
                 try
@@ -45,6 +46,7 @@ namespace JalreZa.NetBoosterWcf
 
         public void StartAnalyze(NetworkConnectionTypes type, StringDictionary options)
         {
+            _cancel = false;
             var task = Task<bool>.Factory.StartNew(() =>
             {
                 try
