@@ -52,11 +52,11 @@ namespace JalreZa.ProgramAcceleratorWcf
                         {
                             _proxy = new ProgramAcceleratorProxy(new InstanceContext(this));
                             // If the admin service does not signal readiness, the proxy is aborted
-                            // and cleared, so the next access tries again.
+                            // and left closed, so the next access tries again.
                             if (!ProgramAcceleratorProxy.WaitForVCAdminEvent(new InstanceContext(this), ref _proxy))
                             {
                                 _proxy.Abort();
-                                _proxy = null;
+                                return null;
                             }
                         }
                         else
@@ -69,7 +69,7 @@ namespace JalreZa.ProgramAcceleratorWcf
                                 if (!ProgramAcceleratorProxy.WaitForVCAdminEvent(new InstanceContext(this), ref _proxy))
                                 {
                                     _proxy.Abort();
-                                    _proxy = null;
+                                    return null;
                                 }
                             }
                         }
@@ -77,8 +77,10 @@ namespace JalreZa.ProgramAcceleratorWcf
                 }
                 catch (Exception Ex)
                 {
-                    // Any failure leaves the proxy null, which callers treat as "no result".
-                    _proxy = null;
+                    // Any failure aborts the proxy and returns null, which callers treat as "no result".
+                    if (_proxy != null)
+                        _proxy.Abort();
+                    return null;
                 }
                 return _proxy;
             }
@@ -294,12 +296,12 @@ namespace JalreZa.ProgramAcceleratorWcf
                         doc.Save(filepath);
                         result = string.Empty;
                     }
-                    var callback = _context.GetCallbackChannel<IProgramOptimizerCallBack>();
-                    callback.OnOptimizeComplete(result);
                 }
                 catch (Exception Ex)
                 {
                 }
+                var callback = _context.GetCallbackChannel<IProgramOptimizerCallBack>();
+                callback.OnOptimizeComplete(result);
             }
         }
 
