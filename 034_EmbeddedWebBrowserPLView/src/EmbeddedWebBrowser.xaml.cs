@@ -880,23 +880,27 @@ namespace EmbeddedWebBrowserPL.View
                     e.Cancel = true;
                 }
 
-                try
+                this._navigatingURL = e.Url.ToString();
+                if (!e.Cancel && this.IsManagedSites())
                 {
-                    // HTTPステータスの確認。
-                    HttpWebRequest req = HttpWebRequest.Create(this._currentURL) as HttpWebRequest;
-                    HttpWebResponse res = req.GetResponse() as HttpWebResponse;
-                    res.Close();
-                }
-                catch (WebException webExp)
-                {
-                    if (webExp.Status == WebExceptionStatus.ProtocolError || webExp.Status == WebExceptionStatus.ConnectFailure)
+                    try
                     {
-                        HttpWebResponse result = webExp.Response as HttpWebResponse;
-                        if (null == result || result.StatusCode != HttpStatusCode.ProxyAuthenticationRequired)
+                        // HTTPステータスの確認。
+                        HttpWebRequest req = HttpWebRequest.Create(this._currentURL) as HttpWebRequest;
+                        HttpWebResponse res = req.GetResponse() as HttpWebResponse;
+                        res.Close();
+                    }
+                    catch (WebException webExp)
+                    {
+                        if (webExp.Status == WebExceptionStatus.ProtocolError || webExp.Status == WebExceptionStatus.ConnectFailure)
                         {
-                        // サーバエラー。エラーメッセージを表示する
-                        System.Windows.Forms.MessageBox.Show(webExp.Message);
-                            e.Cancel = true;
+                            HttpWebResponse result = webExp.Response as HttpWebResponse;
+                            if (null == result || result.StatusCode != HttpStatusCode.ProxyAuthenticationRequired)
+                            {
+                            // サーバエラー。エラーメッセージを表示する
+                            System.Windows.Forms.MessageBox.Show(webExp.Message);
+                                e.Cancel = true;
+                            }
                         }
                     }
                 }
@@ -979,6 +983,31 @@ namespace EmbeddedWebBrowserPL.View
                 (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps);
         }
 
+        private static bool IsWhiteListMatch(string url, string itemUrl)
+        {
+            Uri uri;
+            if (string.IsNullOrEmpty(itemUrl) || !Uri.TryCreate(url, UriKind.Absolute, out uri))
+            {
+                return false;
+            }
+
+            Uri itemUri;
+            if (IsWebUrl(itemUrl) && Uri.TryCreate(itemUrl, UriKind.Absolute, out itemUri))
+            {
+                return uri.Scheme == itemUri.Scheme &&
+                    string.Equals(uri.Host, itemUri.Host, StringComparison.OrdinalIgnoreCase) &&
+                    uri.AbsolutePath.StartsWith(itemUri.AbsolutePath, StringComparison.OrdinalIgnoreCase);
+            }
+
+            int slash = itemUrl.IndexOf('/');
+            string host = (slash < 0 ? itemUrl : itemUrl.Substring(0, slash)).TrimStart('.');
+            string path = slash < 0 ? "/" : itemUrl.Substring(slash);
+            return host.Length > 0 &&
+                (string.Equals(uri.Host, host, StringComparison.OrdinalIgnoreCase) ||
+                 uri.Host.EndsWith("." + host, StringComparison.OrdinalIgnoreCase)) &&
+                uri.AbsolutePath.StartsWith(path, StringComparison.OrdinalIgnoreCase);
+        }
+
         private bool IsManagedSites()
         {
             bool f = false;
@@ -986,7 +1015,7 @@ namespace EmbeddedWebBrowserPL.View
             {
                 foreach (string itemUrl in this._whiteList)
                 {
-                    if (-1 < this._navigatingURL.IndexOf(itemUrl))
+                    if (IsWhiteListMatch(this._navigatingURL, itemUrl))
                     {
                         f = true;
                     }
@@ -998,7 +1027,7 @@ namespace EmbeddedWebBrowserPL.View
                 {
                     foreach (string itemUrl in this._whiteList)
                     {
-                        if (-1 < this._currentURL.IndexOf(itemUrl))
+                        if (IsWhiteListMatch(this._currentURL, itemUrl))
                         {
                             f = true;
                         }
