@@ -41,7 +41,7 @@ namespace MiteVel.Common.Framework
                 {                    
                     try
                     {
-                        using (FileStream fs = new FileStream(filePath, FileMode.Open))
+                        using (FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read))
                         {
                             ResourceDictionary dictionary = (ResourceDictionary)XamlReader.Load(fs);
                             Collection<ResourceDictionary> mergedDictionaries = System.Windows.Application.Current.Resources.MergedDictionaries;
