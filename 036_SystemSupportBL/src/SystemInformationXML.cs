@@ -72,7 +72,7 @@ namespace SystemSupportBL
                 _xmlSys.FindChild2(Constants.VC_INFORMATION);
                 // Any failure part-way leaves a partially built tree that
                 // SaveSystemInformationFile still writes out.
-                _xmlSys.NewChild(Constants.VERSION_VC, information.VersionVC);
+                _xmlSys.NewChildToFirst(Constants.VERSION_VC, information.VersionVC);
             }
             catch
             {
