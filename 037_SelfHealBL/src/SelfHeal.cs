@@ -221,8 +221,20 @@ namespace SelfHealBL
                             }
                         }), System.Windows.Threading.DispatcherPriority.DataBind);
                     }
-                    catch
-                    { }
+                    catch (Exception ex)
+                    {
+                        _SelfhealIsRunning = false;
+                        MiteVelToolkit.App.AppCore.AppCore.UIDispatcher.Invoke((Action)(() =>
+                        {
+                            if (navigationManager != null)
+                            {
+                                navigationManager.RestorePluginState();
+                            }
+                        }), System.Windows.Threading.DispatcherPriority.DataBind);
+
+                        ILogger logger = MiteVelToolkit.App.AppCore.ApplicationService.GetInstanceOf<ILogger>();
+                        logger.Log("Failed to launch Self Heal manually : " + ex.Message, Category.Exception, MiteVelToolkit.Logger.Priority.Low);
+                    }
                 }
             });
 
