@@ -259,6 +259,10 @@ namespace SelfHealBL
                     // Elements match by name at any depth; the last one met wins.
                     while (settingsReader.Read())
                     {
+                        if (settingsReader.NodeType != XmlNodeType.Element)
+                        {
+                            continue;
+                        }
                         if (settingsReader.Name == AUTO_INSTALL_UPDATES)
                         {
                             var attr = settingsReader[VAULE];
