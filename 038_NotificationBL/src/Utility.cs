@@ -59,6 +59,7 @@ namespace NotificationBL
                     process.Start();
                     if (wait)
                     {
+                        process.StandardOutput.ReadToEnd();
                         process.WaitForExit();
                         if (process.ExitCode != 0)
                         {
