@@ -557,9 +557,10 @@ namespace ManageMySoftwarePL.ViewModel
 
                         }
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
-
+                        System.Diagnostics.Trace.TraceError(ex.ToString());
+                        EnableSoftwareControl(true);
                     }
                 };
                 _softwareManager.RestoreSoftwareItem(ref _restoreSoftwareItem, fncReport);
@@ -673,9 +674,10 @@ namespace ManageMySoftwarePL.ViewModel
                                 EnableSoftwareControl(true);
                             }
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
-
+                            System.Diagnostics.Trace.TraceError(ex.ToString());
+                            EnableSoftwareControl(true);
                         }
                     };
                     _softwareManager.InstallSoftwareItem(ref _installSoftwareItem, fncReport);
@@ -779,9 +781,10 @@ namespace ManageMySoftwarePL.ViewModel
                             EnableSoftwareControl(true);
                         }
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
-
+                        System.Diagnostics.Trace.TraceError(ex.ToString());
+                        EnableSoftwareControl(true);
                     }
                 };
                 _softwareManager.UninstallSoftwareItem(ref _unistallSoftwareItem, fncReport);
