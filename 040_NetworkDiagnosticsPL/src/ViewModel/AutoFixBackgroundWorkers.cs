@@ -18,6 +18,8 @@ namespace NetworkDiagnosticsPL.ViewModel
         }
         public void StartAutoFix()
         {   
+            if (bw != null && bw.IsBusy)
+                return;
             // Status is reset on each start, so it reflects only the latest run.
             status = Status.Undefined;
             try
@@ -38,7 +40,7 @@ namespace NetworkDiagnosticsPL.ViewModel
         }
         private void CreateBackgroundworker()
         {
-            // Every start replaces the worker field, so Dispose and CancelUpdatesInstallation act
+            // Each new worker replaces the worker field, so Dispose and CancelUpdatesInstallation act
             // only on the latest worker.
             bw = new BackgroundWorker();
             bw.WorkerReportsProgress = true;
