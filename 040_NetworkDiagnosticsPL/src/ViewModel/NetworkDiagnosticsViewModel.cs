@@ -459,12 +459,15 @@ namespace NetworkDiagnosticsPL.ViewModel
                             try 
                             {
                                 AutoFix1();
-                                // Cleared only on normal completion, which lets the next click
-                                // start a new run.
-                                _ExecuteThread = null;
                             } 
                             catch
                             {
+                            }
+                            finally
+                            {
+                                // Cleared whenever the run ends, which lets the next click
+                                // start a new run.
+                                _ExecuteThread = null;
                             }
                         }
                     ); 
