@@ -99,6 +99,7 @@ namespace AdvancedToolsBL
             {
                 if (!AppCore.StateManager.IsLocked(LockType.Program))
                 {
+                    bool bFinishRaised = false;
                     try
                     {
                         MiteVel.Utilities.VCUtilities.FileSecurity.FileSecurityManager fileSecurityManager = new MiteVel.Utilities.VCUtilities.FileSecurity.FileSecurityManager();
@@ -113,20 +114,32 @@ namespace AdvancedToolsBL
                         string commandArgs = strCmdPath + " " + tmpCulture;
                         string workingDirectory = "";
                         bool waitForExit = true;
-                        bool bWcfOpen = MiteVel.Utilities.VCUtilities.VCCommonFunc.Instance.OpenVCAdminServic();
-                        if (bWcfOpen)
-                        { 
-                            AdvancedToolsBL.Wcf.ToolsProxy service = new AdvancedToolsBL.Wcf.ToolsProxy();
-                            if (AdvancedToolsBL.Wcf.ToolsProxy.WaitForWcf(ref service))
-                            {
-                                ExternalStatus.SetExternalFlag(true);
-                                service.LaunchProgramByVCAdmin(decryptBatFilePath, commandArgs, workingDirectory, waitForExit);
-                                ExternalStatus.SetExternalFlag(false);
+                        try
+                        {
+                            bool bWcfOpen = MiteVel.Utilities.VCUtilities.VCCommonFunc.Instance.OpenVCAdminServic();
+                            if (bWcfOpen)
+                            { 
+                                AdvancedToolsBL.Wcf.ToolsProxy service = new AdvancedToolsBL.Wcf.ToolsProxy();
+                                if (AdvancedToolsBL.Wcf.ToolsProxy.WaitForWcf(ref service))
+                                {
+                                    try
+                                    {
+                                        ExternalStatus.SetExternalFlag(true);
+                                        service.LaunchProgramByVCAdmin(decryptBatFilePath, commandArgs, workingDirectory, waitForExit);
+                                    }
+                                    finally
+                                    {
+                                        ExternalStatus.SetExternalFlag(false);
 
-                                service.Close();
+                                        service.Close();
+                                    }
+                                }
                             }
                         }
-                        fileSecurityManager.DeleteDecryptFile(decryptBatFilePath);
+                        finally
+                        {
+                            fileSecurityManager.DeleteDecryptFile(decryptBatFilePath);
+                        }
 
                         if (_crmFinishedHandler != null)
                         {
@@ -134,12 +147,26 @@ namespace AdvancedToolsBL
                             {
                                 _crmFinishedHandler();
                             };
+                            bFinishRaised = true;
                             AppCore.UIDispatcher.Invoke(eventPublish, DispatcherPriority.DataBind);
                         }
                     }
-                    catch
+                    catch (Exception ex)
                     {
-
+                        ILogger logger = AppCore.ApplicationService.GetInstanceOf<ILogger>();
+                        if (logger != null)
+                        {
+                            logger.Log(string.Format("LaunchCRM() failed: {0}", ex.Message), Category.Debug, Priority.Info);
+                        }
+                        CRMFinishEventHandler handler = _crmFinishedHandler;
+                        if (!bFinishRaised && handler != null)
+                        {
+                            Action eventPublish = () =>
+                            {
+                                handler();
+                            };
+                            AppCore.UIDispatcher.Invoke(eventPublish, DispatcherPriority.DataBind);
+                        }
                     }
                 }
             });
