@@ -58,6 +58,7 @@ namespace AdvancedToolsBL
                                 startInfo.WindowStyle = ProcessWindowStyle.Hidden;
                                 process.StartInfo = startInfo;
                                 process.Start();
+                                process.BeginOutputReadLine();
                                 // The external flag stays set for the whole run of the tool; if
                                 // WaitForExit throws, it is never cleared.
                                 MiteVelToolkit.ExternalStatus.ExternalStatus.SetExternalFlag(true);
