@@ -50,6 +50,8 @@ namespace AdvancedToolsBL
                 // If the memory lock is already held, nothing runs and no finish event fires.
                 if (AppCore.StateManager.RequestLock(this, LockType.Memory))
                 {
+                    bool bExternalFlagSet = false;
+                    bool bFinishRaised = false;
                     try
                     {
                         #region Check whether VRC exists
@@ -69,11 +71,12 @@ namespace AdvancedToolsBL
                             if (AdvancedToolsBL.Wcf.ToolsProxy.WaitForWcf(ref toolInstance))
                             {
                                 // The external flag is raised only while the admin service runs
-                                // the program; if the launch throws, the catch below leaves it
-                                // set.
+                                // the program; if the launch throws, the catch below clears it.
                                 ExternalStatus.SetExternalFlag(true);
+                                bExternalFlagSet = true;
                                 toolInstance.LaunchProgramByVCAdmin(vrcFilePath, string.Empty, strWorkingDir, bCloseCurrentWindow);
                                 ExternalStatus.SetExternalFlag(false);
+                                bExternalFlagSet = false;
                                 toolInstance.Close();
                             }
                         }
@@ -81,6 +84,7 @@ namespace AdvancedToolsBL
 
                         if (VRCFinishEvent != null)
                         {
+                            bFinishRaised = true;
                             // Subscribers are called on the UI thread, synchronously, before the
                             // lock is released.
                             AppCore.UIDispatcher.Invoke(new Action(() =>
@@ -91,7 +95,23 @@ namespace AdvancedToolsBL
                     }
                     catch
                     {
-                        
+                        try
+                        {
+                            if (bExternalFlagSet)
+                            {
+                                ExternalStatus.SetExternalFlag(false);
+                            }
+                            if (!bFinishRaised && VRCFinishEvent != null)
+                            {
+                                AppCore.UIDispatcher.Invoke(new Action(() =>
+                                {
+                                    VRCFinishEvent();
+                                }), System.Windows.Threading.DispatcherPriority.DataBind);
+                            }
+                        }
+                        catch
+                        {
+                        }
                     }
 
                     // Release after the try, so it also happens when launching fails.
