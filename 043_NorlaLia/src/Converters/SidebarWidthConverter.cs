@@ -10,7 +10,7 @@ namespace NorlaLia.Converters
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             // Example: true gives 298, false gives 316. A value that is not a bool throws.
-            return (bool)value ? Constants.SIDE_BAR_WIDTH : Constants.SIDE_BAR_WIDTH + 18;
+            return (double)((bool)value ? Constants.SIDE_BAR_WIDTH : Constants.SIDE_BAR_WIDTH + 18);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
