@@ -49,10 +49,9 @@ namespace NorlaLia.Core
             //Sort by priority order  
             List<Lazy<IConfig, IConfigMetadata>> sortList = _configPlugins.OrderBy(cp => cp.Metadata.UIPriority).ToList();
 
-            // Skips plugins already in the top-level list, matched on category, name key, plugin
-            // name and priority, so running this again only adds new ones. Sub items are not part
-            // of this check.
-            Lazy<IConfig, IConfigMetadata>[] newPlugins = sortList.Where(p => _configMenuItems.Where(i => 
+            // Skips plugins already in the menu, as top-level or sub items, matched on category,
+            // name key, plugin name and priority, so running this again only adds new ones.
+            Lazy<IConfig, IConfigMetadata>[] newPlugins = sortList.Where(p => _configMenuItems.Concat(_configMenuItems.SelectMany(m => m.ConfigMenuItems)).Where(i => 
                                                     i.Metadata.Category == p.Metadata.Category 
                                                  && i.Metadata.DisplayNameKey == p.Metadata.DisplayNameKey 
                                                  && i.Metadata.PluginName == p.Metadata.PluginName 
