@@ -101,17 +101,17 @@ namespace NorlaLia.Core {
     /// <param name="name"></param>
     /// <returns></returns>
     private MenuMember MatchingMenuMemberName(MenuMember member, string name) {
-      // A child matches when its plugin's full type name equals the name. Every child must have a
-      // plugin here, or the lookup throws.
+      // A child matches when its plugin's full type name equals the name. Children without a
+      // plugin are skipped here.
       if ((member.MenuItems.Count > 0) &&
-        (member.MenuItems.Any(m => m.Plugin.Value.GetType().FullName == name))) {
-        return member.MenuItems.First(m => m.Plugin.Value.GetType().FullName == name);
+        (member.MenuItems.Any(m => m.Plugin != null && m.Plugin.Value.GetType().FullName == name))) {
+        return member.MenuItems.First(m => m.Plugin != null && m.Plugin.Value.GetType().FullName == name);
       }
 
       foreach (MenuMember item in member.MenuItems) {
         if ((item.MenuItems.Count > 0) &&
-          (item.MenuItems.Any(m => m.Plugin.Value.GetType().FullName == name))) {
-          return item.MenuItems.First(m => m.Plugin.Value.GetType().FullName == name);
+          (item.MenuItems.Any(m => m.Plugin != null && m.Plugin.Value.GetType().FullName == name))) {
+          return item.MenuItems.First(m => m.Plugin != null && m.Plugin.Value.GetType().FullName == name);
         }
         else {
           // This falls back to matching view model names, for children that have no plugin.
@@ -135,8 +135,8 @@ namespace NorlaLia.Core {
     #region Search And Destroy Operations
 
     /// <summary>
-    /// The return value is true only when a nested hub removed the member. A direct removal from a
-    /// top-level hub still returns false.
+    /// The return value is true when the member was removed, either directly from a top-level hub
+    /// or from a nested hub.
     /// </summary>
     public bool SearchAndDestroyMenuItem(MenuMember menuMemberToBeRemoved) {
       MenuMember hub = null;
@@ -151,6 +151,7 @@ namespace NorlaLia.Core {
         {
           hub = menuMember;
           menuMember.MenuItems.Remove(menuMemberToBeRemoved);
+          isRemoved = true;
           break;
         }
 
@@ -182,9 +183,10 @@ namespace NorlaLia.Core {
           return menuMember;
         }
         else {
-          // Only the first child that has its own items is searched, because this returns whatever
-          // that branch yields.
-          return FindHubMenuMemberWithin(menuMember, memberToBeRemoved);
+          // Each child that has its own items is searched until one branch yields the hub.
+          MenuMember found = FindHubMenuMemberWithin(menuMember, memberToBeRemoved);
+          if (found != null)
+            return found;
         }
       }
       return null;
@@ -252,7 +254,7 @@ namespace NorlaLia.Core {
       // The loop ends right after the removal, so the enumeration never continues over the changed
       // collection.
       foreach (MenuMember menuMember in _menuItems) {
-        if (menuMember.Plugin.Metadata.DisplayNameKey ==
+        if (menuMember.Plugin != null && menuMember.Plugin.Metadata.DisplayNameKey ==
           name) {
           _menuItems.Remove(menuMember);
           result = true;
