@@ -421,6 +421,8 @@ namespace NorlaLia.Core
             if (_bBreadcrumbsInProgress)
                 return;
             _bBreadcrumbsInProgress = true;
+            try
+            {
             // Populate categories if not populated
             PopluateHubCategories();
             // Clear datastore
@@ -460,7 +462,11 @@ namespace NorlaLia.Core
                 if (web != null)
                     web.VisibleWindow();
             }
-            _bBreadcrumbsInProgress = false;
+            }
+            finally
+            {
+                _bBreadcrumbsInProgress = false;
+            }
         }
 
         /// <summary>
