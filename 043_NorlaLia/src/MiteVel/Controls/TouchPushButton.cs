@@ -26,6 +26,7 @@ namespace MiteVel.Controls
             if (_isButtonDown)
             {
                 _isButtonDown = false;
+                e.Handled = true;
                 // The command runs with a null parameter; CommandParameter is not passed on.
                 this.RaiseEvent(new RoutedEventArgs(ButtonBase.ClickEvent));
 
@@ -39,6 +40,7 @@ namespace MiteVel.Controls
         private void OnTouchDown(object sender, TouchEventArgs e)
         {
             _isButtonDown = true;
+            e.Handled = true;
         }
     }
 }
