@@ -152,7 +152,7 @@ namespace NorlaLia
 		private void HaltAllThreadStart()
 		{
 			// Blocks until "/haltall" sets the global event, then closes on the UI thread; the
-			// thread is not a background thread.
+			// thread is a background thread, so it does not keep the process alive.
 			new Thread(delegate
 			{
 				if (App._interProcessGlobalEvent != null)
@@ -166,7 +166,8 @@ namespace NorlaLia
 			}
 			)
 			{
-				Priority = ThreadPriority.Normal
+				Priority = ThreadPriority.Normal,
+				IsBackground = true
 			}.Start();
 		}
 		private void CloseMainWindow()
