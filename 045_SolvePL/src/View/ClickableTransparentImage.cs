@@ -20,6 +20,8 @@ namespace SolvePL.View
             try
             {
                 var value = (BitmapSource)Source;
+                if (value.Format != PixelFormats.Bgra32 && value.Format != PixelFormats.Pbgra32)
+                    value = new FormatConvertedBitmap(value, PixelFormats.Bgra32, null, 0);
                 var widthScale = ((Point)hitTestParams.HitPoint).X / (ActualWidth);
                 int x = (int)(widthScale * value.PixelWidth);
                 // Example: in a 200-unit-wide control showing a 100-pixel-wide bitmap, X = 150
