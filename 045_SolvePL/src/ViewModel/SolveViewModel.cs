@@ -374,7 +374,8 @@ namespace SolvePL.ViewModel
         /// </summary>
         static void DoTroubleShooterWork()
         {
-
+            try
+            {
             if (_ISolveBL != null)
             {
                 // This runs before any visibility query, so those queries see the updated files.
@@ -455,6 +456,11 @@ namespace SolvePL.ViewModel
                         });
                     }
                 }
+            }
+            }
+            catch (Exception)
+            {
+                // Entries that were not reported before the failure stay collapsed.
             }
         }
         #endregion
