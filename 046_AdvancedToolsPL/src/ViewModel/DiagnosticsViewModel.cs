@@ -919,8 +919,9 @@ namespace AdvancedToolsPL.ViewModel
 
             string strLang = System.Globalization.CultureInfo.CurrentUICulture.ToString();
             // Keeps the text before the first '-' of the UI culture name, so "en-US" gives "en". A
-            // culture name with no '-' gives IndexOf -1, and Substring(0, -1) throws.
-            language = strLang.Substring(0, strLang.IndexOf("-"));
+            // culture name with no '-' is used whole.
+            int dashIndex = strLang.IndexOf("-");
+            language = dashIndex >= 0 ? strLang.Substring(0, dashIndex) : strLang;
             // Only CPUFDL1Pass and CPUFDL2Pass set a category; any other result leaves Category
             // empty in the query.
             if (TestResult == HWDiagTestResult.CPUFDL1Pass)
