@@ -1194,6 +1194,7 @@ namespace WindowsSecurityCenter
                 /// value=1, Full RDVD has been generated.
                 /// value=0, Full RDVD has not been generated.
                 string attr = VCCommonFunc.GetRegistryValue("FullRDVDSet");
+                testName = _vccomm.ReadResourceValue(@"PELVOVANResource", @"CreateRDVDName");
                 testDescription = _vccomm.ReadResourceValue(@"PELVOVANResource", @"RDVDNotDone");
                 // Only the exact string "1" counts as done. A missing value, "0" or any other text
                 // keeps the RDVDNotDone description and POOR.
