@@ -404,8 +404,13 @@ namespace Solution.Updater.Model
                 TerraIMetricEntry.LogItem(new KnowledgeSetDownloadFailure() { URL = url });
 
                 // Replace old knowledge
-                if (File.Exists(filenamebak) && !File.Exists(filename))
+                if (File.Exists(filenamebak))
                 {
+                    if (File.Exists(filename))
+                    {
+                        File.Delete(filename);
+                    }
+
                     File.Move(filenamebak, filename);
                 }
             }
