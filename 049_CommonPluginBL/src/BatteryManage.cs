@@ -59,7 +59,6 @@ namespace CommonPluginBL
                     proc.Start();
 
                     StreamReader reader = proc.StandardOutput;
-                    proc.WaitForExit();
                     if (!arg.Equals("Show"))
                     {
                         List<string> li = new List<string>();
@@ -73,6 +72,11 @@ namespace CommonPluginBL
 
                         obj = li;
                     }
+                    else
+                    {
+                        reader.ReadToEnd();
+                    }
+                    proc.WaitForExit();
 
                     ExternalStatus.SetExternalFlag(false);     
                 }
