@@ -117,7 +117,7 @@ namespace CommonPluginBL
             bool result = false;
             if (AppCore.HostProcess == VCHostProcess.VCGUIConsole || AppCore.HostProcess == VCHostProcess.VCCoreServiceConsole)
             {
-                SystemInformationWrapper.IsInternertConnected();
+                result = SystemInformationWrapper.IsInternertConnected();
             }
             else
             {
@@ -907,8 +907,7 @@ namespace CommonPluginBL
                     }
                     processMonitor.Arguments = cmdLine;
                     // Redirecting standard output requires UseShellExecute to be false. The output
-                    // stream is never read, so a child that writes a lot can block once the pipe
-                    // buffer fills.
+                    // stream is drained and discarded only while waiting for the child to exit.
                     processMonitor.UseShellExecute = false;
 
                     processMonitor.RedirectStandardOutput = true;
@@ -922,6 +921,7 @@ namespace CommonPluginBL
                     // method returns immediately after Start with no wait at all.
                     if (waitForWindow)
                     {
+                        process.BeginOutputReadLine();
                         bool result = VCCommonFunc.Instance.OpenVCAgentServic();
                         if (result)
                         {
