@@ -197,7 +197,7 @@ namespace CommonPluginBL
         private bool GetFirstUpdateTime(out DateTime dateTime)
         {
             bool returnValue = false;
-            dateTime = DateTime.UtcNow;
+            dateTime = DateTime.Now;
             string Value = string.Empty;
             try
             {
