@@ -114,11 +114,15 @@ namespace ContactAndSupportPL.View
         }
 
         /// <summary>
-        /// _embeddedWB is created on the first Page_Loaded, so calling this before the page has
-        /// loaded fails with a null reference.
+        /// Fetches _embeddedWB if the page has not loaded yet; Page_Loaded keeps that instance.
         /// </summary>
         public void NavigateToView()
         {
+            if (null == _embeddedWB)
+            {
+                _embeddedWB = ApplicationService.GetInstanceOf<IEmbeddedWebBrowser>();
+            }
+
             //Show the window first to make
             _embeddedWB.VisibleWBWindow();
             _navigationManager.NavigateTo(this, null);
