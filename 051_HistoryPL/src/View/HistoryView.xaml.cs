@@ -347,13 +347,15 @@ namespace HistoryPL.View
         }
 
         /// <summary>
-        /// Open and Restore in both grids use this handler, and it always reads dgHistory's
-        /// selection. Preinstalled items need a Yes first, and any other answer stops here. VdcTemp
+        /// Open and Restore in both grids use this handler, and it reads the item of the row whose
+        /// link was clicked. Preinstalled items need a Yes first, and any other answer stops here. VdcTemp
         /// items open the report window; every other category goes to PerformLinkAction.
         /// </summary>
         private void Hyperlink_Click(object sender, RoutedEventArgs e)
         {
-            var selectedItem = dgHistory.SelectedItem as SoftwareData;
+            var selectedItem = ((FrameworkContentElement)sender).DataContext as SoftwareData;
+            if (selectedItem == null)
+                return;
 
             if (selectedItem.Category == HistoryCategory.Preinstalled)
                 if (RestoreTaskDialog() != TaskDialogResult.Yes)
