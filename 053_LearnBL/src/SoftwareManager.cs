@@ -574,10 +574,13 @@ namespace LearnBL
                 }
                 else if (strPath.Contains("\""))
                 {
-                    // For a single quoted path, only the text after the last '/' is returned. For
-                    // example "\"C:\a\b.exe\" /min" gives "min", without the slash.
-                    int idx = strPath.LastIndexOf("/");
-                    strLaunchParam = strPath.Substring(idx + 1);
+                    // For a single quoted path, the text after the closing quote of the path is
+                    // returned. For example "\"C:\a\b.exe\" /min" gives "/min".
+                    int idx = strPath.IndexOf("\"", strPath.IndexOf("\"") + 1);
+                    if (idx != -1 && strPath.Length > idx + 1)
+                    {
+                        strLaunchParam = strPath.Substring(idx + 1).Trim();
+                    }
                 }
                 else
                 {
@@ -766,9 +769,9 @@ namespace LearnBL
                     // When the file is not found, the other Program Files folder is tried. For
                     // example "C:\Program Files\A\a.exe" is retried as "C:\Program Files
                     // (x86)\A\a.exe", and the reverse. "Program Files (x86)" also contains
-                    // "Program Files", so this first branch handles it too and the replacement
-                    // adds a second "(x86)".
-                    if (string.IsNullOrEmpty(strVersion) && strPath.Contains(strNotWow6432Node))
+                    // "Program Files", so this first branch skips it and leaves it to the next
+                    // branch.
+                    if (string.IsNullOrEmpty(strVersion) && strPath.Contains(strNotWow6432Node) && !strPath.Contains(strWow6432Node))
                     {
                         int iposOfProgramFiles = strPath.IndexOf(strNotWow6432Node);
                         if (iposOfProgramFiles != -1)
