@@ -131,7 +131,7 @@ namespace ManageMyUpdateBL
         #region "member variables..."
 
         /// <summary>
-        /// Set only by VUInitialize and reset at its start.
+        /// Set only by VUInitialize and reset at its start and by FreeVULibrary.
         /// </summary>
         bool _isVU5Available;
 
@@ -206,6 +206,12 @@ namespace ManageMyUpdateBL
         /// </summary>
         public void FreeVULibrary()
         {
+            _isVU5Available = false;
+            fnGetUpdateAvailableStatus = null;
+            fnDownloadSoftWare = null;
+            fnInstallSoftware = null;
+            fnCancelSSUAPI = null;
+            fnIsMachineInfoUptodate = null;
             if (_SSUModule != IntPtr.Zero)
             {
                 FreeLibrary(_SSUModule);
