@@ -163,6 +163,7 @@ namespace ManageMyUpdateBL
 
                         while (reader.Read())
                         {
+                            if (reader.NodeType != XmlNodeType.Element) continue;
                             if (reader.Name == AUTO_INSTALL_UPDATES)
                             {
                                 // A node without a value attribute counts as false, not as the
