@@ -436,7 +436,7 @@ namespace ManageMyUpdateBL.UpdateMechanism
                         //using ftp is not supported any more
                         return;
                     }
-                    else if (httpAddr.Scheme == Uri.UriSchemeHttp)
+                    else if (httpAddr.Scheme == Uri.UriSchemeHttp || httpAddr.Scheme == Uri.UriSchemeHttps)
                     {
                         bNeedRedownload = true;
                     }
