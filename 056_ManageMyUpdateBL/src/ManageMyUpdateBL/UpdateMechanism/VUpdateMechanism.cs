@@ -1282,7 +1282,7 @@ namespace ManageMyUpdateBL.UpdateMechanism
                             autopos = downloadURL.LastIndexOf("/");
                             tempautoupdate = downloadURL.Substring(autopos + 1, downloadURL.Length - autopos - 1);
                             autopos = tempautoupdate.LastIndexOf(".exe");
-                            tempautoupdate = tempautoupdate.Substring(0, autopos);
+                            tempautoupdate = autopos >= 0 ? tempautoupdate.Substring(0, autopos) : tempautoupdate;
 
                         }
                         softInstallPath = "C:\\Update\\" + tempautoupdate;
@@ -1541,7 +1541,7 @@ namespace ManageMyUpdateBL.UpdateMechanism
                             // "C:\Update\Setup".
                             tempautoupdate = downloadURL.Substring(autopos + 1, downloadURL.Length - autopos - 1);
                             autopos = tempautoupdate.LastIndexOf(".exe");
-                            tempautoupdate = tempautoupdate.Substring(0, autopos);
+                            tempautoupdate = autopos >= 0 ? tempautoupdate.Substring(0, autopos) : tempautoupdate;
 
                         }
                         softInstallPath = "C:\\Update\\" + tempautoupdate;
