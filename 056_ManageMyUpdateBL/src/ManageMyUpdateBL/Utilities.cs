@@ -56,7 +56,7 @@ namespace ManageMyUpdateBL
         /// </summary>
         public bool IsRuningSelfHealUpdate()
         {
-            bool checkFlag = true;
+            bool checkFlag = false;
 
             string _lastCheckDate = VCCommonFunc.GetRegistryValue(REG_KEY_LASTRUNSELFHEAL);
 
