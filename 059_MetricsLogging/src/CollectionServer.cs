@@ -41,9 +41,13 @@ namespace MetricsLogging {
 			}
 
 			// Transfer stuttff
-			using (Stream dest = httpWebRequest.GetRequestStream()) {
-				dest.Write(iv, 0, iv.Length);
-				dest.Write(encoded, 0, encoded.Length);
+			try {
+				using (Stream dest = httpWebRequest.GetRequestStream()) {
+					dest.Write(iv, 0, iv.Length);
+					dest.Write(encoded, 0, encoded.Length);
+				}
+			} catch {
+				return false;
 			}
 			HttpWebResponse webResp;
 			try {
