@@ -74,14 +74,15 @@ namespace MetricsPhilatelistBL
             if ( InitializeLogging() )
             {
                 List<string> keyList = GetKeyList( metricEntry );
+                string applicationId = string.IsNullOrEmpty(metricEntry.ApplicationID) ? _ApplicationId : metricEntry.ApplicationID;
 
                 switch (metricEntry.AggregationType)
                 {
                     case AggregationType.Event:
-                        PhilatelistWrapper.SubmitEventMAIAsync(metricEntry.ApplicationID, keyList.Count, keyList.ToArray(), ResolutionSeconds);
+                        PhilatelistWrapper.SubmitEventMAIAsync(applicationId, keyList.Count, keyList.ToArray(), ResolutionSeconds);
                         break;
                     default:
-                        PhilatelistWrapper.SubmitStatAsync(metricEntry.ApplicationID, keyList.Count, keyList.ToArray(), (uint)ConvertAggregationType(metricEntry.AggregationType), ResolutionSeconds, metricEntry.StartTicks, metricEntry.EndTicks ?? metricEntry.StartTicks, metricEntry.Value ?? 0d);
+                        PhilatelistWrapper.SubmitStatAsync(applicationId, keyList.Count, keyList.ToArray(), (uint)ConvertAggregationType(metricEntry.AggregationType), ResolutionSeconds, metricEntry.StartTicks, metricEntry.EndTicks ?? metricEntry.StartTicks, metricEntry.Value ?? 0d);
                         break;
                 }   
             }
