@@ -326,8 +326,8 @@ namespace MetricsPhilatelistBL
 			// upload files that may still be getting written to.
 			FileInfo[] fiArray = GetIntelFiles();
 
-			// Fails with a null reference if UploadEnabledForRegion threw before setting the
-			// status; that call is made during TimeToUpload.
+			// The status is set by UploadEnabledForRegion; that call is made during
+			// TimeToUpload.
 			if (_metricsServerStatus.Equals("false"))
 			{
 				// We don't want a bunch of old files hanging around and eating
@@ -529,6 +529,7 @@ namespace MetricsPhilatelistBL
 			}
 			catch
 			{
+				return false;
 			}
 
 			return true;
