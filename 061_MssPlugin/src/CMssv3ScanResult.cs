@@ -89,7 +89,7 @@ namespace MssPlugin
                 if (File.Exists(_scanResultXMLPath))
                 {
                     IsFileExists = true;
-                    fileStreamReader = File.Open(_scanResultXMLPath, FileMode.Open);
+                    fileStreamReader = File.Open(_scanResultXMLPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete);
                     XDocument xDoc = XDocument.Load(fileStreamReader);
                     //we only accept one 'scanResults' element, discard all other
                     foreach (XElement xNode in xDoc.Elements(XName.Get("scanResults")).Elements())
