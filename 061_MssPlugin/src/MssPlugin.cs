@@ -51,12 +51,15 @@ namespace MssPlugin
 			// follows the dll.
 			proc.StartInfo.Arguments = this.m_mss.GetStartupDll() + " " + cmdline;
 			proc.Start();
+			proc.BeginOutputReadLine();
+			proc.BeginErrorReadLine();
 			// The id is stored before any wait, so AbortScan on another thread can find the
 			// blocked process. A -1 id means no launch since the last reset.
 			m_processid = proc.Id;
 			if ( !isWaitForExit )
 				return APIErrorCode.ERROR_MSS_SUCCESS;
 			proc.WaitForExit();
+			resetProcesId();
 			// The tool's exit code is returned as if it were an APIErrorCode, and BeginScan
 			// switches on it.
 			return proc.ExitCode;
@@ -571,13 +574,15 @@ namespace MssPlugin
 				}
 				if ( !this.m_Mss.IsGood )
 					return APIErrorCode.ERROR_MSS_INSTALL_CORRUPT;
+				this._isScanRunning = true;
 				this._scanCallBack = scanCallBack;
 				// Scan returns ERROR_MSS_SUCCESS as soon as the thread starts, and the outcome
-				// arrives only through the callback. _isScanRunning is set inside BeginScan, not
-				// here.
+				// arrives only through the callback. _isScanRunning is set here before the thread
+				// starts, and again inside BeginScan.
 				System.Threading.Thread scanThreadItem = new Thread(BeginScan);
 				scanThreadItem.Start();
 			} catch (Exception) {
+				this._isScanRunning = false;
 				return APIErrorCode.ERROR_MSS_INTERNAL;
 			}
 			return APIErrorCode.ERROR_MSS_SUCCESS;
