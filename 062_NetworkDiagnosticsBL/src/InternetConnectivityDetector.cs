@@ -81,6 +81,9 @@ namespace NetworkDiagnosticsBL
                 }
                 catch (Exception e)
                 {
+                    var webException = e as WebException;
+                    if (webException != null && webException.Response != null)
+                        webException.Response.Close();
                     // 応答エラーだけど、ネットワークは切断されてない
                     if (e.Message.Contains("407"))
                     {
