@@ -13,6 +13,10 @@ namespace MbnApi
     [ComImport, InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface IConnectionPoint
     {
+        void GetConnectionInterface(out Guid pIID);
+
+        void GetConnectionPointContainer([MarshalAs(UnmanagedType.Interface)] out IConnectionPointContainer ppCPC);
+
         /// <summary>
         /// For IUnknown-based interfaces the method order must match the native vtable. The cookie
         /// returned here is needed for Unadvise.
@@ -36,6 +40,8 @@ namespace MbnApi
     [ComImport, InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface IConnectionPointContainer
     {
+        void EnumConnectionPoints([MarshalAs(UnmanagedType.Interface)] out object ppEnum);
+
         /// <summary>
         /// riid is the IID of the events interface, such as IMbnConnectionEvents.
         /// </summary>
@@ -46,7 +52,7 @@ namespace MbnApi
 
 
     /// <summary>
-    /// IUnknown vtable layout, so the three methods must stay in this order.
+    /// IUnknown vtable layout, so the methods must stay in the native order.
     /// </summary>
     [TypeIdentifier]
     [ComImport]
@@ -54,6 +60,10 @@ namespace MbnApi
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface IMbnConnection
     {
+        string ConnectionID { [return: MarshalAs(UnmanagedType.BStr)] get; }
+
+        string InterfaceID { [return: MarshalAs(UnmanagedType.BStr)] get; }
+
         /// <summary>
         /// Completion is reported asynchronously through IMbnConnectionEvents.OnConnectComplete
         /// with the same requestID.
