@@ -173,7 +173,7 @@ namespace NetworkDiagnosticsBL.MobileBroadband
 
             try
             {
-                IMbnConnection[] connections = mbnManager.GetConnections() as IMbnConnection[];
+                Array connections = mbnManager.GetConnections() as Array;
                 MBN_ACTIVATION_STATE state;
                 string strActiveId = string.Empty;
                 uint puRequestID = 0;
@@ -274,9 +274,9 @@ namespace NetworkDiagnosticsBL.MobileBroadband
             {
                 // A number is taken as assigned when it starts with neither "00" nor "+00"; one
                 // such number is enough.
-                if ("00" != telephoneNumbers.GetValue(i).ToString().Substring(0, 2))
+                if (!telephoneNumbers.GetValue(i).ToString().StartsWith("00", StringComparison.Ordinal))
                 {
-                    if ("+00" != telephoneNumbers.GetValue(i).ToString().Substring(0, 3))
+                    if (!telephoneNumbers.GetValue(i).ToString().StartsWith("+00", StringComparison.Ordinal))
                     {
                         bRet = true;
                         break;
