@@ -87,7 +87,7 @@ namespace NetworkDiagnosticsBL
                 iterRouterInfo = routerInfo[i];
                 foreach (IUPnPDevice device in devices)
                 {
-                    if (device.PresentationURL.ToLowerInvariant().Trim() == string.Concat("http://", iterRouterInfo.IpAddress, "/"))
+                    if (device.PresentationURL != null && device.PresentationURL.ToLowerInvariant().Trim() == string.Concat("http://", iterRouterInfo.IpAddress, "/"))
                     {
                         iterRouterInfo.Manufacturer = device.ManufacturerName;
                         iterRouterInfo.ManufacturerURL = device.ManufacturerURL;
