@@ -126,8 +126,8 @@ namespace NetworkDiagnosticsBL
                     // Only a Stopped service is started; any other state, such as StartPending or
                     // Paused, returns false even if it would reach Running.
                     controller.Start();
-                    //Wait until the service runs
-                    controller.WaitForStatus(ServiceControllerStatus.Running);
+                    //Wait until the service runs, bounded by the service control manager's default 30 second start timeout
+                    controller.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(30));
 
                     //Update the information
                     controller.Refresh();
