@@ -151,10 +151,18 @@ namespace Solution.InferenceEngineBL.Watchers
                 // is not watched because IncludeSubdirectories is false.
                 foreach (FileInfo file in dirInfo.GetFiles("*.ttl"))
                 {
-                    var symptomContext = TurtleBuilder.FromFile(file.FullName);
-                    // The context is asserted before the move, so a file whose move fails stays in
-                    // place and is asserted again on the next pass.
-                    this.Engine.UpdateContext(symptomContext.ToString(), true);
+                    try
+                    {
+                        var symptomContext = TurtleBuilder.FromFile(file.FullName);
+                        // The context is asserted before the move, so a file whose move fails stays in
+                        // place and is asserted again on the next pass.
+                        this.Engine.UpdateContext(symptomContext.ToString(), true);
+                    }
+                    catch (Exception ex)
+                    {
+                        Logger.ErrorException("   Failed to read symptom file " + file.Name, ex);
+                        continue;
+                    }
 
                     Logger.Trace("   Asserted context from {0} --- Moving file to backup", file.Name);
                     try
