@@ -144,9 +144,12 @@ namespace Solution.Updater.Utility.Harness
                         cte);
                 }
             }
-            // This sets the handle even when a contract mismatch was caught, so waiters are always
-            // released. Other exceptions propagate to Run and skip this line.
-            pluginEvent.Set();
+            finally
+            {
+                // This sets the handle whether or not loading succeeded, so waiters are always
+                // released. Other exceptions still propagate to Run after this runs.
+                pluginEvent.Set();
+            }
         }
 
         private void ComposePlugin(AggregateCatalog aggregateCatalog)
