@@ -182,7 +182,7 @@ namespace TerraBL.Providers
 
                     // An unchanged or still-missing knowledge base is only logged, so
                     // InferenceChanged fires only when the content differs.
-                    if ((_inferences == null && inferences == null) || InferenceGram.Compare(_inferences, inferences) == 0)
+                    if (inferences == null || InferenceGram.Compare(_inferences, inferences) == 0)
                     {
                         _logger.Log("No new inference(s) were found", Category.Info, Priority.Low);
                     }
@@ -230,8 +230,7 @@ namespace TerraBL.Providers
                 }
             }
 
-            // Null on failure; FetchProblemSolutions then replaces a loaded knowledge base with
-            // null.
+            // Null on failure; FetchProblemSolutions then keeps the loaded knowledge base.
             return inferences;
         }
         #endregion
