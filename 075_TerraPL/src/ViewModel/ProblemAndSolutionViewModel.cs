@@ -275,13 +275,14 @@ namespace TerraPL.ViewModel {
                 _inferenceProvider = ApplicationService.GetInstanceOf<IInferenceProvider>();
             }
 
-            _inferenceProvider.InferenceChanged += OnInferenceChanged;
-            if (_inferenceProvider.Inferences != null)
-                OnInferenceChanged(_inferenceProvider.Inferences);
-
 			if (_localizationService == null)
 			{
 				_localizationService = ApplicationService.GetInstanceOf<ILocalizationService>();
+			}
+
+			if (_localizationSupport == null)
+			{
+				_localizationSupport = ApplicationService.GetInstanceOf<ILocalizationSupport>();
 			}
 
 			if (string.IsNullOrEmpty(_problemsHeaderText))
@@ -307,6 +308,10 @@ namespace TerraPL.ViewModel {
 			{
 				_logger = MiteVelToolkit.App.AppCore.ApplicationService.GetInstanceOf<ILogger>();
 			}
+
+            _inferenceProvider.InferenceChanged += OnInferenceChanged;
+            if (_inferenceProvider.Inferences != null)
+                OnInferenceChanged(_inferenceProvider.Inferences);
 		}
 
         /// <summary>
