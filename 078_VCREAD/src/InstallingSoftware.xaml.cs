@@ -306,9 +306,9 @@ namespace VCREAD
         private bool DisplayMediaRequiredDialog(int discIndex)
         {
            
-            // ShutdownSystem adds the remove-disc text only for Optical, so with HardDrive set
-            // here the restart prompt has no such text.
-            partitionId = PartitionId.HardDrive;
+            // ShutdownSystem adds the remove-disc text only for Optical, so setting Optical
+            // here makes the restart prompt include that text.
+            partitionId = PartitionId.Optical;
             InserMedia insertMedia = new InserMedia(discIndex);
             insertMedia.Owner = this;
             bool? result = insertMedia.ShowDialog();
