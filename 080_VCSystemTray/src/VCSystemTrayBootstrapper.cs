@@ -886,6 +886,9 @@ namespace VCSystemTray
 
                     while (textReader.Read())
                     {
+                        if (textReader.NodeType != XmlNodeType.Element)
+                            continue;
+
                         if (textReader.Name == NOTIFY_NEWINFO_ATREGULARINTERVALS)
                         {
                             string val = textReader[VAULE] ?? false.ToString();
@@ -912,6 +915,9 @@ namespace VCSystemTray
 
                     while (textReader.Read())
                     {
+                        if (textReader.NodeType != XmlNodeType.Element)
+                            continue;
+
                         if (textReader.Name == AUTO_INSTALL_UPDATES)
                         {
                             string val = textReader[VAULE] ?? false.ToString();
