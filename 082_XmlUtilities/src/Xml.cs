@@ -176,10 +176,10 @@ namespace XmlUtilities
             {
                 for (; ; )
                 {
-                    if (xmlCurrentNode.Name.ToLower() == tag.ToLower())
+                    if (xmlCurrentNode.Name.ToLower() == tag.ToLower() && xmlCurrentNode.HasChildNodes)
                     {
-                        // Moving into the first child assumes the matching element has one; an
-                        // empty element leaves the current node null and the next line throws.
+                        // Only a matching element with children is entered; an empty element is
+                        // passed over by the walk below.
                         xmlCurrentNode = xmlCurrentNode.FirstChild;
                         if ((xmlCurrentNode.NodeType == XmlNodeType.Text) ||
                             (xmlCurrentNode.NodeType == XmlNodeType.CDATA))
