@@ -34,8 +34,8 @@ namespace Analyzer
 		}
 
 		/// <summary>
-		/// Returns 0 when the header holds data, mm.Lasterr when sample_interval is 0, and -1 when
-		/// the service is not running or any call throws.
+		/// Returns 0 when the header holds data, mm.Lasterr (or -1 if there is none) when
+		/// sample_interval is 0, and -1 when the service is not running or any call throws.
 		/// </summary>
 		public int collstatus(out mmap.ipchdr s)
 		{
@@ -53,9 +53,9 @@ namespace Analyzer
 					mmap mm = new mmap();
 					s = mm.getipchdr();
 					// A zero sample interval is taken to mean the header was not filled in, so the
-					// mapping's last error is returned.
+					// mapping's last error, or -1 without one, is returned.
 					if (s.sample_interval == 0)
-						return (mm.Lasterr);
+						return (mm.Lasterr != 0 ? mm.Lasterr : -1);
 					else
 						return(0);
 				}
