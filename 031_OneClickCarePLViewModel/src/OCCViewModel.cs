@@ -1722,8 +1722,9 @@ namespace OneClickCarePL.ViewModel
 
             string lang = System.Globalization.CultureInfo.CurrentUICulture.ToString();
             // Only the language part before the first dash is kept. For example, "en-US" becomes
-            // "en".
-            osLanguage = lang.Substring(0, lang.IndexOf("-"));
+            // "en"; a culture name with no dash is used whole.
+            int dashIndex = lang.IndexOf("-");
+            osLanguage = dashIndex >= 0 ? lang.Substring(0, dashIndex) : lang;
 
             SystemInformationWrapper.GetSerialNumber(ref serialNum);
 
