@@ -827,14 +827,14 @@ namespace SelfHeal
                 {
                     Uri uri = new Uri(updatePath);
 
-                    // FTP locations are dropped. Only http counts as a full URL; anything else,
-                    // including text that is not a URI, is treated as a relative name and gets the
-                    // regional base path in front.
+                    // FTP locations are dropped. Only http and https count as a full URL; anything
+                    // else, including text that is not a URI, is treated as a relative name and gets
+                    // the regional base path in front.
                     if (uri.Scheme == Uri.UriSchemeFtp)
                     {
                         return;
                     }
-                    else if (uri.Scheme == Uri.UriSchemeHttp)
+                    else if (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps)
                     {
                         isUrl = true;
                     }
