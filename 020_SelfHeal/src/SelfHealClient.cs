@@ -500,7 +500,8 @@ namespace SelfHeal
                 try
                 {
                     // Create backgroundworker object
-                    CreateBackgroundworker();
+                    if (_bw == null || !_bw.IsBusy)
+                        CreateBackgroundworker();
 
                     // Start update!
                     if (!_bw.IsBusy)
