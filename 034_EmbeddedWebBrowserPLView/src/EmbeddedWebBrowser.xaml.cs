@@ -902,6 +902,8 @@ namespace EmbeddedWebBrowserPL.View
                                 e.Cancel = true;
                             }
                         }
+                        if (webExp.Response != null)
+                            webExp.Response.Close();
                     }
                 }
             }

@@ -706,6 +706,9 @@ namespace NorlaLia.View
                     }
                     catch (Exception webException)
                     {
+                        var errorResponse = webException is WebException ? ((WebException)webException).Response : null;
+                        if (errorResponse != null)
+                            errorResponse.Close();
                         //IE also didn't see "407 need password" as unaviable.
                         if (webException.Message.Contains("407"))
                         {

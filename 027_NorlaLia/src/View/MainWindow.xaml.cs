@@ -308,6 +308,9 @@ namespace NorlaLia.View
                     }
                     catch (Exception e)
                     {
+                        var webException = e as WebException;
+                        if (webException != null && webException.Response != null)
+                            webException.Response.Close();
                         // An HTTP 407 means a proxy answered and wants credentials; the network
                         // path exists, so this counts as connected even though the page was not
                         // fetched.

@@ -345,6 +345,9 @@ namespace NorlaLia.View
                     }
                     catch (Exception ex)
                     {
+                        var webException = ex as WebException;
+                        if (webException != null && webException.Response != null)
+                            webException.Response.Close();
                         // A 407 proxy authentication reply still proves a route out, so it counts
                         // as connected; the match is done on the message text.
                         if (ex.Message.Contains("407"))
