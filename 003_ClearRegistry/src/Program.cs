@@ -21,7 +21,8 @@ namespace ClearRegistry
             process.StartInfo.Arguments = arguments;
 
             process.Start();
-            // Blocks until schtasks finishes; output is redirected but never read.
+            // Blocks until schtasks finishes; its output is read first so that it can't fill the pipe.
+            process.StandardOutput.ReadToEnd();
             process.WaitForExit();
             process.Close();
         }

@@ -67,12 +67,11 @@ namespace IntelMonitor
 
                     p.StartInfo = ps;
                     p.Start();
+                    result = p.StandardOutput.ReadToEnd();
                     if (waitForWindow)
                     {
                         p.WaitForExit();
                     }
-
-                    result = p.StandardOutput.ReadToEnd();
                 }
             } catch {
             }

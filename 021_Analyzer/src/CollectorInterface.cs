@@ -129,10 +129,9 @@ namespace Analyzer
                 myProcess.Start();
                 if (waitforExit)
                 {
-                    // Output is read only after exit. If esrv fills the redirected pipe buffer
-                    // before exiting, both sides can block here.
-                    myProcess.WaitForExit();
+                    // Output is read before waiting, so esrv can't block on a full pipe buffer.
                     string sReturn = myProcess.StandardOutput.ReadToEnd();
+                    myProcess.WaitForExit();
                     return sReturn;
                 }
                 else

@@ -626,6 +626,7 @@ namespace NorlaLia.View
                     myProcess.StartInfo.RedirectStandardOutput = true;
                     myProcess.Start();
                     var readOutput = myProcess.StandardOutput;
+                    readOutput.ReadToEnd();
                     myProcess.WaitForExit();
                     MiteVelToolkit.ExternalStatus.ExternalStatus.SetExternalFlag(false);
 
