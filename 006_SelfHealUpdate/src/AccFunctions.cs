@@ -159,6 +159,9 @@ namespace SelfHealUpdate
 
                     while (reader.Read())
                     {
+                        if (reader.NodeType != XmlNodeType.Element)
+                            continue;
+
                         try
                         {
                             if (reader.Name == METRICS_SETTING_NODE_NAME)
@@ -206,6 +209,9 @@ namespace SelfHealUpdate
 
                 while (reader.Read())
                 {
+                    if (reader.NodeType != XmlNodeType.Element)
+                        continue;
+
                     try
                     {
                         if (reader.Name == AUTO_INSTALL_UPDATES)
