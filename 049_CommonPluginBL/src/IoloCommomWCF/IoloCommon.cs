@@ -45,9 +45,10 @@ namespace CommonPluginBL.IoloCommomWCF
                 return;
             }
 
-            PrepareProxy(ref _proxy);
-
-            _proxy.ReleaseIoloObjects();
+            if (PrepareProxy(ref _proxy))
+            {
+                _proxy.ReleaseIoloObjects();
+            }
         }
 
         public bool UACAccepted { get; set; }
