@@ -68,7 +68,7 @@ namespace NetworkDiagnosticsBL
         {
             foreach (var info in routerInfo)
             {
-                if (pDevice.PresentationURL.ToLowerInvariant().Trim() == "http://" + info.IpAddress + "/")
+                if (pDevice.PresentationURL != null && pDevice.PresentationURL.ToLowerInvariant().Trim() == "http://" + info.IpAddress + "/")
                 {
                     info.Manufacturer = pDevice.ManufacturerName;
                     info.ManufacturerURL = pDevice.ManufacturerURL;
