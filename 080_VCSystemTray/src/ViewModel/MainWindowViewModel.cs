@@ -461,7 +461,7 @@ namespace VCSystemTray.ViewModel
        // This method is added to parse the configuration xml and return the required value
         private int ParseXML(string fileName,string nodeName,int defaultValue)
         {
-            var timeValue = 0;
+            var timeValue = defaultValue;
             try
             {
                 var configDoc = new XmlDocument();
@@ -499,9 +499,9 @@ namespace VCSystemTray.ViewModel
                             }
                         }
 
-                         // A matching element with no "value" attribute gives 0, not defaultValue.
-                         // A non-numeric value throws and gives defaultValue. A value of 0 reaches
-                         // the timer constructor as a period of 0.
+                         // A matching element with no "value" attribute gives defaultValue, and so
+                         // does a non-numeric value, which throws. A value of 0 reaches the timer
+                         // constructor as a period of 0.
                          if (nodeFound && intervalTimeNode != null && intervalTimeNode.Attributes != null )
                         {
                             var valueAttribute = intervalTimeNode.Attributes["value"];
