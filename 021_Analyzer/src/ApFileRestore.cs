@@ -151,7 +151,7 @@ namespace Analyzer
                 for (int i = 0; i < n; i++)
                 {
                     bin[i] = fields[nrBase + 2 * i];
-                    amt[i] = double.Parse(fields[nrBase + 2 * i + 1]);
+                    amt[i] = double.Parse(fields[nrBase + 2 * i + 1], enCultureInfo);
                 }
             }
 
@@ -161,7 +161,7 @@ namespace Analyzer
 
                 for (int i = 0; i < n; i++)
                 {
-                    amt[i] = double.Parse(fields[nrBase + i]);
+                    amt[i] = double.Parse(fields[nrBase + i], enCultureInfo);
                 }
             }
         }
