@@ -206,29 +206,28 @@ namespace Analyzer
             FileInfo fi = new FileInfo(filename);
             if (!fi.Exists)
                 throw new Exception(@"File " + filename + @" does not exist.");
-            BinaryReader br = new BinaryReader(fi.OpenRead());
-
-            hdr.restore(br);
-
-            statistics.restore(br);
-
-            modules = new SampleModule[hdr.nmodules];
-            for (int i = 0; i < hdr.nmodules; i++)
+            using (BinaryReader br = new BinaryReader(fi.OpenRead()))
             {
-                SampleModule sm = new SampleModule();
-                sm.restore(br);
-                modules[i] = sm;
-            }
+                hdr.restore(br);
 
-            procs = new SampleProcess[hdr.nprocs];
-            for (int i = 0; i < hdr.nprocs; i++)
-            {
-                SampleProcess sp = new SampleProcess();
-                sp.restore(br);
-                procs[i] = sp;
-            }
+                statistics.restore(br);
 
-            br.Close();
+                modules = new SampleModule[hdr.nmodules];
+                for (int i = 0; i < hdr.nmodules; i++)
+                {
+                    SampleModule sm = new SampleModule();
+                    sm.restore(br);
+                    modules[i] = sm;
+                }
+
+                procs = new SampleProcess[hdr.nprocs];
+                for (int i = 0; i < hdr.nprocs; i++)
+                {
+                    SampleProcess sp = new SampleProcess();
+                    sp.restore(br);
+                    procs[i] = sp;
+                }
+            }
         }
     }
 }
