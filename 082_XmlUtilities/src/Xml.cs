@@ -287,8 +287,8 @@ namespace XmlUtilities
 				try {
 					WebRequest request = WebRequest.Create (link);
 					WebResponse response = request.GetResponse ();
-					// The response and reader are not closed here; a failed download or invalid
-					// XML returns null, while an empty body yields an instance with the
+					// The response and reader are not closed here; a failed download returns
+					// null, while invalid XML or an empty body yields an instance with the
 					// placeholder root.
 					StreamReader sr = new StreamReader (response.GetResponseStream ());
 					string result = sr.ReadToEnd();

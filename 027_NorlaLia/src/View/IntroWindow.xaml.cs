@@ -706,9 +706,9 @@ namespace NorlaLia.View
                     }
                     catch (Exception webException)
                     {
-                        var errorResponse = webException is WebException ? ((WebException)webException).Response : null;
-                        if (errorResponse != null)
-                            errorResponse.Close();
+                        var webError = webException as WebException;
+                        if (webError != null && webError.Response != null)
+                            webError.Response.Close();
                         //IE also didn't see "407 need password" as unaviable.
                         if (webException.Message.Contains("407"))
                         {
