@@ -1,8 +1,8 @@
 // Stand-in for the Windows Mobile Broadband API (mbnapi.tlb), the COM library that reports a
 // machine's mobile-broadband modems. It holds the members NetworkDiagnosticsBL calls. This
 // machine has no modem, so the managers list no interface, no connection and no profile, as the
-// real managers do on a machine without a modem. The interfaces 062 declares itself (IMbnConnection,
-// its events and the connection points, in 062's MbnApi.cs) are not repeated here.
+// real managers do on a machine without a modem. The interfaces NetworkDiagnosticsBL declares itself (IMbnConnection,
+// its events and the connection points, in NetworkDiagnosticsBL's MbnApi.cs) are not repeated here.
 namespace MbnApi
 {
     public enum MBN_CONNECTION_MODE
@@ -74,7 +74,7 @@ namespace MbnApi
 
     public interface IMbnConnectionManager
     {
-        /// <summary>The modems' connections, as an array of IMbnConnection (MbnApi.cs in 062).</summary>
+        /// <summary>The modems' connections, as an array of IMbnConnection (MbnApi.cs in NetworkDiagnosticsBL).</summary>
         object GetConnections();
     }
 

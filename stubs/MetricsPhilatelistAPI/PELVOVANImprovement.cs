@@ -1,5 +1,5 @@
 // Stand-in for the usage-telemetry SDK's "improvement program" wrapper that the connection
-// wizard's logging (059, MetricsLogging) calls, over the same local store as PhilatelistWrapper:
+// wizard's logging (MetricsLogging) calls, over the same local store as PhilatelistWrapper:
 // events and settings are kept as lines of the application's file of the day, only while the user
 // takes part in the improvement program.
 using System.Linq;

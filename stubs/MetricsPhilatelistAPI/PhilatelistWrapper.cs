@@ -1,5 +1,5 @@
 // Stand-in for the usage-telemetry SDK's wrapper (PhilatelistWrapper) with the members the metrics
-// plug-in (060) calls. Entries go to the local store (TelemetryStore: one file per application and
+// plug-in (MetricsPhilatelistBL) calls. Entries go to the local store (TelemetryStore: one file per application and
 // day among the reports to upload, kept only with the user's consent). MiteVelIntelUpload sends a
 // file as the metrics server takes it: an HTTP POST of multipart/form-data, field "fname" with the
 // file's name, as application/x-zip-compressed; success is a reply whose RESPONSE element has

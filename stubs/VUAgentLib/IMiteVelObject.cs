@@ -1,5 +1,5 @@
 // Stand-in for the update agent's COM type library (VUAgentLib): the agent object's calls that the
-// update plug-in (056) makes. Results are 0 on success and an HRESULT otherwise; lists of update
+// update plug-in (ManageMyUpdateBL) makes. Results are 0 on success and an HRESULT otherwise; lists of update
 // IDs are joined with commas.
 namespace VUAgentLib
 {

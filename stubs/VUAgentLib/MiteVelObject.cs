@@ -14,7 +14,7 @@ namespace VUAgentLib
     }
 
     /// <summary>
-    /// The numbers of the agent's switches, in the order the update plug-in (056) reads them:
+    /// The numbers of the agent's switches, in the order the update plug-in (ManageMyUpdateBL) reads them:
     /// 0 automatic install, 1 only critical ones, 2 self update, 4 regular notifications, 5 only
     /// high-priority ones.
     /// </summary>

@@ -60,7 +60,7 @@ namespace MiteVelToolkit.App
         /// <summary>The reinstall wizard, VCREAD.exe.</summary>
         VCREAD,
 
-        /// <summary>A plug-in harness run by a user program (072).</summary>
+        /// <summary>A plug-in harness run by a user program (SolutionUpdaterUtility).</summary>
         User,
 
         /// <summary>The high-privilege agent service.</summary>
