@@ -15,7 +15,7 @@ namespace Analyzer.Tests
             "\\Network Interface(*)\\Bytes Total/sec", "\\WIFI\\wifi_state", "\\WIFI_AP\\Connected\\BSSID", "\\WIFI_AP\\Connected\\Level",
             "\\WIFI_AP\\Connected\\InterfaceNameStr", "\\WIFI_AP\\Connected\\Security", "\\WIFI_AP\\Connected\\AuthAlgo",
             "\\WIFI_AP\\Connected\\CypherAlgo", "\\WIFI\\wifi_errorstr", "\\WIFI_AP\\Scan\\BSSID", "\\WIFI_AP\\Scan\\Frequency", "\\WIFI_AP\\Scan\\Level" };
-        static readonly string[] Strings = { "connected", "disconnected", "aa:00:00:00:00:01", "aa:00:00:00:00:02", "TestCard", "auth_failed" };
+        static readonly string[] Strings = { "connected", "disconnected", "aa:00:00:00:00:01", "aa:00:00:00:00:02", "TestCard", "auth_failed", "assoc_failed" };
 
         // lower case: the program lower-cases every option value, paths included
         readonly string dir = Path.Combine(Path.GetTempPath(), "analyzer-" + Guid.NewGuid()) + Path.DirectorySeparatorChar;
@@ -66,6 +66,33 @@ namespace Analyzer.Tests
             globalData.Version = 5.0;
             try { run(); }
             finally { globalData.Version = 6.1; }
+        }
+
+        /// <summary>
+        /// One sample of the processor, disk and network counters, as the first three of Counters.
+        /// </summary>
+        static (ushort, uint, double)[] Sample(double processor, double disk)
+        {
+            return new (ushort, uint, double)[] { (1, 0, processor), (1, 1, disk), (1, 2, 10), (5, 0, 1000000) };
+        }
+
+        /// <summary>
+        /// Writes the samples of the first three counters (then lets the test change the file) and analyzes
+        /// the folder from a day before Start.
+        /// </summary>
+        Interval Analyze(List<(ushort, uint, double)[]> samples, Interval.dtConfigInfo config, DateTime end, Action<string> change = null)
+        {
+            SampleFile.Write(dir + "s_test.dat", 4, Start, Counters.Take(3).ToArray(), new string[0], samples);
+            change?.Invoke(dir + "s_test.dat");
+            globalData.bOptinCheck = false; // a manual run, as AnalyzerCmd sets it
+            return new Interval(dir.TrimEnd(Path.DirectorySeparatorChar), Start.AddDays(-1), end, config,
+                new Interval.dtSysInfo("sn1", "stag", ""));
+        }
+
+        static Interval.dtConfigInfo SaveNothing()
+        {
+            return new Interval.dtConfigInfo(Interval.dtConfigInfo.SaveDtreeFlag.No, Interval.dtConfigInfo.SaveForUploadFlag.No,
+                Interval.dtConfigInfo.SaveAsPreviousFlag.No, "");
         }
 
         string Report(string pattern)
@@ -168,6 +195,86 @@ namespace Analyzer.Tests
             string log = RunAnalyzerCmd("/configinfo/saveplistforupload=yes", "/configinfo/savetdtforupload=yes");
             Assert.DoesNotContain("s_empty.dat", log);
             Assert.False(Directory.Exists(dir + "UpldReports"));
+        }
+
+        [Fact]
+        public void EveryErrorRowCarriesItsDateAndTheTransitAverageIsPerTransit()
+        {
+            // an hour, each sample at 30 s past the minute: connected to AP 1, disconnected from
+            // minute 30 to 39 with two different errors, then connected to AP 2; a scan every 10 minutes
+            var samples = new List<(ushort, uint, double)[]>();
+            for (int i = 0; i < 60; i++)
+            {
+                var e = new List<(ushort, uint, double)> { (1, 0, 5), (1, 1, 1000), (1, 2, 10), (5, 0, 1000000) };
+                bool connected = i < 30 || i >= 40;
+                e.AddRange(new (ushort, uint, double)[] { (8, 3, connected ? 0 : 1), (8, 6, 4) });
+                if (connected)
+                    e.AddRange(new (ushort, uint, double)[] { (8, 4, i < 30 ? 2 : 3), (9, 5, -55), (9, 7, 1), (9, 8, 7), (9, 9, 4) });
+                if (i == 30 || i == 31)
+                    e.Add((8, 10, i - 25));
+                if (i % 10 == 0)
+                    e.AddRange(new (ushort, uint, double)[] { (8, 11, 2), (9, 12, 2437), (9, 13, -55), (8, 11, 3), (9, 12, 2412), (9, 13, -71) });
+                samples.Add(e.ToArray());
+            }
+            SampleFile.Write(dir + "s_test.dat", 5, Start.AddSeconds(30), Counters, Strings, samples);
+
+            RunAnalyzerCmd("/configinfo/savetdtforupload=yes", "/configinfo/savev5tdtforupload=yes");
+            string wifi = Report("WIFI*");
+
+            Assert.Contains("\n06/01/2014,assoc_failed,  [UnknownBSSID,1]", wifi);
+            Assert.Contains("\n06/01/2014,auth_failed,  [UnknownBSSID,1]", wifi);
+            // two transits, each entered at second 30
+            Assert.Contains("\n06/01/2014,2,30,  [connected->disconnected,1],  [disconnected->connected,1]", wifi);
+        }
+
+        [Fact]
+        public void AFileOfMoreThan8200SamplesKeepsItsNewest8200()
+        {
+            var samples = new List<(ushort, uint, double)[]>();
+            for (int i = 0; i < 8300; i++)
+                samples.Add(Sample(i % 2 == 0 ? 90 : 5, 1000));
+            var config = new Interval.dtConfigInfo(Interval.dtConfigInfo.SaveDtreeFlag.Yes, Interval.dtConfigInfo.SaveForUploadFlag.Yes,
+                Interval.dtConfigInfo.SaveAsPreviousFlag.No, "");
+            AtCollectorVersionFive(() => Analyze(samples, config, Start.AddDays(7)));
+
+            Assert.Matches("<dtnode name=\"T\" [^>]*samples=\"8200\"", Report("DT*"));
+        }
+
+        [Fact]
+        public void TheDiskPeakIsJudgedOverItsTrueNeighbours()
+        {
+            // ten samples, the disk busy only in the second and third: a run of two samples
+            var samples = new List<(ushort, uint, double)[]>();
+            for (int i = 0; i < 10; i++)
+                samples.Add(Sample(5, i == 1 || i == 2 ? 1000 : 0));
+
+            var interval = Analyze(samples, SaveNothing(), Start.AddDays(1));
+
+            Assert.Equal(1000, interval.DeliveredDiskBW(out int confidence));
+            Assert.Equal(2, confidence);
+        }
+
+        [Fact]
+        public void AFileEndingInACounterRecordIsStillRead()
+        {
+            var samples = new List<(ushort, uint, double)[]>();
+            for (int i = 0; i < 10; i++)
+                samples.Add(Sample(5, 1000));
+            globalData.messages.Clear();
+
+            Analyze(samples, SaveNothing(), Start.AddDays(1), file =>
+            {
+                // one more counter record after the last sample, counted in the header's record total
+                using (var w = new BinaryWriter(File.Open(file, FileMode.Open)))
+                {
+                    w.Seek(24, SeekOrigin.Begin);
+                    w.Write((uint)(samples.Count * 5 + 1));
+                    w.Seek(0, SeekOrigin.End);
+                    w.Write((ushort)0); w.Write((ushort)1); w.Write(0u); w.Write(5.0);
+                }
+            });
+
+            Assert.Contains(globalData.messages, m => m.StartsWith("Info: read 1 files, 10 samples"));
         }
     }
 }
