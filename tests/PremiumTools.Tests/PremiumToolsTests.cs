@@ -7,6 +7,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
+using System.Threading.Tasks;
 using System.Xml.Linq;
 using ioloToolsTypeLib;
 using JalreZa;
@@ -209,6 +210,51 @@ namespace PremiumTools.Tests
                 Directory.Delete(HouseCall, true);
                 rmdir(HouseCall + "\\");
             }
+        }
+
+        [Fact]
+        public void AScanThatWritesMuchOutputEndsAndCountsItsThreats()
+        {
+            string directory = Directory.GetCurrentDirectory();
+            var scanner = _container.GetExportedValue<IVirusScanner>();
+            try
+            {
+                WriteScanScript("seq 1 100000\nmkdir -p \"log/$1\"\n"
+                    + "echo '<Report><Item><ThreatType>Malicious</ThreatType></Item></Report>' > \"log/$1/scanreport.xml\"\n");
+
+                Assert.True(Task.Run(() => scanner.StartVirusScan()).Wait(60000), "the scan did not end");
+                Assert.Equal(1, scanner.Results.VirusCount);
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(directory);
+                Directory.Delete(HouseCall, true);
+                rmdir(HouseCall + "\\");
+            }
+        }
+
+        [Fact]
+        public void AMemoryAnalysisAfterACancelReportsTheMemory()
+        {
+            ToolManagerClass.LicenseStatus = ToolManagerClass.Trial;
+            var callbacks = new Callbacks();
+            MemoryMechanicImpl memory = MemoryMechanicImpl.GetInstance(callbacks);
+            memory.Cancel();
+            memory.StartAnalyze(null);
+            Assert.NotNull(XElement.Parse(callbacks.Next()).Element("summary").Attribute("free_memory"));
+        }
+
+        [Fact]
+        public void ANetworkOptimizationAfterACancelOptimizes()
+        {
+            ToolManagerClass.LicenseStatus = ToolManagerClass.Trial;
+            var callbacks = new Callbacks();
+            var network = new NetBoosterImpl(callbacks);
+            network.Cancel();
+            network.StartOptimize(NetworkConnectionTypes.Ethernet, null);
+            Assert.Equal("done", callbacks.Next());
+            network.StartAnalyze(NetworkConnectionTypes.Ethernet, null);
+            Assert.Equal("optimized:True", callbacks.Next());
         }
 
         [Fact]
