@@ -61,8 +61,11 @@ namespace SystemInformation.Tests
             }
         }
 
-        [Fact]
-        public void TheWebServerAnswersFromItsConfigurationAndServesTheFileTheShellsSwitchWrites()
+        /// <summary>
+        /// Starts the web server as its window does, with ProgramData in a folder of its own and the configuration
+        /// made for a free address of this machine; hands the test the site and the product's data folder.
+        /// </summary>
+        private static void WithWebServer(Func<string, string> configuration, Action<string, string> test)
         {
             string programData = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
             string dataFolder = Path.Combine(programData, "Sony Corporation", "PELVOVAN Care");
@@ -72,13 +75,38 @@ namespace SystemInformation.Tests
             probe.Start();
             string site = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
             probe.Stop();
-            File.WriteAllText(Path.Combine(dataFolder, "HttpListenerConfiguration.xml"),
-                "<HttpListener>\n  <SystemInfo Url=\"" + site + "sysinfo*ModelName*/\" />\n  <CheckState Url=\"" + site + "checkstate/\" />\n"
-                + "  <LaunchVCD Url=\"" + site + "launch/\" />\n</HttpListener>\n");
+            File.WriteAllText(Path.Combine(dataFolder, "HttpListenerConfiguration.xml"), configuration(site));
 
             var server = new MainWindowViewModel();
             server.StartWebServer();
             try
+            {
+                test(site, dataFolder);
+            }
+            finally
+            {
+                server.StopWebServer();
+                Environment.SetEnvironmentVariable("ProgramData", null);
+                Directory.Delete(programData, true);
+            }
+        }
+
+        private static string Get(string url)
+        {
+            var request = (HttpWebRequest)WebRequest.Create(url);
+            request.Timeout = 5000;
+            using (var response = request.GetResponse())
+            using (var reader = new StreamReader(response.GetResponseStream()))
+            {
+                return reader.ReadToEnd();
+            }
+        }
+
+        [Fact]
+        public void TheWebServerAnswersFromItsConfigurationAndServesTheFileTheShellsSwitchWrites()
+        {
+            WithWebServer(site => "<HttpListener>\n  <SystemInfo Url=\"" + site + "sysinfo*ModelName*/\" />\n  <CheckState Url=\"" + site + "checkstate/\" />\n"
+                + "  <LaunchVCD Url=\"" + site + "launch/\" />\n</HttpListener>\n", (site, dataFolder) =>
             {
                 var web = new WebClient();
                 // The model's name stands where the configuration says *ModelName* (WMI's, empty here).
@@ -98,13 +126,32 @@ namespace SystemInformation.Tests
                 // In the shell the hardware is read by the agent, which is not here.
                 Assert.Equal("n/a", (string)served.Element("Productinformation").Element("OSversion"));
                 Assert.Contains("SystemSupportBL.dll", File.ReadAllText(Path.Combine(dataFolder, "MiteVelVersionInfo.txt")));
-            }
-            finally
+            });
+        }
+
+        [Fact]
+        public void EveryListenerOfAConfigurationWrittenOnOneLineAnswers()
+        {
+            WithWebServer(site => "<HttpListener><SystemInfo Url=\"" + site + "sysinfo/\" /><CheckState Url=\"" + site + "checkstate/\" />"
+                + "<LaunchVCD Url=\"" + site + "launch/\" /></HttpListener>", (site, dataFolder) =>
             {
-                server.StopWebServer();
-                Environment.SetEnvironmentVariable("ProgramData", null);
-                Directory.Delete(programData, true);
-            }
+                Assert.Equal("0", Get(site + "checkstate/"));
+                Assert.Equal("PELVOVAN Care Desktop has been started.", Get(site + "launch/"));
+            });
+        }
+
+        [Fact]
+        public void ASystemInformationFileThatDoesNotParseIsAnsweredAndTheListenerStaysUp()
+        {
+            WithWebServer(site => "<HttpListener>\n  <SystemInfo Url=\"" + site + "sysinfo/\" />\n</HttpListener>\n", (site, dataFolder) =>
+            {
+                string systemInfoFolder = Path.Combine(dataFolder, "Localsite", "SystemInfo");
+                Directory.CreateDirectory(systemInfoFolder);
+                File.WriteAllText(Path.Combine(systemInfoFolder, "SystemInformation.xml"), "<SystemInformation><MiteVel>");
+
+                Assert.Equal("System Info is not available now.", Get(site + "sysinfo/"));
+                Assert.Equal("System Info is not available now.", Get(site + "sysinfo/"));
+            });
         }
     }
 }
