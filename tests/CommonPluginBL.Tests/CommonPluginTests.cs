@@ -4,7 +4,9 @@ using System.ComponentModel.Composition.Hosting;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
+using System.Threading.Tasks;
 using Microsoft.Win32;
+using MiteVel.Utilities.KeyUtilities;
 using MiteVel.Utilities.VCUtilities;
 using MiteVelToolkit.APIs;
 using MiteVelToolkit.App;
@@ -166,6 +168,38 @@ namespace CommonPluginBL.Tests
             finally
             {
                 File.Delete(file);
+            }
+        }
+
+        [Fact]
+        public void ABatteryLogLongerThanThePipeHoldsIsReadWhole()
+        {
+            string program = AppDomain.CurrentDomain.BaseDirectory + "BatteryModule.exe";
+            File.WriteAllText(program, "#!/bin/sh\n[ \"$1\" = Log ] && seq 1 20000\nexit 0\n");
+            Process.Start("chmod", "+x \"" + program + "\"").WaitForExit();
+            try
+            {
+                using (new Host(VCHostProcess.VCGUIConsole))
+                {
+                    var helper = (HighPrivilegeCommonFunc)AppCore.ApplicationService.GetInstanceOf<IHighPrivilegeCommonFunc>();
+                    Task<List<string>> log = Task.Run(() => helper.GetAndSendBatteryInformation());
+                    Assert.True(log.Wait(60000), "the battery program did not end");
+                    Assert.Equal(20000, log.Result.Count);
+                }
+            }
+            finally
+            {
+                File.Delete(program);
+            }
+        }
+
+        [Fact]
+        public void TheConsoleHostAnswersWhetherTheMachineHasAConnection()
+        {
+            using (new Host(VCHostProcess.VCGUIConsole))
+            {
+                var helper = (HighPrivilegeCommonFunc)AppCore.ApplicationService.GetInstanceOf<IHighPrivilegeCommonFunc>();
+                Assert.Equal(SystemInformationWrapper.IsInternertConnected(), helper.IsInternertConnected());
             }
         }
     }
