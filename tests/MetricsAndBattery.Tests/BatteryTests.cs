@@ -109,36 +109,44 @@ namespace MetricsAndBattery.Tests
             return new XElement("RsocInfo", new XAttribute("Date", date), new XAttribute("Time", parts[0] + ":00"), new XAttribute("Charge", parts[1]));
         }
 
-        [Fact]
-        public void PowerOnTimesArePairedFromTheEventLogAndSentAsMetrics()
+        /// <summary>
+        /// Hands the power-on collection the System log's events after the last collected record ("record event time type",
+        /// newest first as WMI gives them; without WMI, here, the log's own queries find nothing more), lets it pair and
+        /// save them, and returns the saved periods, one line each.
+        /// </summary>
+        private static IEnumerable<string> PairPowerOnTimes(string lastRecordNumber, params string[] events)
         {
             using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"Software\Sony Corporation\PELVOVAN Care"))
             {
-                key.SetValue("LastRecordNumber", "1000");
+                key.SetValue("LastRecordNumber", lastRecordNumber);
             }
-            // The System log's events, newest first as WMI gives them: shutdowns (13), boots (12),
-            // suspends (42, or 506 for connected standby) and resumes (1, or 507), with their types.
             var collection = new POTCollection();
             MethodInfo add = typeof(POTCollection).GetMethod("AddItemToList", BindingFlags.NonPublic | BindingFlags.Instance);
-            foreach (string e in new[] { "1012 13 2024-05-03T09:00:00 0", "1010 13 2024-05-01T18:00:00 0", "1011 12 2024-05-02T07:00:00 1",
-                "1001 12 2024-05-01T08:00:00 1", "1008 6 2024-05-01T14:00:00 2", "1006 5 2024-05-01T12:00:00 2", "1004 7 2024-05-01T11:00:00 2",
-                "1002 4 2024-05-01T09:00:00 2", "1009 6 2024-05-01T14:30:00 3", "1007 5 2024-05-01T13:00:00 3", "1005 7 2024-05-01T11:15:00 3",
-                "1003 4 2024-05-01T10:30:00 3" })
+            foreach (string e in events)
             {
                 string[] f = e.Split(' ');
                 add.Invoke(collection, new object[] { f[0], f[1], f[2], int.Parse(f[3]) });
             }
-            // Without WMI (here) the log's own queries find nothing more.
             typeof(POTCollection).GetMethod("CalculateAndSave", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(collection, null);
 
-            string times = Path.Combine(VCPathManager.VCProgramDataPath, "TimeRemain.xml");
+            return XDocument.Load(Path.Combine(VCPathManager.VCProgramDataPath, "TimeRemain.xml")).Descendants("TimeLength").Select(t => string.Join(" ",
+                new[] { t }.Concat(t.Elements()).SelectMany(n => n.Attributes()).Select(a => a.Value)));
+        }
+
+        [Fact]
+        public void PowerOnTimesArePairedFromTheEventLogAndSentAsMetrics()
+        {
+            // Shutdowns (13), boots (12), suspends (42, or 506 for connected standby) and resumes (1, or 507), with their types.
             Assert.Equal(new[]
             {
                 "2024/05/01 08:00:00 06:45:00 01:30:00 00:15:00 08:30:00 00:30:00 01:00:00",
                 "2024/05/02 07:00:00 26:00:00 00:00:00 00:00:00 26:00:00 00:00:00 00:00:00"
-            }, XDocument.Load(times).Descendants("TimeLength").Select(t => string.Join(" ",
-                new[] { t }.Concat(t.Elements()).SelectMany(n => n.Attributes()).Select(a => a.Value))));
+            }, PairPowerOnTimes("1000", "1012 13 2024-05-03T09:00:00 0", "1010 13 2024-05-01T18:00:00 0", "1011 12 2024-05-02T07:00:00 1",
+                "1001 12 2024-05-01T08:00:00 1", "1008 6 2024-05-01T14:00:00 2", "1006 5 2024-05-01T12:00:00 2", "1004 7 2024-05-01T11:00:00 2",
+                "1002 4 2024-05-01T09:00:00 2", "1009 6 2024-05-01T14:30:00 3", "1007 5 2024-05-01T13:00:00 3", "1005 7 2024-05-01T11:15:00 3",
+                "1003 4 2024-05-01T10:30:00 3"));
 
+            string times = Path.Combine(VCPathManager.VCProgramDataPath, "TimeRemain.xml");
             using (new Host(VCHostProcess.MiteVelBackground, "CollectPOTData", "MetricsPhilatelist"))
             {
                 CrossModuleCommunication<CommandLineParametersXME>.Publish(new CommandLineParametersXME { CommandLineParameters = new[] { "-uploaddata" } });
@@ -152,6 +160,15 @@ namespace MetricsAndBattery.Tests
             Assert.Contains("\tCollectData\tStartUpDate\t2024/05/01 08:00:00\n", sent.Replace("\r", ""));
             Assert.Contains("\tCollectData\tAwakeTime\t26:00:00\n", sent.Replace("\r", ""));
             Assert.Contains("\tCollectData\tHibernateTime\t01:00:00\n", sent.Replace("\r", ""));
+        }
+
+        [Fact]
+        public void ABootWhoseRecordNumbersGainADigitIsStillPairedWithItsSleep()
+        {
+            // A shutdown (13) and a boot (12) either side of record 1000, with a sleep (42, type 4) and its resume (1) in between.
+            Assert.Equal(new[] { "2024/05/01 08:00:00 09:00:00 01:00:00 00:00:00 10:00:00 00:00:00 00:00:00" },
+                PairPowerOnTimes("998", "1002 13 2024-05-01T18:00:00 0", "999 12 2024-05-01T08:00:00 1",
+                    "1000 4 2024-05-01T09:00:00 2", "1001 4 2024-05-01T10:00:00 3"));
         }
     }
 }
