@@ -109,6 +109,28 @@ namespace MetricsAndBattery.Tests
             return new XElement("RsocInfo", new XAttribute("Date", date), new XAttribute("Time", parts[0] + ":00"), new XAttribute("Charge", parts[1]));
         }
 
+        [Fact]
+        public void WithSamplesFurtherApartThanAnHourTheChargeHistoryIsEmptyNotAnError()
+        {
+            // Where the battery history reads its interval: the base folder as the runner gives it, with the name
+            // appended. Every two hours: fewer than one sample per hour.
+            string configuration = AppDomain.CurrentDomain.BaseDirectory + "Configuration.xml";
+            File.WriteAllText(configuration, "<Configuration><RSOCCollectTimeInterval value=\"7200000\"/></Configuration>");
+            new XDocument(new XElement("RootNode", new XElement("RSOC", new XElement("RsocInternal",
+                Sample("2024/05/08", "04:00=80"), Sample("2024/05/08", "02:00=70"))))).Save(VCPathManager.RSOCLogFile);
+            try
+            {
+                using (new Host(VCHostProcess.VCGUIConsole, "BatteryCheck"))
+                {
+                    Assert.Empty(AppCore.ApplicationService.GetInstanceOf<IBatteryInfo>().GetRSOCDataInfo(BatteryType.Internal));
+                }
+            }
+            finally
+            {
+                File.Delete(configuration);
+            }
+        }
+
         /// <summary>
         /// Hands the power-on collection the System log's events after the last collected record ("record event time type",
         /// newest first as WMI gives them; without WMI, here, the log's own queries find nothing more), lets it pair and
