@@ -184,8 +184,8 @@ namespace NetworkDiagnosticsBL
                 {
                     // Each native entry is 532 bytes: a 16-byte GUID, 256 UTF-16 chars (512 bytes)
                     // of description, and a 4-byte state. Entry i therefore starts at 8 + i * 532;
-                    // for example entry 2 is at 8 + 1064 = 1072. The sum is computed as an int.
-                    IntPtr pItemList = new IntPtr((int)pList + (i * 532) + 8);
+                    // for example entry 2 is at 8 + 1064 = 1072.
+                    IntPtr pItemList = new IntPtr(pList.ToInt64() + (i * 532) + 8);
                     WLAN_INTERFACE_INFO wii = new WLAN_INTERFACE_INFO();
                     // Marshals one entry using the sequential Unicode layout declared on
                     // WLAN_INTERFACE_INFO, so that layout must stay in step with the 532-byte
@@ -228,11 +228,11 @@ namespace NetworkDiagnosticsBL
                     {
                         // The profile name is read as a null-terminated UTF-16 string starting at
                         // offset 8; its slot is 256 chars, or 512 bytes.
-                        this.Networks[i].strProfileName = Marshal.PtrToStringUni(new IntPtr((int)list + 8));
+                        this.Networks[i].strProfileName = Marshal.PtrToStringUni(new IntPtr(list.ToInt64() + 8));
 
                         // The SSID follows the 512-byte name slot: 8 + 512 = 520. It is 4 bytes of
                         // length plus 32 bytes of data, which puts the next field at 556.
-                        this.Networks[i].dot11Ssid = new DOT11_SSID(new IntPtr((int)list + 520));
+                        this.Networks[i].dot11Ssid = new DOT11_SSID(new IntPtr(list.ToInt64() + 520));
                         this.Networks[i].dot11BssType =
                             (DOT11_BSS_TYPE)Marshal.ReadInt32(list, 556);
                         this.Networks[i].uNumberOfBssids =
@@ -263,7 +263,7 @@ namespace NetworkDiagnosticsBL
                             (UInt32)Marshal.ReadInt32(list, 632);
 
                         // Moves the base pointer before the next entry's reads.
-                        list = new IntPtr((int)list + 632 - 4);
+                        list = new IntPtr(list.ToInt64() + 632 - 4);
                     }
                 }
                 catch (Exception eX)
@@ -342,7 +342,7 @@ namespace NetworkDiagnosticsBL
                     // The stride is Marshal.SizeOf of WLAN_PROFILE_INFO: 256 UTF-16 chars (512
                     // bytes) plus a 4-byte flags field, 516 in all. Entry 1 is therefore at 8 +
                     // 516 = 524.
-                    IntPtr pItemList = new IntPtr((int)pList +
+                    IntPtr pItemList = new IntPtr(pList.ToInt64() +
                         (i * Marshal.SizeOf(typeof(WLAN_PROFILE_INFO))
                             + 8));
                     WLAN_PROFILE_INFO wpi = new WLAN_PROFILE_INFO();
