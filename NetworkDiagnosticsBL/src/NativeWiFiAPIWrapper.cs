@@ -268,10 +268,10 @@ namespace NetworkDiagnosticsBL
                 }
                 catch (Exception eX)
                 {
-                    // An exception here is written to the console and then discarded. The
-                    // constructor still returns, and entries not yet read keep their default
-                    // values.
+                    // An exception here is written to the console and passed on, so the caller
+                    // gets no list with entries left at their default values.
                     Console.WriteLine(eX.ToString());
+                    throw;
                 }
 
             }
