@@ -122,6 +122,8 @@ namespace NetworkDiagnosticsBL
                 }
             }
 
+            // Destroying the set also frees the driver list built for its device.
+            SetupAPIWrapper.SetupDiDestroyDeviceInfoList(hDeviceInfoSet);
             return bRtnVal;
         }
 

@@ -94,6 +94,8 @@ namespace NetworkDiagnosticsBL
 
             
 
+            // Destroying the set also frees the driver list built for its device.
+            SetupAPIWrapper.SetupDiDestroyDeviceInfoList(hDev);
             return bRet;
         } 
 
