@@ -51,8 +51,7 @@ namespace NetworkDiagnosticsBL
             // Flag value 2 restricts the set to devices that are present.
             IntPtr hDeviceInfoSet = SetupAPIWrapper.SetupDiGetClassDevs(ref SetupAPIWrapper.GUID_NET, null, IntPtr.Zero, 2);
 
-            // ToInt32 assumes a 32-bit handle value when it is compared with INVALID_HANDLE_VALUE.
-            if ((hDeviceInfoSet.ToInt32() == SetupAPIWrapper.INVALID_HANDLE_VALUE))
+            if ((hDeviceInfoSet.ToInt64() == SetupAPIWrapper.INVALID_HANDLE_VALUE))
             {
                 return bRtnVal;
             }

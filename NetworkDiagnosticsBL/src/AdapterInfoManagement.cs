@@ -36,8 +36,7 @@ namespace NetworkDiagnosticsBL
             bool bRet = false;
             IntPtr hDev = SetupAPIWrapper.SetupDiGetClassDevs(ref SetupAPIWrapper.GUID_NET, null, IntPtr.Zero, SetupAPIWrapper.DIGCF_PRESENT);
 
-            // Compared as 32-bit, which assumes the handle value fits in an int.
-            if (hDev.ToInt32() == SetupAPIWrapper.INVALID_HANDLE_VALUE)
+            if (hDev.ToInt64() == SetupAPIWrapper.INVALID_HANDLE_VALUE)
             {
                 return bRet;
             }
