@@ -51,6 +51,7 @@ namespace AdvancedToolsBL
 
 
                        }
+                       AppCore.StateManager.ReleaseLock(MiteVelToolkit.StateManager.LockType.Critical);
                    }
                });
 
