@@ -255,19 +255,20 @@ namespace NotificationPL.View
         public void NotifyUserActionAsync(string title, string notification, string button1Txt, string button2Txt, bool showCheckbox)
         {
             _toast = new NotificationControl{ Message = notification, NotificationType = Notification.Warning, ShowCheckbox = showCheckbox, ShowTool = true, OnToolCommand = LaunchControlPanelNotificationAreaIcons, ButtonSet = 0, ToastController = _host };
+            NotificationControl toast = _toast;
 
             if (!string.IsNullOrEmpty(button1Txt))
             {
                 _toast.Button1Text = button1Txt;
                 _toast.ButtonSet++;
-                _toast.OnButton1Command = Button1Command;
+                _toast.OnButton1Command = () => Button1Command(toast);
             }
 
             if (!string.IsNullOrEmpty(button2Txt))
             {
                 _toast.Button2Text = button2Txt;
                 _toast.ButtonSet += 2;
-                _toast.OnButton2Command = Button2Command;
+                _toast.OnButton2Command = () => Button2Command(toast);
             }
             
             if (null != _host)
@@ -282,17 +283,17 @@ namespace NotificationPL.View
         }
 
         /// <summary>
-        /// Reads the current _toast at click time. If a newer toast replaced _toast, this reports
-        /// that toast's text and checkbox. Throws if _notificationBL is null.
+        /// Reports the text and checkbox of the toast whose button was clicked, even if a newer
+        /// toast has since replaced _toast. Throws if _notificationBL is null.
         /// </summary>
-        private void Button1Command()
+        private void Button1Command(NotificationControl toast)
         {
-            _notificationBL.NotifyActionResult(_toast.Button1Text, _toast.DoNotShowChecked);
+            _notificationBL.NotifyActionResult(toast.Button1Text, toast.DoNotShowChecked);
         }
 
-        private void Button2Command()
+        private void Button2Command(NotificationControl toast)
         {
-            _notificationBL.NotifyActionResult(_toast.Button2Text, _toast.DoNotShowChecked);
+            _notificationBL.NotifyActionResult(toast.Button2Text, toast.DoNotShowChecked);
         }
 
         /// <summary>
