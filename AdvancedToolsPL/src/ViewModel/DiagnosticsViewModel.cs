@@ -1019,9 +1019,9 @@ namespace AdvancedToolsPL.ViewModel
             }
             
             // A failed test publishes a failure event for contact and support instead of showing a
-            // dialog. The fan test is excluded because its failures are handled in the branch
-            // below.
-            if (bIsalert && !_isCPUFDTest)
+            // dialog. The fan test's levels are handled in the branch below; only its outright
+            // failure is published here.
+            if ((bIsalert && !_isCPUFDTest) || HWDiagResult == HWDiagTestResult.CPUFDFailed)
             {
                 // SHOW MESSAGE
                 _logger.Log("[Diag] hw failed.", Category.Information, Priority.Medium);
@@ -1031,7 +1031,7 @@ namespace AdvancedToolsPL.ViewModel
             else
             {
                 // Replaces the {0} placeholder in the success message with the localized test
-                // name. For a failed fan test, Message is empty here and stays empty.
+                // name. For the fan test, the branch below sets Message.
                 Message = Message.Replace("{0}", CurrentTestName);
                 // For the fan test, L1 pass gives the success text and any other non-failed result
                 // gives the fail text. The support link is added only when a valid URL exists and
