@@ -100,8 +100,9 @@ namespace LearnPL.Controls
             toReturn.Angle = 0;
             toReturn.Axis = new Vector3D(0, 1, 0);
             toReturn.X = 0;
-            // Z is never set for the other items, so they keep Z at 0.
-            toReturn.Z = -100000;
+            // Z is never set for the other items, so they keep Z at 0 (a tilted card reaches less
+            // than 1 to either side). The camera looks from Z 1000, so at 1 this card is in front.
+            toReturn.Z = 1;
 
             return toReturn;
         }
