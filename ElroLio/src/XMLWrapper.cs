@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Xml;
 using System.Xml.XPath;
 using System.IO;
@@ -1087,15 +1088,15 @@ namespace MiteVel.Utilities.KeyUtilities
                 if (rootNode.ChildNodes.Count > 0)
                 {
                     XmlNodeList childNodes = rootNode.ChildNodes;
-                    // Removing a node while enumerating ChildNodes changes the live list under the
-                    // enumerator, so the node after a removed one may be skipped. The cast to
-                    // XmlElement throws on comments or text among the root's children.
-                    foreach (XmlNode node in childNodes)
+                    // The children are copied first: removing one from the live list would skip the next.
+                    foreach (XmlNode node in childNodes.Cast<XmlNode>().ToList())
                     {
                         // index counts every child visited in the root, matched or not. It
                         // accumulates onto the caller's value, so callers must reset it.
                         index = index + 1;
-                        XmlElement rootChild = (XmlElement)node;
+                        XmlElement rootChild = node as XmlElement;
+                        if (rootChild == null)
+                            continue;
                         // GetAttribute returns an empty string for a missing attribute. An empty
                         // value therefore matches every child that lacks the attribute.
                         if (rootChild.GetAttribute(name).Equals(value))
@@ -1108,8 +1109,8 @@ namespace MiteVel.Utilities.KeyUtilities
                             XmlNodeList grandChildNodes = rootChild.ChildNodes;
                             foreach (XmlNode grandChildNode in grandChildNodes)
                             {
-                                XmlElement grandChild = (XmlElement)grandChildNode;
-                                if (grandChild.Name.Equals(name) && grandChild.InnerText.Equals(value))
+                                XmlElement grandChild = grandChildNode as XmlElement;
+                                if (grandChild != null && grandChild.Name.Equals(name) && grandChild.InnerText.Equals(value))
                                 {
                                     rootNode.RemoveChild(rootChild);
                                     result = true;
@@ -1138,9 +1139,11 @@ namespace MiteVel.Utilities.KeyUtilities
                 if (rootNode.ChildNodes.Count > 0)
                 {
                     XmlNodeList childNodes = rootNode.ChildNodes;
-                    foreach (XmlNode node in childNodes)
+                    foreach (XmlNode node in childNodes.Cast<XmlNode>().ToList())
                     {
-                        XmlElement rootChild = (XmlElement)node;
+                        XmlElement rootChild = node as XmlElement;
+                        if (rootChild == null)
+                            continue;
                         if (rootChild.GetAttribute(name).Equals(value))
                         {
                             rootNode.RemoveChild(rootChild);
@@ -1151,8 +1154,8 @@ namespace MiteVel.Utilities.KeyUtilities
                             XmlNodeList grandChildNodes = rootChild.ChildNodes;
                             foreach (XmlNode grandChildNode in grandChildNodes)
                             {
-                                XmlElement grandChild = (XmlElement)grandChildNode;
-                                if (grandChild.Name.Equals(name) && grandChild.InnerText.Equals(value))
+                                XmlElement grandChild = grandChildNode as XmlElement;
+                                if (grandChild != null && grandChild.Name.Equals(name) && grandChild.InnerText.Equals(value))
                                 {
                                     rootNode.RemoveChild(rootChild);
                                     result = true;
@@ -1209,12 +1212,10 @@ namespace MiteVel.Utilities.KeyUtilities
                 XmlNode currentChild = rootNode;
                 while (true)
                 {
-                    // Attributes[attr] returns null when the attribute is absent, and reading
-                    // .Value then throws. Nodes without Attributes, such as text nodes, are also
-                    // reached by this walk. Tag matching ignores case, but the value comparison is
-                    // exact.
+                    // A node that lacks the attribute doesn't match. Tag matching ignores case, but the
+                    // value comparison is exact.
                     if (currentChild.Name.ToLowerInvariant() == tag.ToLowerInvariant() &&
-                        currentChild.Attributes[attr].Value == valuePattern)
+                        currentChild.Attributes?[attr]?.Value == valuePattern)
                     {
                         xmlCurrentNode = currentChild;
                         bSuccess = true;
@@ -1226,11 +1227,15 @@ namespace MiteVel.Utilities.KeyUtilities
                         currentChild = currentChild.FirstChild;
                     else if (currentChild.NextSibling != null)
                         currentChild = currentChild.NextSibling;
-                    else if (currentChild.ParentNode != null &&
-                             currentChild.ParentNode.NextSibling != null)
-                        currentChild = currentChild.ParentNode.NextSibling;
                     else
-                        break;
+                    {
+                        // Climb to the nearest ancestor that has a next sibling.
+                        while (currentChild.ParentNode != null && currentChild.ParentNode.NextSibling == null)
+                            currentChild = currentChild.ParentNode;
+                        if (currentChild.ParentNode == null)
+                            break;
+                        currentChild = currentChild.ParentNode.NextSibling;
+                    }
                 }
             }
 

@@ -83,6 +83,19 @@ namespace MiteVel.Utilities.Tests
         }
 
         [Fact]
+        public void ChildrenAreDeletedByValueAndNodesAreFoundByAttributeAnywhereAfterTheStart()
+        {
+            var xml = new XMLWrapper();
+            xml.LoadXml("<Log><!-- saved --><Item id=\"1\"/><Item id=\"1\"/><Item id=\"2\">text</Item><Item><id>1</id></Item></Log>");
+            Assert.True(xml.DeleteChild("id", "1"));
+            Assert.Equal("<Log><!-- saved --><Item id=\"2\">text</Item></Log>", xml.GetXml());
+
+            xml.LoadXml("<Doc><A><B><C /></B></A><D /><D id=\"y\" /></Doc>");
+            Assert.True(xml.SearchForAttribute2(null, "d", "id", "y"));
+            Assert.Equal("y", xml.GetAttrValue("id"));
+        }
+
+        [Fact]
         public void TextsAndRegionComeFromTheLanguageFolder()
         {
             string language = Path.Combine(NewFolder(), "CA", "fr-CA");
