@@ -66,8 +66,8 @@ namespace Analyzer
                 if (!sumHist.ContainsKey(kvp.Key))
                     sumHist.Add(kvp.Key, 0);
 
-                // Here only counts are summed, so sum always equals samples.
-                sum += kvp.Value;
+                // Each key is a channel, so sum weights every channel by its count.
+                sum += (double)kvp.Key * kvp.Value;
                 sumHist[kvp.Key] = sumHist[kvp.Key] + kvp.Value;
             }
             return sumHist;

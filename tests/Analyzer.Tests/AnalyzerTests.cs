@@ -128,7 +128,7 @@ namespace Analyzer.Tests
             Assert.Contains("06/01/2014,auth_failed,  [UnknownBSSID,1]", wifi);
             Assert.Contains("06/01/2014,0,True,RSNA-PSK,CCMP", wifi);
             Assert.Contains("1,06/01/2014,06/01/2014,6,75.00,  [70,6]", wifi);
-            Assert.Contains("0,06/01/2014,06/01/2014,6,1.00,  [6,6]", wifi);
+            Assert.Contains("0,06/01/2014,06/01/2014,6,6.00,  [6,6]", wifi);
             // both access points are seen in the same scans, so they share one locale
             Assert.Matches(@"Locale\d+,06/01/2014 08:00:00,06/01/2014 08:50:00,  \[4096,1\],1,0", wifi);
         }
@@ -252,6 +252,15 @@ namespace Analyzer.Tests
 
             Assert.Equal(1000, interval.DeliveredDiskBW(out int confidence));
             Assert.Equal(2, confidence);
+        }
+
+        [Fact]
+        public void AtCollectorVersionFiveTheChannelRowAveragesTheChannelsOfAllAccessPoints()
+        {
+            WriteSamples(5, wifi: true);
+            AtCollectorVersionFive(() => RunAnalyzerCmd("/configinfo/savetdtforupload=yes", "/configinfo/savev5tdtforupload=yes"));
+            // six scans see AP 1 on channel 6 and AP 2 on channel 1
+            Assert.Contains("\n06/01/2014,06/01/2014,12,3.50,  [1,6],  [6,6]", Report("WIFI*"));
         }
 
         [Fact]
