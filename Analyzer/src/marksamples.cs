@@ -134,8 +134,7 @@ namespace Analyzer
                         Value[AttribIndex] = myCurrSample.ProcPF;
                         break;
                     case dtAttrib.dtCtrProcPFRate:
-                        // The PF rate case stores the same ProcPF value as dtCtrProcPF.
-                        Value[AttribIndex] = myCurrSample.ProcPF;
+                        Value[AttribIndex] = myCurrSample.ProcPFRate;
                         break;
                     case dtAttrib.dtCtrIOAll:
                         // Summed as doubles so large integer counters cannot overflow.

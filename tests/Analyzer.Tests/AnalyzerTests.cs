@@ -255,6 +255,20 @@ namespace Analyzer.Tests
         }
 
         [Fact]
+        public void TheProcessTreeTakesThePageFaultRateNotTheCount()
+        {
+            // test.exe busy (20 s of kernel time a minute), 6000 page faults every other minute: 100 a second
+            var samples = new List<(ushort, uint, double)[]>();
+            for (int i = 0; i < 10; i++)
+                samples.Add(Sample(5, 1000).Concat(new (ushort, uint, double)[] { (5, 0, 200000000), (7, 0, i % 2 == 1 ? 6000 : 0) }).ToArray());
+            var config = new Interval.dtConfigInfo(Interval.dtConfigInfo.SaveDtreeFlag.Yes, Interval.dtConfigInfo.SaveForUploadFlag.Yes,
+                Interval.dtConfigInfo.SaveAsPreviousFlag.No, "");
+            AtCollectorVersionFive(() => Analyze(samples, config, Start.AddDays(1)));
+
+            Assert.Contains("<histo attrib=\"dtCtrProcPFRate\" bottom=\"0.00e+000\" top=\"1.00e+002\" />", Report("DT*"));
+        }
+
+        [Fact]
         public void AtCollectorVersionFiveTheChannelRowAveragesTheChannelsOfAllAccessPoints()
         {
             WriteSamples(5, wifi: true);
