@@ -76,8 +76,7 @@ namespace Analyzer
 					Value[__AttribIter] = s.ProcPF;
 					break;
 				case dtAttrib.dtCtrProcPFRate:
-					// Page-fault rate takes the page-fault count, the same as dtCtrProcPF.
-					Value[__AttribIter] = s.ProcPF;
+					Value[__AttribIter] = s.ProcPFRate;
 					break;
 				case dtAttrib.dtCtrIOAll:
 					// Operands are cast to double before adding, so the total cannot overflow an
