@@ -26,7 +26,7 @@ namespace Analyzer
         /// emptied, the file is deleted and a warning is logged; other exceptions, such as a bad
         /// enum name or date format, propagate.
         /// </summary>
-        internal void ReadDtree(List<dtDtree> DtreeList, out dtSysInfo DtreeSysInfo, out DateTime VersionDate, Boolean NeedDtreeTime, dtDtreeStatistics DtreeStatistics)
+        internal void ReadDtree(List<dtDtree> DtreeList, out dtSysInfo DtreeSysInfo, out DateTime VersionDate, Boolean NeedDtreeTime, ref dtDtreeStatistics DtreeStatistics)
         {
             // Defaults remain if no systemInfo element is found; each tree overwrites these, so
             // the last tree's values win.
@@ -169,8 +169,7 @@ namespace Analyzer
                     MyDTreeList.DtreeStatistics.LogDtStatNotEnoughInfoGain = (int)ReadDoubleAttribute("LogDtStatNotEnoughInfoGain");
                     MyDTreeList.DtreeStatistics.LogDtStatNotEnoughSplitOff = (int)ReadDoubleAttribute("LogDtStatNotEnoughSplitOff");
                     MyDTreeList.DtreeStatistics.LogDtStatNum3WaySplits = (int)ReadDoubleAttribute("LogDtStatNum3WaySplits");
-                    // Only the out-of-band copy of the last tree's statistics reaches the caller's
-                    // parameter.
+                    // The last tree's statistics are handed back through the caller's parameter.
                     DtreeStatistics = MyDTreeList.DtreeStatistics;
 
 

@@ -389,7 +389,7 @@ namespace Analyzer
 			DateTime BldTime;
 			// The reader appends into the caller's list, so the returned count is the number of
 			// trees read from this one file.
-			DtReader.ReadDtree (Dtrees, out SysInfo, out BldTime, NeedDtreeTime, S);
+			DtReader.ReadDtree (Dtrees, out SysInfo, out BldTime, NeedDtreeTime, ref S);
 			return (Dtrees.Count);
 		}
 
@@ -417,7 +417,7 @@ namespace Analyzer
 					dtDtreeStatistics S = new dtDtreeStatistics ();
 					DateTime BldTime = System.DateTime.Now;
 					bool NeedDtreeTime = true;
-					DtReader.ReadDtree (Dtrees, out SysInfo, out BldTime, NeedDtreeTime, S);
+					DtReader.ReadDtree (Dtrees, out SysInfo, out BldTime, NeedDtreeTime, ref S);
 					// A file that yields no trees is skipped and is never deleted.
 					if (Dtrees.Count > 0) 
 					{
