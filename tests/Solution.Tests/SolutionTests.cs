@@ -4,6 +4,7 @@ using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
 using MiteVelToolkit.App;
@@ -136,6 +137,16 @@ sc:CleanDisk a sc:Solution ; sc:Title ""Clean up"" ; sc:FixProbability 40 .
         }
 
         [Fact]
+        public void AFixCommandCarryingAnotherTypeIsRefusedBeforeThatTypeIsBuilt()
+        {
+            var bytes = new MemoryStream();
+            new BinaryFormatter().Serialize(bytes, new NotAPayload());
+
+            CrossModuleCommunication<CrossPluginCommandXME>.Publish(new CrossPluginCommandXME { Command = "ExecuteFixActionCommand", Data = bytes.ToArray() });
+            Assert.False(NotAPayload.Built);
+        }
+
+        [Fact]
         public void TheScriptPluginAnswersAQueryWithTheRunItStarted()
         {
             CrossModuleCallbackData[] answers = null;
@@ -207,6 +218,19 @@ sc:CleanDisk a sc:Solution ; sc:Title ""Clean up"" ; sc:FixProbability 40 .
 
             Assert.Equal(new[] { "Terra", "10", "sc:TurnWifiOn", "3", "3" }, new[] { feedback.ApplicationID, feedback.Area, feedback.Function, feedback.Action, feedback.Result });
             Assert.Equal(new[] { "1", "-", "7", "-" }, new[] { download.Area, download.Function, download.Action, download.Result });
+        }
+
+        /// <summary>A serializable type that no fix command carries; it tells when it is built.</summary>
+        [Serializable]
+        internal class NotAPayload
+        {
+            public static bool Built;
+
+            [OnDeserialized]
+            private void OnDeserialized(StreamingContext context)
+            {
+                Built = true;
+            }
         }
 
         /// <summary>Stands in for PowerShell: hands back the run objects for the test to complete.</summary>
