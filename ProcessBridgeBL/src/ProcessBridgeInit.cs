@@ -3,6 +3,7 @@ using System.ComponentModel.Composition;
 using System.Threading;
 using MiteVelToolkit;
 using MiteVelToolkit.App;
+using MiteVelToolkit.Logger;
 using MiteVelToolkit.PubSub.ProcessBridge;
 using MiteVelToolkit.Plugins;
 
@@ -31,7 +32,7 @@ namespace ProcessBridgeBL
         /// </summary>
         public void Initialize()
         {
-            // Set before subscribing and opening, so it stays true even if the host never opens.
+            // Set before subscribing and opening; cleared again if the host fails to open.
             IsInitialized = true;
             IsPublishedInstall = false;
             CrossModuleCommunication<CrossProcessCommandXME>.Subscribe(ParseCommandLine, DispatchThread.Dispatcher);
@@ -75,11 +76,18 @@ namespace ProcessBridgeBL
                     ProcessBridgeBL.WCFServer.ProcessBridgeHost myHost = new ProcessBridgeBL.WCFServer.ProcessBridgeHost();
                     myHost.Open();
                     // Registration happens only after Open returns; if construction or Open
-                    // throws, the thread ends without registering the host.
+                    // throws, the host is not registered and the failure is logged.
                     AppCore.WcfHosts.RegisterHost("ProcessBridgeBL", myHost);
                 }
-                catch
+                catch (Exception ex)
                 {
+                    IsInitialized = false;
+                    var service = AppCore.ApplicationService;
+                    ILogger logger = service != null ? service.GetInstanceOf<ILogger>() : null;
+                    if (logger != null)
+                    {
+                        logger.Log("ProcessBridge: the bridge host failed to open: " + ex, Category.Exception, Priority.High);
+                    }
                 }
             });
 
