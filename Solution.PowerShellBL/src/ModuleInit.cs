@@ -1,9 +1,6 @@
 using System;
-using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.IO;
-using System.Reflection;
-using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using MiteVelToolkit.App;
 using MiteVelToolkit.PubSub;
@@ -15,7 +12,6 @@ using Solution.PowerShellBL.Scripts;
 using Solution.ServiceCore.Contracts;
 using Solution.ServiceCore.Synchronization;
 using Solution.Types.Logger;
-using Solution.Types.InferenceEngine.Enums;
 using Solution.Types.InferenceEngine.KnowledgeClasses;
 using Solution.Types.CommandXME;
 using Solution.ServiceCore.Actions;
@@ -164,7 +160,7 @@ namespace Solution.PowerShellBL
                             return;
                         }
                         _logger.Trace("   Deserializing byte array");
-                        var payloadObject = new BinaryFormatter { Binder = new PayloadBinder() }.Deserialize(new MemoryStream(binaryData));
+                        var payloadObject = new BinaryFormatter { Binder = new ScriptExecutionPayloadBinder() }.Deserialize(new MemoryStream(binaryData));
                         _logger.Trace("   Casting to ScriptExecutionPayload");
                         var payload = payloadObject as ScriptExecutionPayload;
                         _logger.Trace("   Executing fix action based on payload data");
@@ -175,28 +171,6 @@ namespace Solution.PowerShellBL
             }
         }
 
-        /// <summary>
-        /// Lets the formatter build only the types a fix-execution payload holds; any other type in
-        /// the bytes from another process is refused before it is built.
-        /// </summary>
-        private sealed class PayloadBinder : SerializationBinder
-        {
-            private static readonly Type[] PayloadTypes =
-            {
-                typeof(ScriptExecutionPayload), typeof(FixActionKnowledge), typeof(SolutionKnowledge), typeof(UnknownSolutionKnowledge),
-                typeof(ProblemKnowledge), typeof(UnknownProblemKnowledge), typeof(TimeUnit), typeof(List<string>), typeof(DateTime?)
-            };
-
-            public override Type BindToType(string assemblyName, string typeName)
-            {
-                var type = Array.Find(PayloadTypes, t => t.FullName == typeName && t.Assembly.GetName().Name == new AssemblyName(assemblyName).Name);
-                if (type == null)
-                {
-                    throw new SerializationException("Type " + typeName + " is not part of a fix-execution payload");
-                }
-                return type;
-            }
-        }
         #endregion
 
 

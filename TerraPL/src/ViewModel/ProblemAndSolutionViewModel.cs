@@ -701,7 +701,7 @@ namespace TerraPL.ViewModel {
 				}
 
 				MemoryStream serializedData = new MemoryStream(data);
-				object obj = new BinaryFormatter().Deserialize(serializedData);
+				object obj = new BinaryFormatter { Binder = new ScriptExecutionPayloadBinder() }.Deserialize(serializedData);
 				ScriptExecutionPayload sep = obj as ScriptExecutionPayload;
 
 				if (sep != null)
