@@ -166,6 +166,22 @@ namespace ManageMyUpdateTests
         }
 
         [Fact]
+        public void TwoSessionsOfTheStatusServiceReportingAtOnceEachWriteIntoTheirOwnUpdate()
+        {
+            _f.List(_f.Update("P1", "Update", "Printer Driver", "Printer.exe"), _f.Update("P2", "Update", "Touchpad Driver", "Touchpad.exe"));
+            _update.GetAvailableUpdates(ok => { });
+
+            // The status service makes one instance for each client's session, as WCF does.
+            var first = new UpdateStatusData();
+            var second = new UpdateStatusData();
+            first.EPID = "P1";
+            second.EPID = "P2";
+            first.DownloadAmount = 10;
+            second.DownloadAmount = 20;
+            Assert.Equal(new[] { 10.0, 20.0 }, new[] { "P1", "P2" }.Select(id => _update.UpdateSoftware.Single(u => u.Id == id).Status.DownloadAmount));
+        }
+
+        [Fact]
         public void TheAutomaticRunInstallsTheAgentsAutomaticUpdatesInRestartOrderAndLeavesTheUsersOwnOnes()
         {
             _f.List(_f.Update("U1", "Update", "Audio Driver", "AudioSetup.exe"), _f.Update("A1", "AutoUpdate", "Wireless LAN", "Wlan.exe"));

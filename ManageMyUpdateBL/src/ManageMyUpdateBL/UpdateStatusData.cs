@@ -15,7 +15,8 @@ namespace ManageMyUpdateBL
     /// <summary>
     /// Two kinds of instance exist. The MEF-composed shared instance has _localizationService
     /// imported and stores the values. A WCF-created session instance has no imports, so its
-    /// setters write through to the shared exported instance instead.
+    /// setters store the values in the shared exported instance instead; each instance keeps the
+    /// item of its own EPID, so sessions reporting at once do not write into each other's items.
     /// </summary>
     [PartCreationPolicy(CreationPolicy.Shared)]
     [Export(typeof(IUpdateStatusContract))]
@@ -88,12 +89,12 @@ namespace ManageMyUpdateBL
                     }
                     else
                     {
-                        AppCore.ApplicationService.GetInstanceOf<IUpdateStatusContract>().EPID = value;
+                        ((UpdateStatusData)AppCore.ApplicationService.GetInstanceOf<IUpdateStatusContract>())._epid = value;
                     }
                     UpdateSoftwareManager manager = AppCore.ApplicationService.GetInstanceOf<UpdateSoftwareManager>();
-                    // The index is looked up from _epid on every EPID set. An unknown or null EPID
+                    // The index is looked up from the EPID on every EPID set. An unknown or null EPID
                     // gives -1.
-                    _itemIndex = GetUpdateByEPID(_epid, manager.UpdateSoftware);
+                    _itemIndex = GetUpdateByEPID(value, manager.UpdateSoftware);
                 }
                 else
                 {
@@ -141,13 +142,13 @@ namespace ManageMyUpdateBL
                     }
                     else
                     {
-                        AppCore.ApplicationService.GetInstanceOf<IUpdateStatusContract>().DownloadAmount = value;
+                        ((UpdateStatusData)AppCore.ApplicationService.GetInstanceOf<IUpdateStatusContract>())._downloadAmount = value;
                     }
                     // Mirrors the stored value into the matching manager item only when the
                     // preceding EPID set found one.
                     if (_itemIndex != -1)
                     {
-                        AppCore.ApplicationService.GetInstanceOf<UpdateSoftwareManager>().UpdateSoftware[_itemIndex].Status.DownloadAmount = _downloadAmount;
+                        AppCore.ApplicationService.GetInstanceOf<UpdateSoftwareManager>().UpdateSoftware[_itemIndex].Status.DownloadAmount = value;
                     }
                 }
                 else
@@ -196,11 +197,11 @@ namespace ManageMyUpdateBL
                     }
                     else
                     {
-                        AppCore.ApplicationService.GetInstanceOf<IUpdateStatusContract>().DownloadSize = value;
+                        ((UpdateStatusData)AppCore.ApplicationService.GetInstanceOf<IUpdateStatusContract>())._downloadSize = value;
                     }
                     if (_itemIndex != -1)
                     {
-                        AppCore.ApplicationService.GetInstanceOf<UpdateSoftwareManager>().UpdateSoftware[_itemIndex].Status.DownloadSize = _downloadSize;
+                        AppCore.ApplicationService.GetInstanceOf<UpdateSoftwareManager>().UpdateSoftware[_itemIndex].Status.DownloadSize = value;
                     }
                 }
                 else
@@ -249,11 +250,11 @@ namespace ManageMyUpdateBL
                     }
                     else
                     {
-                        AppCore.ApplicationService.GetInstanceOf<IUpdateStatusContract>().DownloadSpeed = value;
+                        ((UpdateStatusData)AppCore.ApplicationService.GetInstanceOf<IUpdateStatusContract>())._downloadSpeed = value;
                     }
                     if (_itemIndex != -1)
                     {
-                        AppCore.ApplicationService.GetInstanceOf<UpdateSoftwareManager>().UpdateSoftware[_itemIndex].Status.DownloadSpeed = _downloadSpeed;
+                        AppCore.ApplicationService.GetInstanceOf<UpdateSoftwareManager>().UpdateSoftware[_itemIndex].Status.DownloadSpeed = value;
                     }
                 }
                 else
@@ -302,7 +303,7 @@ namespace ManageMyUpdateBL
                     }
                     else
                     {
-                        AppCore.ApplicationService.GetInstanceOf<IUpdateStatusContract>().CurrentState = value;
+                        ((UpdateStatusData)AppCore.ApplicationService.GetInstanceOf<IUpdateStatusContract>())._state = value;
                     }
 
                     if (_itemIndex != -1)
@@ -312,7 +313,7 @@ namespace ManageMyUpdateBL
 
                         // The item's state is written before the running-state test, because the
                         // test reads it back from the item.
-                        downloadUpdate.Status.State = _state;
+                        downloadUpdate.Status.State = value;
 
                         // Only items that are not yet checked, not a single install and not a
                         // manual update are flagged. Single and manual installs keep CheckedUpdate
@@ -369,11 +370,11 @@ namespace ManageMyUpdateBL
                     }
                     else
                     {
-                        AppCore.ApplicationService.GetInstanceOf<IUpdateStatusContract>().PreviouState = value;
+                        ((UpdateStatusData)AppCore.ApplicationService.GetInstanceOf<IUpdateStatusContract>())._prevState = value;
                     }
                     if (_itemIndex != -1)
                     {
-                        AppCore.ApplicationService.GetInstanceOf<UpdateSoftwareManager>().UpdateSoftware[_itemIndex].Status.PreviouState = _prevState;
+                        AppCore.ApplicationService.GetInstanceOf<UpdateSoftwareManager>().UpdateSoftware[_itemIndex].Status.PreviouState = value;
                     }
                 }
                 else
@@ -422,11 +423,11 @@ namespace ManageMyUpdateBL
                     }
                     else
                     {
-                        AppCore.ApplicationService.GetInstanceOf<IUpdateStatusContract>().CheckedUpdate = value;
+                        ((UpdateStatusData)AppCore.ApplicationService.GetInstanceOf<IUpdateStatusContract>())._checkedUpdate = value;
                     }
                     if (_itemIndex != -1)
                     {
-                        AppCore.ApplicationService.GetInstanceOf<UpdateSoftwareManager>().UpdateSoftware[_itemIndex].CheckedUpdate = _checkedUpdate;
+                        AppCore.ApplicationService.GetInstanceOf<UpdateSoftwareManager>().UpdateSoftware[_itemIndex].CheckedUpdate = value;
                     }
                 }
                 else
