@@ -77,6 +77,22 @@ namespace ManageMyUpdateTests
         }
 
         [Fact]
+        public void ASelfHealPatchGivenByItsNameIsFetchedOverHttps()
+        {
+            InFolder(data =>
+            {
+                // A patch named without an address is taken from the region's download base.
+                Directory.CreateDirectory(VCPathManager.SelfHealFolderPath);
+                File.WriteAllText(VCPathManager.VUUpdateFilePath, "<SelfHeal><Patch Type='REG' Priority='Critical' FileName='FixR.exe' " +
+                    "CRC='CBF43926' OS='*' Arch='64'><Title><en-US>FixR fix</en-US></Title></Patch></SelfHeal>");
+
+                var patches = new List<SelfHealPatch>();
+                new SelfHealCommon(null).GetPatchListFromXml(ref patches, Priority.Critical);
+                Assert.Equal(new[] { Uri.UriSchemeHttps }, patches.Select(p => new Uri(p.UrlPath).Scheme));
+            });
+        }
+
+        [Fact]
         public void ASettingWrittenWithAnEndTagKeepsItsValue()
         {
             InFolder(data =>

@@ -34,8 +34,8 @@ namespace ManageMyUpdateBL.UpdateMechanism
         private const string REGISTRY_64_PELVOVAN_UPDATE = @"SOFTWARE\Wow6432Node\Sony Corporation\PELVOVAN Updates\";
         private const string MODEL_NAME = "Model";
         private const string WIN32_COMPUTER_SYSTEM = "Win32_ComputerSystem";
-        private const string PATCH_PATH_US = @"http://download.vendor.example/US/pc/";
-        private const string PATCH_PATH_VOAP = @"http://download-asia.vendor.example/downloads/";
+        private const string PATCH_PATH_US = @"https://download.vendor.example/US/pc/";
+        private const string PATCH_PATH_VOAP = @"https://download-asia.vendor.example/downloads/";
         #endregion
 
         #region private member
