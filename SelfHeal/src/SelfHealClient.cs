@@ -23,8 +23,8 @@ namespace SelfHeal
         private const string REGISTRY_PELVOVAN_UPDATE = @"SOFTWARE\Sony Corporation\PELVOVAN Updates\";
         private const string REGISTRY_64_PELVOVAN_UPDATE = @"SOFTWARE\Wow6432Node\Sony Corporation\PELVOVAN Updates\";
 
-        private const string PATCH_PATH_US = "http://downloads.example/US/pc/";
-        private const string PATCH_PATH_VOAP = "http://ap-downloads.example/downloads/";
+        private const string PATCH_PATH_US = "https://downloads.example/US/pc/";
+        private const string PATCH_PATH_VOAP = "https://ap-downloads.example/downloads/";
 
         public delegate void AsyncCompletedEventHandler(object sender, AsyncUpdatedEventArgs e);
         public delegate void UpdateProgressChangedEventHandler(object sender, UpdatedProgressChangedEventArgs e);

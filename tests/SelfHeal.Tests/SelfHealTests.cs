@@ -105,6 +105,13 @@ namespace SelfHealTests
         }
 
         [Fact]
+        public void APatchGivenByItsNameIsFetchedFromTheRegionsDownloadBaseOverHttps()
+        {
+            ServeCatalog(Patch("FixA", "Critical", "*", _arch, "").Replace(_url + "patches/", string.Empty));
+            Assert.Equal(new[] { Uri.UriSchemeHttps }, new SelfHealClient().GetPatchesByPriority(Priority.All).Select(p => new Uri(p.UrlPath).Scheme));
+        }
+
+        [Fact]
         public void APatchIsInstalledOnlyWhenItsChecksumAndSignatureHoldAndTheCountOfInstalledOnesIsTheExitCode()
         {
             ServeCatalog(Patch("FixA", "Critical", "*", _arch, ""), Patch("FixC", "Normal", "*", _arch, "", crc: "DEADBEEF"));
