@@ -95,6 +95,12 @@ namespace Analyzer.Tests
                 Interval.dtConfigInfo.SaveAsPreviousFlag.No, "");
         }
 
+        static Interval.dtConfigInfo SaveTreesForUpload()
+        {
+            return new Interval.dtConfigInfo(Interval.dtConfigInfo.SaveDtreeFlag.Yes, Interval.dtConfigInfo.SaveForUploadFlag.Yes,
+                Interval.dtConfigInfo.SaveAsPreviousFlag.No, "");
+        }
+
         string Report(string pattern)
         {
             var files = Directory.GetFiles(dir + "UpldReports", pattern);
@@ -150,8 +156,7 @@ namespace Analyzer.Tests
         {
             WriteSamples(4, wifi: false);
             globalData.bOptinCheck = false; // a manual run, as AnalyzerCmd sets it
-            var config = new Interval.dtConfigInfo(Interval.dtConfigInfo.SaveDtreeFlag.Yes, Interval.dtConfigInfo.SaveForUploadFlag.Yes,
-                Interval.dtConfigInfo.SaveAsPreviousFlag.No, "");
+            var config = SaveTreesForUpload();
             AtCollectorVersionFive(() => new Interval(dir.TrimEnd(Path.DirectorySeparatorChar), Start.AddDays(-1), Start.AddDays(1),
                 config, new Interval.dtSysInfo("sn1", "stag", "")));
             string tree = Report("DT*");
@@ -233,8 +238,7 @@ namespace Analyzer.Tests
             var samples = new List<(ushort, uint, double)[]>();
             for (int i = 0; i < 8300; i++)
                 samples.Add(Sample(i % 2 == 0 ? 90 : 5, 1000));
-            var config = new Interval.dtConfigInfo(Interval.dtConfigInfo.SaveDtreeFlag.Yes, Interval.dtConfigInfo.SaveForUploadFlag.Yes,
-                Interval.dtConfigInfo.SaveAsPreviousFlag.No, "");
+            var config = SaveTreesForUpload();
             AtCollectorVersionFive(() => Analyze(samples, config, Start.AddDays(7)));
 
             Assert.Matches("<dtnode name=\"T\" [^>]*samples=\"8200\"", Report("DT*"));
@@ -261,8 +265,7 @@ namespace Analyzer.Tests
             var samples = new List<(ushort, uint, double)[]>();
             for (int i = 0; i < 10; i++)
                 samples.Add(Sample(5, 1000).Concat(new (ushort, uint, double)[] { (5, 0, 200000000), (7, 0, i % 2 == 1 ? 6000 : 0) }).ToArray());
-            var config = new Interval.dtConfigInfo(Interval.dtConfigInfo.SaveDtreeFlag.Yes, Interval.dtConfigInfo.SaveForUploadFlag.Yes,
-                Interval.dtConfigInfo.SaveAsPreviousFlag.No, "");
+            var config = SaveTreesForUpload();
             AtCollectorVersionFive(() => Analyze(samples, config, Start.AddDays(1)));
 
             Assert.Contains("<histo attrib=\"dtCtrProcPFRate\" bottom=\"0.00e+000\" top=\"1.00e+002\" />", Report("DT*"));

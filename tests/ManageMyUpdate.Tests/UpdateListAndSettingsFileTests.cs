@@ -44,6 +44,21 @@ namespace ManageMyUpdateTests
                 new XElement("InstallRebootOrShutdown", "0"), new XElement("AutoInstall", autoInstall), new XElement("Bounding", "0"));
         }
 
+        /// <summary>
+        /// The addresses the update mechanism reads from the region's catalog, as downloaded, holding one critical patch of
+        /// the given file name; without the common functions the system counts as 64-bit.
+        /// </summary>
+        private static IEnumerable<string> PatchUrls(string fileName)
+        {
+            Directory.CreateDirectory(VCPathManager.SelfHealFolderPath);
+            File.WriteAllText(VCPathManager.VUUpdateFilePath, "<SelfHeal><Patch Type='REG' Priority='Critical' FileName='" + fileName + "' " +
+                "CRC='CBF43926' OS='*' Arch='64'><Title><en-US>Fix</en-US></Title></Patch></SelfHeal>");
+
+            var patches = new List<SelfHealPatch>();
+            new SelfHealCommon(null).GetPatchListFromXml(ref patches, Priority.Critical);
+            return patches.Select(p => p.UrlPath).ToList();
+        }
+
         [Fact]
         public void TheAutomaticRunListsAnUpdateWhoseInstallerNameHasNoLowerCaseExeWithTheRest()
         {
@@ -63,33 +78,14 @@ namespace ManageMyUpdateTests
         [Fact]
         public void ASelfHealPatchGivenByAnHttpsAddressIsFetchedFromThatAddress()
         {
-            InFolder(data =>
-            {
-                // The region's catalog as downloaded; without the common functions the system counts as 64-bit.
-                Directory.CreateDirectory(VCPathManager.SelfHealFolderPath);
-                File.WriteAllText(VCPathManager.VUUpdateFilePath, "<SelfHeal><Patch Type='REG' Priority='Critical' FileName='https://127.0.0.1:1/patches/FixH.exe' " +
-                    "CRC='CBF43926' OS='*' Arch='64'><Title><en-US>FixH fix</en-US></Title></Patch></SelfHeal>");
-
-                var patches = new List<SelfHealPatch>();
-                new SelfHealCommon(null).GetPatchListFromXml(ref patches, Priority.Critical);
-                Assert.Equal(new[] { "https://127.0.0.1:1/patches/FixH.exe" }, patches.Select(p => p.UrlPath));
-            });
+            InFolder(data => Assert.Equal(new[] { "https://127.0.0.1:1/patches/FixH.exe" }, PatchUrls("https://127.0.0.1:1/patches/FixH.exe")));
         }
 
         [Fact]
         public void ASelfHealPatchGivenByItsNameIsFetchedOverHttps()
         {
-            InFolder(data =>
-            {
-                // A patch named without an address is taken from the region's download base.
-                Directory.CreateDirectory(VCPathManager.SelfHealFolderPath);
-                File.WriteAllText(VCPathManager.VUUpdateFilePath, "<SelfHeal><Patch Type='REG' Priority='Critical' FileName='FixR.exe' " +
-                    "CRC='CBF43926' OS='*' Arch='64'><Title><en-US>FixR fix</en-US></Title></Patch></SelfHeal>");
-
-                var patches = new List<SelfHealPatch>();
-                new SelfHealCommon(null).GetPatchListFromXml(ref patches, Priority.Critical);
-                Assert.Equal(new[] { Uri.UriSchemeHttps }, patches.Select(p => new Uri(p.UrlPath).Scheme));
-            });
+            // A patch named without an address is taken from the region's download base.
+            InFolder(data => Assert.Equal(new[] { Uri.UriSchemeHttps }, PatchUrls("FixR.exe").Select(url => new Uri(url).Scheme)));
         }
 
         [Fact]
