@@ -69,6 +69,7 @@ namespace MiteVel.Utilities.KeyUtilities
                     // returned.
                     xmlDoc.Load(fileName);
                     xmlCurrentNode = xmlDoc.DocumentElement;
+                    xmlDecl = (xmlDoc.FirstChild as XmlDeclaration) ?? xmlDecl;
                     bSuccess = true;
                 }
                 catch (Exception /* ex */)
@@ -96,6 +97,7 @@ namespace MiteVel.Utilities.KeyUtilities
                 {
                     xmlDoc.LoadXml(xmlData);
                     xmlCurrentNode = xmlDoc.DocumentElement;
+                    xmlDecl = (xmlDoc.FirstChild as XmlDeclaration) ?? xmlDecl;
                     bSuccess = true;
                 }
                 catch (Exception /* ex */)
@@ -127,8 +129,7 @@ namespace MiteVel.Utilities.KeyUtilities
                 // There can be occasions where the caller wants to set the tag of the
                 // root node. However, the DotNet implementation does not provide direct
                 // ability to do this. So, what we do is way costly as it involves pretty
-                // much copying everything from the old node to a new node. For the root
-                // node, the whole document is reloaded from the copy.
+                // much copying everything from the old node to a new node.
                 if (xmlCurrentNode != null)
                 {
                     // An invalid tag name makes CreateElement throw. The exception is swallowed,
@@ -146,13 +147,11 @@ namespace MiteVel.Utilities.KeyUtilities
                         for (int i = 0; i < xmlCurrentNode.ChildNodes.Count; i++)
                             newRoot.AppendChild(xmlCurrentNode.ChildNodes[i].CloneNode(true));
 
-                        // The document element cannot be swapped by ReplaceChild while the
-                        // document must keep exactly one root. The document is reparsed from the
-                        // copy instead. Every wrapper sharing this document then points into nodes
-                        // that are no longer attached.
+                        // The document element is swapped in place, so the document's
+                        // declaration, comments and doctype stay.
                         if (xmlCurrentNode == xmlDoc.DocumentElement)
                         {
-                            xmlDoc.LoadXml(newRoot.OuterXml);
+                            xmlDoc.ReplaceChild(newRoot, xmlCurrentNode);
                             xmlCurrentNode = xmlDoc.DocumentElement;
                         }
                         else
@@ -475,12 +474,10 @@ namespace MiteVel.Utilities.KeyUtilities
                         }
                         else
                         {
-                            // With no text child, the serialized form tells apart "<tag />" and
-                            // "<tag></tag>". A self-closed element sets bUpdate to false and an
-                            // explicitly closed empty element sets it to true. The match is by
-                            // substring, so an attribute value containing the same text can
-                            // mislead it.
-                            if (childNode.OuterXml.Contains(tag + " /"))
+                            // With no text child, "<tag />" and "<tag></tag>" are told apart. A
+                            // self-closed element sets bUpdate to false and an explicitly closed
+                            // empty element sets it to true.
+                            if ((childNode as XmlElement)?.IsEmpty == true)
                             {
                                 bUpdate = false;
                             }
@@ -636,10 +633,9 @@ namespace MiteVel.Utilities.KeyUtilities
                     }
 
                     string path = System.IO.Path.GetDirectoryName(fileName);
-                    // GetDirectoryName returns an empty string for a bare file name.
-                    // Directory.Exists("") is false, and CreateDirectory("") throws, which is
-                    // caught here so the save reports failure.
-                    if (path != null && !Directory.Exists(path))
+                    // GetDirectoryName returns an empty string for a bare file name, which is
+                    // saved in the working directory.
+                    if (!String.IsNullOrEmpty(path) && !Directory.Exists(path))
                     {
                         Directory.CreateDirectory(path);
                     }
@@ -707,10 +703,9 @@ namespace MiteVel.Utilities.KeyUtilities
             {
                 try
                 {
-                    // The declaration is inserted on every call, with no check for one already
-                    // present. A second call throws, the exception is swallowed, and an empty
-                    // string is returned.
-                    if (xmlDecl != null)
+                    // As in SaveXml, the declaration is inserted only if the document has none
+                    // yet.
+                    if (xmlDecl != null && !xmlDoc.InnerXml.Contains("<?xml"))
                     {
                         xmlDoc.InsertBefore(xmlDecl, xmlDoc.DocumentElement);
                     }
@@ -1040,8 +1035,7 @@ namespace MiteVel.Utilities.KeyUtilities
         //
         public bool DeleteLastChild()
         {
-            // result is never set to true, so callers always get false even when a child was
-            // cleared. RemoveAll empties the node but leaves it in place.
+            // RemoveAll empties the node but leaves it in place.
             bool result = false;
             if (xmlDoc != null)
             {
@@ -1050,6 +1044,7 @@ namespace MiteVel.Utilities.KeyUtilities
                 {
                     XmlNode node = xmlDoc.DocumentElement.ChildNodes.Item(count - 1);
                     node.RemoveAll();
+                    result = true;
                 }
             }
             return result;
@@ -1422,16 +1417,16 @@ namespace MiteVel.Utilities.KeyUtilities
                                 else
                                 {
                                     // Same self-closed versus explicitly closed test as in
-                                    // GetChildContent. Here, though, the final check on find
-                                    // clears bUpdate whenever no text was found, so the true from
-                                    // an explicitly closed element does not survive.
-                                    if (childNode.OuterXml.Contains(childName + " /"))
+                                    // GetChildContent; an explicitly closed element counts as
+                                    // found, so its true survives the final check.
+                                    if ((childNode as XmlElement)?.IsEmpty == true)
                                     {
                                         bUpdate = false;
                                     }
                                     else if (childNode.OuterXml.Contains("/" + childName))
                                     {
                                         bUpdate = true;
+                                        find = true;
                                     }
                                 }
 

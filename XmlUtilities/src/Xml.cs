@@ -215,10 +215,12 @@ namespace XmlUtilities
                         xmlCurrentNode = xmlCurrentNode.NextSibling;
                     else
                     {
-                        // Only one level is climbed when a branch ends, so a deeper subtree that
-                        // ends without a next sibling under its parent stops the search.
-                        if (xmlCurrentNode.ParentNode != null && xmlCurrentNode.ParentNode.NextSibling != null)
-                            xmlCurrentNode = xmlCurrentNode.ParentNode.NextSibling;
+                        // Climb to the nearest ancestor that has a next sibling.
+                        XmlNode ancestor = xmlCurrentNode.ParentNode;
+                        while (ancestor != null && ancestor.NextSibling == null)
+                            ancestor = ancestor.ParentNode;
+                        if (ancestor != null)
+                            xmlCurrentNode = ancestor.NextSibling;
                         else
                             break;
                     }

@@ -80,6 +80,32 @@ namespace MiteVel.Utilities.Tests
             Assert.True(xml.SaveXml(file));
             Assert.Contains("<RSOC>80</RSOC>", File.ReadAllText(file));
             Assert.False(xml.IsRemainingSpaceEnough(string.Empty));
+
+            xml.Encoding = "utf-8";
+            string saved = xml.SaveXmlToString();
+            Assert.StartsWith("<?xml version=\"1.0\" encoding=\"utf-8\"?>", saved);
+            Assert.Equal(saved, xml.SaveXmlToString());
+            string folder = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = NewFolder();
+            try
+            {
+                Assert.True(xml.SaveXml("log.xml"));
+                Assert.Contains("<RSOC>80</RSOC>", File.ReadAllText("log.xml"));
+            }
+            finally
+            {
+                Environment.CurrentDirectory = folder;
+            }
+        }
+
+        [Fact]
+        public void ALoadedDocumentKeepsItsDeclarationAndCommentsWhenItsRootIsRenamed()
+        {
+            var xml = new XMLWrapper();
+            xml.LoadXml("<?xml version=\"1.0\" encoding=\"utf-8\"?><!-- saved --><Old a=\"1\"><X /></Old>");
+            Assert.Equal("utf-8", xml.Encoding);
+            xml.Tag = "New";
+            Assert.Equal("<?xml version=\"1.0\" encoding=\"utf-8\"?><!-- saved --><New a=\"1\"><X /></New>", xml.SaveXmlToString());
         }
 
         [Fact]
@@ -93,6 +119,20 @@ namespace MiteVel.Utilities.Tests
             xml.LoadXml("<Doc><A><B><C /></B></A><D /><D id=\"y\" /></Doc>");
             Assert.True(xml.SearchForAttribute2(null, "d", "id", "y"));
             Assert.Equal("y", xml.GetAttrValue("id"));
+
+            var record = new XmlUtilities.Xml();
+            record.LoadXml("<Doc><Rec><A><B><C /></B></A></Rec><Rec><Name>x</Name><Size>2</Size></Rec></Doc>");
+            Assert.Equal("2", record.FindNextRecord("Name", "x").GetChildContent("Size"));
+
+            // A self-closed element is told apart from an explicitly closed empty one.
+            xml.LoadXml("<Set><A id=\"1\" /><B id=\"2\"></B><C>text</C></Set>");
+            bool update = true;
+            xml.GetChildContent("A", ref update);
+            Assert.False(update);
+            xml.GetChildContentsByAttribute("B", "id", "2", ref update);
+            Assert.True(update);
+            Assert.True(xml.DeleteLastChild());
+            Assert.Equal("<Set><A id=\"1\" /><B id=\"2\"></B><C></C></Set>", xml.GetXml());
         }
 
         [Fact]
