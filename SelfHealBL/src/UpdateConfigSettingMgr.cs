@@ -338,8 +338,9 @@ namespace SelfHealBL
             try
             {
                 XMLWrapper settingsXML = new XMLWrapper();
-                // Saving only updates an existing file; if none exists the change is lost.
-                if (System.IO.File.Exists(this._configFile) && settingsXML.LoadXmlFile(this._configFile))
+                // A missing user file is written anew, with the four settings in their order.
+                if (System.IO.File.Exists(this._configFile) ? settingsXML.LoadXmlFile(this._configFile) : settingsXML.LoadXml(String.Format("<Configuration><{0}><{1}/><{2}/><{3}/><{4}/></{0}></Configuration>",
+                    SETTING_NODE_NAME, AUTO_INSTALL_UPDATES, AUTO_INSTALL_ONLY_CRITICAL_UPDATES, MITEVEL_UPDATES, ENABLE_SELF_UPDATE)))
                 {
                     XMLWrapper child = settingsXML.FindChild(SETTING_NODE_NAME);
                     if (child != null)

@@ -103,5 +103,19 @@ namespace ManageMyUpdateTests
                 Assert.Equal(new[] { true, false, true, true }, new[] { settings.AutoInstallUpdates, settings.AutoInstallOnlyCriticalUpdates, settings.MiteVelUpdates, settings.EnableSelfUpdate });
             });
         }
+
+        [Fact]
+        public void SettingsSavedWhileNoSettingsFileExistsAreKept()
+        {
+            // No region default seeded the user file.
+            InFolder(data =>
+            {
+                Directory.CreateDirectory(Path.Combine(VCPathManager.VCProgramDataPath, "Config"));
+                new UpdateConfigSettingMgr().SaveConfigSetting(new UpdateConfigSettings { AutoInstallUpdates = false, AutoInstallOnlyCriticalUpdates = true, MiteVelUpdates = false });
+
+                UpdateConfigSettings settings = new UpdateConfigSettingMgr().GetConfigSetting();
+                Assert.Equal(new[] { false, true, false, false }, new[] { settings.AutoInstallUpdates, settings.AutoInstallOnlyCriticalUpdates, settings.MiteVelUpdates, settings.EnableSelfUpdate });
+            });
+        }
     }
 }

@@ -424,9 +424,9 @@ namespace ManageMyUpdateBL
                 this._updateMgr.SaveConfigSetting(vusSetting);
 
                 XMLWrapper xmlWrapper = new XMLWrapper();
-                // Only an existing file is updated; if the user file is missing, nothing is
-                // written and the change reaches the engine alone.
-                if (System.IO.File.Exists(_configFile) && xmlWrapper.LoadXmlFile(_configFile))
+                // A missing user file is written anew, with the four settings in their order.
+                if (System.IO.File.Exists(_configFile) ? xmlWrapper.LoadXmlFile(_configFile) : xmlWrapper.LoadXml(String.Format("<Configuration><{0}><{1}/><{2}/><{3}/><{4}/></{0}></Configuration>",
+                    SETTING_NODE_NAME, AUTO_INSTALL_UPDATES, AUTO_INSTALL_ONLY_CRITICAL_UPDATES, MITEVEL_UPDATES, ENABLE_SELF_UPDATE)))
                 {
                     XMLWrapper xmlSetting = xmlWrapper.FindChild(SETTING_NODE_NAME);
                     if (xmlSetting != null && xmlSetting.FirstChild2())
